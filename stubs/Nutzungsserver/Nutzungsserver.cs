@@ -30,8 +30,10 @@ public sealed class Nutzungsserver : IDisposable
     /// <summary>Die Adresse, an die der Melder sendet.</summary>
     public Uri Adresse { get; }
 
+    /// <summary>Hält den Server an.</summary>
     public void Dispose() => _lauscher.Stop();
 
+    /// <summary>Startet den Server auf PORT und läuft bis Strg+C.</summary>
     public static int Main(string[] args)
     {
         if (args.Length is < 1 or > 2 || !int.TryParse(args[0], out var port) || port is < 1 or > 65535)
