@@ -1,7 +1,3 @@
-using System;
-using System.Linq;
-using System.Reflection;
-
 namespace BribeRio.Programmnutzung;
 
 /// <summary>
@@ -18,17 +14,5 @@ public sealed class NutzungsOptionen
     /// <summary>
     /// Wohin die Meldungen gehen. Ohne Adresse ist es eine Entwicklungsfassung, die nie sendet.
     /// </summary>
-    /// <remarks>
-    /// Vorgabe ist der Metadaten-Eintrag <c>Nutzungsadresse</c> des gestarteten Programms, den der
-    /// Build aus der MSBuild-Eigenschaft gleichen Namens setzt.
-    /// </remarks>
-    public Uri? Adresse { get; init; } = AdresseDesProgramms();
-
-    // An empty or relative value counts as no address, so a build without the property never sends.
-    private static Uri? AdresseDesProgramms()
-    {
-        var wert = Assembly.GetEntryAssembly()?.GetCustomAttributes<AssemblyMetadataAttribute>()
-            .FirstOrDefault(a => a.Key == "Nutzungsadresse")?.Value;
-        return Uri.TryCreate(wert, UriKind.Absolute, out var adresse) ? adresse : null;
-    }
+    public Uri? Adresse { get; init; }
 }
