@@ -985,11 +985,65 @@ public sealed partial class PdfDocument
     public void AddXmpExtension(string rdfDescriptionXml, string? pdfaSchemaXml = null)
     {
         var xmp = PdfXmpWriter.ParseExtension(rdfDescriptionXml, pdfaSchemaXml);
-        HashSet<XNamespace> namespaces = xmp.Namespaces.Elements().Select(e => e.Name.Namespace).ToHashSet();
+        HashSet<XNamespace> namespaces = xmp.Description.Elements().Select(e => e.Name.Namespace).ToHashSet();
         // A new extension replaces every earlier one that declares any of the same namespaces, so
         // registering a schema twice keeps only the last one.
         xmpExtensions.RemoveAll(e => e.Namespaces.Elements().Any(p => namespaces.Contains(p.Name.Namespace)));
         xmpExtensions.Add(xmp);
+    }
+
+    /// <summary>
+    /// Writes the XMP packet and points the catalog's /Metadata at it. A replaced packet goes out
+    /// as given, and a replacement with null removes it. Otherwise the source's packet keeps its
+    /// content and takes the Info values changed here; a new packet takes every Info value. Both
+    /// then get the PDF/A identification and the registered extensions.
+    /// </summary>
+    void WriteMetadata(ImportedPdfDocument? primary, PdfImportContext transfer, PdfObjects objects,
+        Dictionary<string, PdfValue> catalog, Dictionary<string, PdfValue> information,
+        HashSet<string> changedInfo, PdfConformance target)
+    {
+        byte[] packet;
+        if (xmpReplaced)
+        {
+            if (xmpMetadata is null) { catalog.Remove("Metadata"); return; }
+            packet = Encoding.UTF8.GetBytes(xmpMetadata);
+        }
+        else
+        {
+            XDocument? xmp = null;
+            if (primary is not null && primary.Reader.Catalog.Entries.TryGetValue("Metadata", out PdfValue? value) &&
+                primary.Reader.Resolve(value) is PdfStream source)
+            {
+                // An unreadable source packet is replaced by a new one.
+                try { xmp = PdfXmpWriter.Parse(primary.Reader.DecodeStream(source)); }
+                catch (Exception exception) when (exception is FormatException or NotSupportedException) { }
+            }
+            IEnumerable<string> keys = xmp is null ? XmpInfoKeys : XmpInfoKeys.Where(changedInfo.Contains);
+            xmp ??= PdfXmpWriter.Empty();
+            foreach (string key in keys) PdfXmpWriter.SetInfo(xmp, key, XmpValue(key));
+            // An explicit None drops a declaration the source made; an unset level keeps it.
+            if (target != PdfConformance.None)
+                PdfXmpWriter.SetIdentification(xmp, target == PdfConformance.PdfA2B ? 2 : 3, "B");
+            else if (conformance is not null) PdfXmpWriter.SetIdentification(xmp, null, "");
+            foreach ((XElement description, XElement schema) in xmpExtensions)
+                PdfXmpWriter.AddExtension(xmp, description, schema);
+            packet = PdfXmpWriter.Serialize(xmp);
+        }
+        // Metadata stays uncompressed, so tools that do not parse PDF can still find it.
+        catalog["Metadata"] = new PdfReference(objects.AddStream("/Type /Metadata /Subtype /XML", packet));
+
+        string? XmpValue(string key)
+        {
+            PdfValue? value = information.GetValueOrDefault(key);
+            // A value copied from the source may have become a reference; its text is read there.
+            if (value is not null and not PdfString && primary is not null &&
+                primary.Info().Entries.TryGetValue(key, out PdfValue? sourceValue))
+                value = primary.Reader.Resolve(sourceValue);
+            if (value is not PdfString text) return null;
+            string decoded = PdfTextEncoding.Decode(text);
+            if (key is not ("CreationDate" or "ModDate")) return decoded;
+            return PdfDate.Parse(decoded)?.ToString("yyyy-MM-dd'T'HH:mm:sszzz", System.Globalization.CultureInfo.InvariantCulture);
+        }
     }
 
     static string Decode(byte[] bytes)
@@ -1024,7 +1078,7 @@ public sealed partial class PdfDocument
         }
         catch (Exception exception) when (exception is FormatException or NotSupportedException) { }
         // The result is cached, None included, and parse errors yield None.
-        return detectedConformance = result;
+        return (detectedConformance = result).Value;
     }
     void EnsureConformanceCompatible(PdfConformance target)
     {

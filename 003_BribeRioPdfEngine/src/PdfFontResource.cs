@@ -2,7 +2,7 @@ using System.Buffers.Binary;
 using System.Globalization;
 using System.Text;
 using BribeRio.Pdf.Engine.Internals;
-using BribeRio.Pdf.Engine.Internals.PdfResources;
+using static BribeRio.Pdf.Engine.Internals.PdfResources;
 
 namespace BribeRio.Pdf.Engine;
 

@@ -108,8 +108,8 @@ public abstract class PdfGradientBrush : PdfBrush
         // with t at 0 give 0.5. A zero span would divide by zero, so it takes the later stop's
         // colour.
         blend.f = span <= 0 ? 1 : (t - context.stops[from].Offset) / span;
-        return (t, Lerp(a.Red / 255, b.Red / 255, ref blend), Lerp(a.Green / 255, b.Green / 255, ref blend),
-            Lerp(a.Blue / 255, b.Blue / 255, ref blend), Lerp(a.Opacity, b.Opacity, ref blend));
+        return (t, Lerp(a.Red / 255d, b.Red / 255d, ref blend), Lerp(a.Green / 255d, b.Green / 255d, ref blend),
+            Lerp(a.Blue / 255d, b.Blue / 255d, ref blend), Lerp(a.Opacity, b.Opacity, ref blend));
     }
 
     private static double Lerp(double x, double y, ref BlendContext f) => x + (y - x) * f.f;
@@ -117,7 +117,7 @@ public abstract class PdfGradientBrush : PdfBrush
     private static (double, double, double, double, double) StopColor(int index, double t, ref StopContext context)
     {
         PdfColor c = context.stops[index].Color;
-        return (t, c.Red / 255, c.Green / 255, c.Blue / 255, c.Opacity);
+        return (t, c.Red / 255d, c.Green / 255d, c.Blue / 255d, c.Opacity);
     }
 
     private static (double, double, double, double, double) ColorAtStart(double t, ref StopContext context)

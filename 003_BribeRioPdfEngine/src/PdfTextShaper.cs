@@ -43,7 +43,7 @@ static class PdfTextShaper
             {
                 throw new InvalidOperationException($"The font '{font.Name}' has no glyph for U+{scalar:X4}.");
             }
-            if (policy == PdfMissingGlyphPolicy.UseFallbackFont)
+            if (policy == PdfMissingGlyphPolicy.Fallback)
             {
                 // Use the fallback only for the affected run.
                 var fallback = PdfSystemFonts.FindFallbackMatch(scalar, font);

@@ -11,7 +11,7 @@ internal static class Sfnt
     internal const uint Collection = 0x74746366;
 
     /// <summary>Reads a complete table directory, including ASCII case-sensitive table tags.</summary>
-    internal static Dictionary<string, Table> ReadDirectory(ReadOnlySpan<byte> data, int start)
+    internal static Dictionary<string, Table> ReadDirectory(ReadOnlySpan<byte> data, int start = 0)
     {
         // Needs 12 bytes for the header: a four-byte signature, the table count, and three search
         // fields that are not read here.

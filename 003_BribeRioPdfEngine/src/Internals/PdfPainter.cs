@@ -67,10 +67,10 @@ internal static class PdfPainter
     private static void Alpha(PdfContent content, PdfGradientBrush brush, PdfBounds bounds)
     {
         var stops = brush.Normalized();
-        var first = stops[0].Alpha;
+        var first = stops[0].Opacity;
         // Uniform alpha needs only a constant-alpha state, or nothing when opaque; varying alpha
         // needs a soft mask.
-        if (stops.All(stop => stop.Alpha == first))
+        if (stops.All(stop => stop.Opacity == first))
         {
             if (first >= 1) return;
             var resource0 = content.Resources.State(first, first);
