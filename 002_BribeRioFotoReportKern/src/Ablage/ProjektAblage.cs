@@ -133,14 +133,14 @@ public sealed class ProjektAblage
             // Restarts at 0 for every point. The key of zuordnungen is (punkt_id, position), so
             // positions only need to be unique within one point.
             var zuordnungsreihe = 0;
-            // Bildgroesse.Standard is stored as an empty string. When loading, an empty or unknown
+            // Bildgroesse.Automatisch is stored as an empty string. When loading, an empty or unknown
             // value falls back to Standard.
             foreach (var zuordnung in punkt.Zuordnungen)
                 Einfuegen(c, t,
                     "INSERT INTO zuordnungen (punkt_id, position, bild_id, rolle, groesse) VALUES ($a,$b,$c,$d,$e)",
                     punkt.Id.ToString(), zuordnungsreihe++,
                     zuordnung.BildId.ToString(), zuordnung.Rolle,
-                    zuordnung.Groesse == Bildgroesse.Standard ? "" : zuordnung.Groesse.ToString());
+                    zuordnung.Groesse == Bildgroesse.Automatisch ? "" : zuordnung.Groesse.ToString());
         }
         // The camera time is stored without an offset in a fixed format, with its offset in a
         // separate column. Laden parses exactly this format.
@@ -321,7 +321,7 @@ public sealed class ProjektAblage
         Lies(c, "SELECT punkt_id, bild_id, rolle" + (zuordnungReihenform ? ", groesse" : ", ''") + " FROM zuordnungen ORDER BY punkt_id, position", r =>
         {
             var punkt = projekt.Punkt(Guid.Parse(r.GetString(0)));
-            var groesse = Enum.TryParse<Bildgroesse>(r.GetString(3), out var g) ? g : Bildgroesse.Standard;
+            var groesse = Enum.TryParse<Bildgroesse>(r.GetString(3), out var g) ? g : Bildgroesse.Automatisch;
             punkt?.Zuordnungen.Add(new Zuordnung(Guid.Parse(r.GetString(1)), r.GetString(2), groesse));
         });
         Lies(c, "SELECT * FROM ausgaben ORDER BY zeit", r => projekt.Ausgaben.Add(new AusgabeEintrag(

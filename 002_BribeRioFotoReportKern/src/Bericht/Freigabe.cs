@@ -42,7 +42,7 @@ public static class Freigabe
     public static IReadOnlyList<Punkt> PunkteFuer(Projekt p, Berichtsauftrag a) => a.Art switch
     {
         AusgabeArt.Intern => p.Punkte.ToList(),
-        AusgabeArt.Extern => p.Punkte.Where(x => x.Freigegeben).ToList(),
+        AusgabeArt.Kunde => p.Punkte.Where(x => x.Freigegeben).ToList(),
         _ => p.Punkte.Where(x =>
             x.Freigegeben && a.Auswahl != null && a.Auswahl.Contains(x.Id)).ToList(),
     };
@@ -129,7 +129,7 @@ public static class Freigabe
                 bilder.Add(Bild(p, zugriff, a, bild, rolle, masse.Pixel(groesse, a.Profil), intern) with
                 {
                     Groesse = groesse,
-                    GroesseFest = zuordnung.Groesse != Zellgroesse.Automatisch,
+                    GroesseFest = zuordnung.Groesse != Bildgroesse.Automatisch,
                 });
                 // The progress report is advanced after each image, so it shows the number of
                 // images already rendered.
@@ -255,16 +255,16 @@ public static class Freigabe
         {
             nachweis = new InhaltNachweis(
                 Dateiname: original.Dateiname,
-                Einlesung: original.Importzeit.ToString("dd.MM.yyyy, HH:mm:ss", De),
-                Aufnahme: original.Kamerazeit is { } kzz
+                Importzeit: original.Importzeit.ToString("dd.MM.yyyy, HH:mm:ss", De),
+                Kamerazeit: original.Kamerazeit is { } kzz
                     ? kzz.ToString("dd.MM.yyyy, HH:mm:ss", De) +
                       (original.KamerazeitVersatz is { } vv ? " (UTC" + vv + ")"
                                                             : " (Zeitzone unbekannt)")
                     : "keine",
                 Kamera: original.Kamera ?? "",
                 Sha256: original.Sha256,
-                Ortsdaten: original.HatOrtsdaten,
-                ImProgramm: zugriff.Ablage.OriginalUnveraendert(original));
+                HatteOrtsdaten: original.HatOrtsdaten,
+                OriginalUnveraendert: zugriff.Ablage.OriginalUnveraendert(original));
         }
 
         return new InhaltBild(
@@ -279,7 +279,7 @@ public static class Freigabe
             Herkunft: herkunft,
             InterneNotiz: intern && b.InterneNotiz.Length > 0 ? b.InterneNotiz : null,
             Nachweis: nachweis,
-            NichtFuerExternAusgabe: intern && !b.Freigegeben)
+            NichtFreigegeben: intern && !b.Freigegeben)
         { HerkunftKurz = herkunftKurz };
     }
 

@@ -7,5 +7,9 @@ namespace BribeRio.FotoReport.Kern.Bericht;
 /// </summary>
 public sealed class UnvollstaendigException : InvalidOperationException
 {
+    public UnvollstaendigException(BribeRio.FotoReport.Kern.Pruefung.Pruefergebnis ergebnis)
+        : base("Der Bericht ist unvollständig: " + string.Join("; ", ergebnis.Luecken.Select(l => l.Volltext)))
+        => Ergebnis = ergebnis;
+
     public BribeRio.FotoReport.Kern.Pruefung.Pruefergebnis Ergebnis { get; }
 }

@@ -5,30 +5,6 @@ using BribeRio.FotoReport.Kern.Modell;
 
 namespace BribeRio.FotoReport.Kern.Import;
 
-/// <summary>
-/// Art eines Import-Eintrags: Ausgang der Prüfung einer Eingangsdatei.
-/// </summary>
-public enum ImportArt
-{
-	/// <summary>Wurde übernommen.</summary>
-	Uebernommen,
-
-	/// <summary>Gleicher Inhalt wie ein schon vorhandenes Bild – nicht doppelt.</summary>
-	Dublette,
-
-	/// <summary>Gleicher Dateiname, aber anderer Inhalt – als eigenes Bild.</summary>
-	GleicherNameAndererInhalt,
-
-	/// <summary>Ließ sich nicht lesen (kaputt, leer, falsche Endung).</summary>
-	Unlesbar,
-
-	/// <summary>Format, das in dieser Fassung noch nicht übernommen wird (z. B. HEIC).</summary>
-	FormatFolgt,
-
-	/// <summary>Keine Bilddatei (kein erkennbares Format).</summary>
-	Uebersprungen
-}
-
 /// <summary>Eine Zeile des Ergebnisses einer Bilder-Übernahme.</summary>
 /// <param name="Quelle">Quellpfad.</param>
 /// <param name="Art">Ursache bzw. Ausgang.</param>

@@ -236,14 +236,14 @@ public sealed class Projekt : Beobachtbar
             .Select(a => a.Nummer).DefaultIfEmpty(0).Max() + 1;
 
         // The detail is created and added first, because the annotation needs its Id as
-        // NachBildId.
+        // ZielBildId.
         var detail = NeuesBild(original, uebersicht.Id, bereich);
         detail.Kurztext = $"Detail {nummer} aus {uebersicht.Kennung}";
         // The list is replaced by a new array instead of being changed in place, so the
         // Anmerkungen setter runs and reports the change.
         uebersicht.Anmerkungen = uebersicht.Anmerkungen.Append(new Anmerkung(
             Guid.NewGuid(), AnmerkungsArt.Detail, bereich.X, bereich.Y, bereich.Rechts, bereich.Unten, "", nummer, farbe,
-            NachBildId: detail.Id)).ToArray();
+            ZielBildId: detail.Id)).ToArray();
         return detail;
     }
 

@@ -64,13 +64,13 @@ public static class Vollstaendigkeit
             var wert = p.Berichtswert(f.Schluessel);
             // An empty required value yields only the missing-value gap. Empty optional values
             // still go through IstGueltig.
-            if (f.Pflicht && wert.Length == 0) luecken.Add(new(LueckenArt.Feldwert, null, null, f.Schluessel, f.Bezeichnung + " fehlt"));
+            if (f.Pflicht && wert.Length == 0) luecken.Add(new(LueckenArt.Berichtsfeld, null, null, f.Schluessel, f.Bezeichnung + " fehlt"));
             else if (!Feldwerte.IstGueltig(f, wert))
                 luecken.Add(new(LueckenArt.UngueltigerWert, null, null, f.Schluessel,
                     $"{f.Bezeichnung}: „{wert}“ ist kein gültiger Wert ({Feldwerte.Hinweis(f)})"));
         }
 
-        if (pkt.Count == 0) luecken.Add(new(LueckenArt.Punkt, null, null, "", "Der Bericht hat noch keinen Dokumentationspunkt"));
+        if (pkt.Count == 0) luecken.Add(new(LueckenArt.KeinPunkt, null, null, "", "Der Bericht hat noch keinen Dokumentationspunkt"));
 
         foreach (var pu in pkt)
         {
