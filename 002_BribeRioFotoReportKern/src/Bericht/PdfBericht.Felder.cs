@@ -83,7 +83,7 @@ public static partial class PdfBericht
             var layout = new PdfTextLayout(f, groesse)
             {
                 Alignment = PdfTextAlignment.Right,
-                Overflow = PdfTextOverflow.Wrap,
+                Overflow = PdfTextOverflow.Grow,
             };
             _texte.Add(text);
             return layout.Draw(_c, text, x, y, breite, double.PositiveInfinity, farbe).Height;

@@ -187,9 +187,8 @@ public static partial class PdfBericht
 
             var result = new PdfErgebnis(
                 _doc.ToArray(new PdfSaveOptions { UseObjectStreams = true, CompressUncompressedStreams = true }),
-                _seiten.Count, _eintraege, _texte, _kuerzungen, _bildbytes);
-            result.SeiteBreite = _m.SeiteBreite;
-            result.SeiteHoehe = _m.SeiteHoehe;
+                _seiten.Count, _eintraege, _texte, _kuerzungen, _bildbytes)
+            { SeiteBreite = _m.SeiteBreite, SeiteHoehe = _m.SeiteHoehe };
             return result;
         }
 
@@ -207,7 +206,7 @@ public static partial class PdfBericht
                 var kopf = string.Join(" · ", new[] { _inhalt.Titel, _inhalt.Berichtsnummer.Length > 0 ? "Bericht " + _inhalt.Berichtsnummer : "" }
                     .Where(s => s.Length > 0));
                 Einzeilig(kopf, R, _y, B * 0.75, Normal, 8, Grau);
-                if (_inhalt.Art != AusgabeArt.Normal)
+                if (_inhalt.Art != AusgabeArt.Kunde)
                     Einzeilig(_inhalt.ArtText, R + B * 0.75, _y, B * 0.25, Normal, 8,
                         _inhalt.Art == AusgabeArt.Intern ? Violett : Grau, rechts: true);
                 // The header row sits at Oben, its rule at +13, and the body starts at Oben + 22
@@ -261,11 +260,11 @@ public static partial class PdfBericht
                     // the same line.
                     var m1 = fuss.Truncate(links, B - 90);
                     if (m1 != links) _kuerzungen.Add("Fußzeile gekürzt");
-                    fuss.DrawString(c, m1, R, linieY + 6, PdfTextAnchor.Left, Grau);
+                    fuss.DrawString(c, m1, R, linieY + 6, PdfTextAnchor.TopLeft, Grau);
                 }
-                fuss.DrawString(c, fuss.Truncate(meta, B - 90), R, linieY + 16, PdfTextAnchor.Left, Grau);
+                fuss.DrawString(c, fuss.Truncate(meta, B - 90), R, linieY + 16, PdfTextAnchor.TopLeft, Grau);
                 var seite = $"Seite {i + 1} von {gesamt}";
-                fuss.DrawString(c, seite, R, linieY + 6, B, 10, PdfTextAnchor.Right, Grau);
+                fuss.DrawString(c, seite, R, linieY + 6, B, 10, PdfTextAnchor.TopRight, Grau);
                 // The full, untruncated strings are recorded, not the shortened ones that were
                 // drawn.
                 _texte.Add(links);
@@ -275,7 +274,7 @@ public static partial class PdfBericht
         }
 
         private static PdfTextLayout Satzlayout(PdfFont f, double groesse)
-            => new(f, groesse) { Overflow = PdfTextOverflow.Wrap };
+            => new(f, groesse) { Overflow = PdfTextOverflow.Grow };
 
         /// <summary>Mehrzeilige Höhe eines Textabsatzes ohne ihn zu zeichnen: die
         /// Planung rechnet so, wie die Zeichnung es später tut.</summary>
@@ -307,7 +306,7 @@ public static partial class PdfBericht
             var kurz = layout.Truncate(text, breite);
             if (kurz != text) _kuerzungen.Add("Zeile gekürzt: " + text);
             _texte.Add(kurz);
-            var anker = rechts ? PdfTextAnchor.Right : PdfTextAnchor.Left;
+            var anker = rechts ? PdfTextAnchor.TopRight : PdfTextAnchor.TopLeft;
             // The line box is 1.3 × font size. For example, 8 pt gives a 10.4 pt box.
             layout.DrawString(_c, kurz, x, y, breite, groesse * 1.3, anker, farbe);
         }
