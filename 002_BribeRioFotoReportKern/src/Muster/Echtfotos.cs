@@ -83,7 +83,7 @@ public static class Echtfotos
 
     /// <summary>Ein Beispielfoto mit einem Schild (Kennzeichen oder Hinweistafel). Gibt zugleich das belegte Feld zurück, damit Beispielvorlagen es als Freigabe eintragen können.</summary>
     public static (BitmapSource Bild, Rechteck Feld) MitSchild(string name, Rechteck feld, string text, bool kennzeichen = true, Rechteck? ausschnitt = null) =>
-        (Zeichnen(name, ausschnitt, Array.Empty<string>(), [new Schild(feld, text, kennzeichen ? SchildArt.Kennzeichen : SchildArt.Hinweistafel)]), feld);
+        (Zeichnen(name, ausschnitt, Array.Empty<string>(), [new Schild(feld, text, kennzeichen ? SchildArt.Kennzeichen : SchildArt.Etikett)]), feld);
 
     /// <summary>Ein Beispielfoto mit beliebig vielen Schildern.</summary>
     public static BitmapSource MitSchildern(string name, Rechteck? ausschnitt, params Schild[] schilder) =>

@@ -50,7 +50,8 @@ public enum Bodenbefund
     PflasterAbgesackt = 7,
     PflasterMarkierung = 8,
     AblaufVerstopft = 9,
-    AblaufFrei = 10
+    AblaufFrei = 10,
+    Normal = 11
 }
 
 public enum Bauteilbefund
@@ -62,7 +63,8 @@ public enum Bauteilbefund
     FensterBeschlag = 1,
     TuerzargeBeschaedigt = 2,
     SteckdoseLose = 3,
-    SteckdoseBefestigt = 4
+    SteckdoseBefestigt = 4,
+    ApparatAbgehaengt = 5
 }
 
 public enum Installationsart
@@ -75,20 +77,23 @@ public enum Leitungsbild
 {
     Tropft = 0,
     Repariert = 1,
-    Neu = 2
+    Neu = 2,
+    Beanstandet = 3
 }
 
 public enum Ladung
 {
     Saecke = 0,
-    Kartons = 1
+    Kartons = 1,
+    Fliesenkleber = 2
 }
 
 public enum Fahrzeugansicht
 {
     Innenraum = 0,
     KratzerTuer = 1,
-    Stossfaenger = 2
+    Stossfaenger = 2,
+    Uebersicht = 3
 }
 
 public enum Teilart
@@ -96,7 +101,8 @@ public enum Teilart
     Zahnrad = 0,
     Kugellager = 1,
     LuftfilterAlt = 2,
-    LuftfilterNeu = 3
+    LuftfilterNeu = 3,
+    SchalldaempferNeu = 4
 }
 
 public enum Messgeraeteart
@@ -108,7 +114,8 @@ public enum Messgeraeteart
 public enum Handgeraeteart
 {
     Bohrhammer = 0,
-    Akkuschrauber = 1
+    Akkuschrauber = 1,
+    Sprengschlepper = 2
 }
 
 public enum Schachtbefund
@@ -154,13 +161,15 @@ public enum Paketansicht
 public enum Paketinhalt
 {
     Ersatzteile = 0,
-    Messgeraet = 1
+    Messgeraet = 1,
+    Dichtungssatz = 2
 }
 
 public enum Musterart
 {
     Fliese = 0,
-    Putz = 1
+    Putz = 1,
+    Beton = 2
 }
 
 public enum SchildArt
@@ -174,7 +183,8 @@ public enum Wandgeraeteart
 {
     Heizgeraet = 0,
     Warmwasserspeicher = 1,
-    Lueftungsgeraet = 2
+    Lueftungsgeraet = 2,
+    Wohnungsstation = 3
 }
 
 public enum Geraetezustand
@@ -182,7 +192,8 @@ public enum Geraetezustand
     InOrdnung = 0,
     Undicht = 1,
     Beschaedigt = 2,
-    Gebraucht = 3
+    Gebraucht = 3,
+    Angeschlagen = 4
 }
 
 public enum Fassadenbefund
@@ -202,7 +213,8 @@ public enum Zubehoerset
     Schluessel = 0,
     Werkzeugkoffer = 1,
     Messkoffer = 2,
-    Fahrzeug = 3
+    Fahrzeug = 3,
+    Messgeraet = 4
 }
 
 public enum Schaltschrankbild
@@ -210,7 +222,8 @@ public enum Schaltschrankbild
     Geschlossen = 0,
     Offen = 1,
     Ausgeloest = 2,
-    NeuMontiert = 3
+    NeuMontiert = 3,
+    UVWerkstatt = 4
 }
 
 public enum Anzeigeart

@@ -118,9 +118,9 @@ public static partial class Musterbilder
         // The crack in the close-up draws only from zi, so its randomness does not shift the tile
         // colours taken from z.
         var z = new Random(saat); var zi = new Random(saat * 3 + 1);
-        // f runs from 0 to 5. Values 0–3 (two thirds) pass -6 to -3 to Tuschieren, 4 gives the
+        // f runs from 0 to 5. Values 0–3 (two thirds) pass -6 to -3 to Abgewandelt, 4 gives the
         // lighter tile and 5 the darker one.
-        Color Ziegel() { int f = z.Next(6); return f < 4 ? Tuschieren(Rgb(128, 58, 38), -6 + f) : f == 4 ? Rgb(150, 72, 46) : Rgb(96, 46, 32); }
+        Color Ziegel() { int f = z.Next(6); return f < 4 ? Abgewandelt(Rgb(128, 58, 38), -6 + f) : f == 4 ? Rgb(150, 72, 46) : Rgb(96, 46, 32); }
         if (!nah)
         {
             dc.DrawRectangle(Verlauf(Rgb(154, 168, 182), Rgb(216, 222, 228)), null, new Rect(0, 0, 1600, 1100));

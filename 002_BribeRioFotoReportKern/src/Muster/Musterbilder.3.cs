@@ -112,18 +112,19 @@ public static partial class Musterbilder
     {
         // r is taken off both ends of every segment, so neighbouring segments leave a visible gap.
         double r = t * 0.2, mitte = h / 2;
+        var n = new Nagelsatz { t = t, x0 = x0, h = h, neigung = neigung, y0 = y0 };
         // Any letter outside a, b, d, e, f, g gets the c shape.
         Point[] ecken = s switch
         {
-            'a' => wg(t / 2 + r, w - t / 2 - r, t / 2),
-            'g' => wg(t / 2 + r, w - t / 2 - r, mitte),
-            'd' => wg(t / 2 + r, w - t / 2 - r, h - t / 2),
-            'f' => wh(t / 2, t / 2 + r, mitte - r),
-            'b' => wh(w - t / 2, t / 2 + r, mitte - r),
-            'e' => wh(t / 2, mitte + r, h - t / 2 - r),
-            _ => wh(w - t / 2, mitte + r, h - t / 2 - r),
+            'a' => n.Breit(t / 2 + r, w - t / 2 - r, t / 2),
+            'g' => n.Breit(t / 2 + r, w - t / 2 - r, mitte),
+            'd' => n.Breit(t / 2 + r, w - t / 2 - r, h - t / 2),
+            'f' => n.Schmal(t / 2, t / 2 + r, mitte - r),
+            'b' => n.Schmal(w - t / 2, t / 2 + r, mitte - r),
+            'e' => n.Schmal(t / 2, mitte + r, h - t / 2 - r),
+            _ => n.Schmal(w - t / 2, mitte + r, h - t / 2 - r),
         };
-        return Vieleck(ecken.Select(wi).ToArray());
+        return Vieleck(ecken.Select(n.WandlePunkt).ToArray());
     }
 
     /// <summary>Strichcode ohne Lesbarkeitsabsicht.</summary>

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using BribeRio.FotoReport.Kern.Bilder;
-using BribeRio.FotoReport.Kern.Fabrik;
 
 namespace BribeRio.FotoReport.Kern.Muster;
 
@@ -25,6 +24,12 @@ public static partial class Musterbilder
         // The back wall spans 450..1150 by 230..810, so vp (800, 520) is its exact centre:
         // (450+1150)/2 and (230+810)/2.
         var TL = P(450, 230); var TR = P(1150, 230); var BL = P(450, 810); var BR = P(1150, 810);
+        Point Vorn(Point p) => Vorgezogen(p, vp);
+        Point Vorgerueckt(Point p, double t) => Perspektivisch(p, t, vp);
+        Point AmBoden(double quer, double t) => Unterkante(quer, t, vp, BL, BR);
+        Point AnDecke(double quer, double t) => Oberkante(quer, t, vp, TL, TR);
+        Point AnLinkerWand(double hoehe, double t) => LinkeKante(hoehe, t, vp, BL, TL);
+        Point AnRechterWand(double hoehe, double t) => RechteKante(hoehe, t, vp, BR, TR);
         var keller = art == Raumart.Keller || art == Raumart.KellerNass;
         var holz = art == Raumart.Staenderwerk || art == Raumart.Trockenbau;
         // The first match wins. Bad and Buero are checked before keller and holz, and only

@@ -47,7 +47,7 @@ public static partial class Musterbilder
                         var versatz = rnd2.Next(-6, 7);
                         var f = Abgewandelt(fuge, versatz);
                         dc.DrawGeometry(Verlauf(Abgewandelt(f, befund == Bodenbefund.Normal ? -14 : 6), Abgewandelt(f, -8), 60), null,
-                            Vieleck(Bodenrechteck(reihe * 30.0 + Fugenstaerke, spalte * 30.0 + Fugenstaerke,
+                            Vieleck(Bodenviereck(reihe * 30.0 + Fugenstaerke, spalte * 30.0 + Fugenstaerke,
                                 reihe * 30.0 + 30 - Fugenstaerke, spalte * 30.0 + 30 - Fugenstaerke)));
                     }
                 // Helle Glanzstriche über den Fliesen.
@@ -130,7 +130,7 @@ public static partial class Musterbilder
                         // 10, half of a 20-wide stone. Stones are 20 × 10 with a 0.3 inset.
                         var versatz = spalte * 20 + (reihe % 2) * 10;
                         dc.DrawGeometry(Pinsel(Abgewandelt(Rgb(142, 140, 136), rnd2.Next(-12, 13))), null,
-                            Vieleck(Bodenrechteck(versatz + 0.3, reihe * 10 + 0.3, versatz + 20 - 0.3, reihe * 10 + 10 - 0.3)));
+                            Vieleck(Bodenviereck(versatz + 0.3, reihe * 10 + 0.3, versatz + 20 - 0.3, reihe * 10 + 10 - 0.3)));
                     }
                 Koernung(dc, rnd, new Rect(0, 0, Breite, Hoehe), 3000, Rgb(142, 140, 136), 20, 1, 2.6, 120);
                 if (befund == Bodenbefund.PflasterAbgesackt)
@@ -166,7 +166,7 @@ public static partial class Musterbilder
                         // than 1 keeps the checkerboard correct where i is negative.
                         var versatz = (i + k) % 2 == 0 ? 6 : -6;
                         dc.DrawGeometry(Pinsel(Abgewandelt(Rgb(94, 106, 120), versatz)), Stift(Rgb(74, 84, 96), 1.5, false),
-                            Vieleck(Bodenrechteck(i * 50, k * 50, i * 50 + 50, k * 50 + 50)));
+                            Vieleck(Bodenviereck(i * 50, k * 50, i * 50 + 50, k * 50 + 50)));
                     }
                 Koernung(dc, rnd, new Rect(0, 0, Breite, Hoehe), 9000, Rgb(94, 106, 120), 18, 0.8, 1.8, 170);
                 // The stain outline is built before the branch, so the stained and the cleaned
@@ -189,8 +189,8 @@ public static partial class Musterbilder
                 dc.DrawRectangle(Verlauf(Rgb(134, 146, 142), Rgb(114, 126, 122), 90), null, new Rect(0, 0, Breite, Hoehe));
                 Koernung(dc, rnd, new Rect(0, 0, Breite, Hoehe), 4000, Rgb(126, 138, 134), 10, 1, 2.4, 110);
                 // Zwei gelbe Bodenmarkierungen, schmal und lang.
-                dc.DrawGeometry(Pinsel(232, 194, 30), null, Vieleck(Bodenrechteck(-62, 0, -57, 300)));
-                dc.DrawGeometry(Pinsel(232, 194, 30), null, Vieleck(Bodenrechteck(57, 0, 62, 300)));
+                dc.DrawGeometry(Pinsel(232, 194, 30), null, Vieleck(Bodenviereck(-62, 0, -57, 300)));
+                dc.DrawGeometry(Pinsel(232, 194, 30), null, Vieleck(Bodenviereck(57, 0, 62, 300)));
                 // Ein Lichtschein von oben.
                 var licht = new RadialGradientBrush(Rgb(255, 255, 255, 50), Rgb(255, 255, 255, 0));
                 licht.Freeze();

@@ -37,12 +37,12 @@ namespace BribeRio.FotoReport.Kern.Muster
                     // (150 + 700) to the floor at 1090.
                     foreach (var (x, farbe) in new[] { (620.0, Rgb(200, 46, 46)), (710.0, Rgb(200, 46, 46)), (800.0, Rgb(232, 192, 30)), (890.0, Rgb(46, 98, 200)), (980.0, Rgb(46, 98, 200)) })
                     {
-                        Rohrklammer(dc, x, 850, 1090, farbe);
+                        Kupferrohr(x, 850, 1090, farbe, dc, kupfer);
                     }
 
                     // The shadow uses the casing's rectangle and comes first so the casing covers
                     // it.
-                    Schatten(dc, new Rect(560, 150, 480, 700), 18, radius: 14, deckkraft: 24);
+                    Schatten(dc, new Rect(560, 150, 480, 700), 18, versatzY: 14, deckkraft: 24);
                     dc.DrawRoundedRectangle(stahl, Stift(Rgb(200, 200, 196), 2), new Rect(560, 150, 480, 700), 18, 18);
                     // Fiktive Herstellermarke als gedimmte Gravur oben auf der Verkleidung.
                     Text(dc, "Musterwerk (fiktiv)", 596, 186, 26, Pinsel(154, 156, 160), Sans);
@@ -76,15 +76,15 @@ namespace BribeRio.FotoReport.Kern.Muster
                 {
                     // Pipes start at y 960, ten above the tank bottom at 970. They are drawn
                     // before the tank so its body hides their upper ends.
-                    Rohrklammer(dc, 720, 960, 1090, Rgb(46, 98, 200));
-                    Rohrklammer(dc, 880, 960, 1090, Rgb(200, 46, 46));
+                    Kupferrohr(720, 960, 1090, Rgb(46, 98, 200), dc, kupfer);
+                    Kupferrohr(880, 960, 1090, Rgb(200, 46, 46), dc, kupfer);
                     dc.DrawRectangle(Verlauf(Rgb(46, 98, 200), Rgb(106, 146, 224), 0), null, new Rect(700, 1000, 40, 60));
                     dc.DrawRectangle(Verlauf(Rgb(176, 42, 42), Rgb(224, 106, 106), 0), null, new Rect(860, 1000, 40, 60));
 
                     Flaeche(dc, Pinsel(208, 210, 212), Stift(Rgb(138, 142, 146), 2), P(560, 1010), P(640, 1010), P(612, 1060), P(588, 1060));
                     dc.DrawLine(Stift(Rgb(154, 160, 166), 10, true), P(600, 1010), P(700, 990));
 
-                    Schatten(dc, new Rect(600, 110, 400, 860), 60, radius: 14, deckkraft: 24);
+                    Schatten(dc, new Rect(600, 110, 400, 860), 60, versatzY: 14, deckkraft: 24);
                     dc.DrawRoundedRectangle(stahl, Stift(Rgb(200, 200, 196), 2), new Rect(600, 110, 400, 860), 70, 70);
                     dc.DrawEllipse(Pinsel(251, 251, 250), Stift(Rgb(154, 158, 162), 6, true), P(800, 420), 74, 74);
                     for (int i = 0; i <= 8; i++)
@@ -128,7 +128,7 @@ namespace BribeRio.FotoReport.Kern.Muster
                         Text(dc, beschriftung, x, 202, 28, Pinsel(48, 52, 56), SansFett, true);
                     }
 
-                    Schatten(dc, new Rect(300, 360, 1000, 470), 18, radius: 14, deckkraft: 24);
+                    Schatten(dc, new Rect(300, 360, 1000, 470), 18, versatzY: 14, deckkraft: 24);
                     dc.DrawRoundedRectangle(stahl, Stift(Rgb(184, 186, 188), 2), new Rect(300, 360, 1000, 470), 10, 10);
                     foreach (var feldX in new[] { 330, 810 })
                     {

@@ -328,10 +328,10 @@ public static partial class Musterbilder
                     var bogen = new StreamGeometry();
                     using (var b = bogen.Open())
                     {
-                        b.BeginFigure(mitte + new Vector(Math.Cos(Skalenwinkel(1, max)) * 330,
-                            -Math.Sin(Skalenwinkel(1, max)) * 330), false, false);
-                        b.ArcTo(mitte + new Vector(Math.Cos(Skalenwinkel(2, max)) * 330,
-                            -Math.Sin(Skalenwinkel(2, max)) * 330), new Size(330, 330), 0, false,
+                        b.BeginFigure(mitte + new Vector(Math.Cos(Zeigerwinkel(1, max)) * 330,
+                            -Math.Sin(Zeigerwinkel(1, max)) * 330), false, false);
+                        b.ArcTo(mitte + new Vector(Math.Cos(Zeigerwinkel(2, max)) * 330,
+                            -Math.Sin(Zeigerwinkel(2, max)) * 330), new Size(330, 330), 0, false,
                             SweepDirection.Clockwise, true, false);
                     }
                     bogen.Freeze();
@@ -340,7 +340,7 @@ public static partial class Musterbilder
                     // long, and every tenth gets its label from the integer division teil / 10.
                     for (int teil = 0; teil <= 40; teil++)
                     {
-                        double winkel = Skalenwinkel(teil * 0.1, max);
+                        double winkel = Zeigerwinkel(teil * 0.1, max);
                         bool gross = teil % 5 == 0;
                         dc.DrawLine(Stift(Rgb(26, 28, 32), gross ? 6 : 2.5),
                             mitte + new Vector(Math.Cos(winkel) * 350, -Math.Sin(winkel) * 350),
@@ -357,14 +357,14 @@ public static partial class Musterbilder
                     Text(dc, "Musterwerk (fiktiv)", mitte.X, mitte.Y + 190, 28, Pinsel(90, 96, 102), Sans);
                     // Clamping to 0–4 keeps the needle on the scale for readings outside that
                     // range.
-                    double zeiger = Skalenwinkel(Math.Clamp(messwert, 0, max), max);
+                    double zeiger = Zeigerwinkel(Math.Clamp(messwert, 0, max), max);
                     Flaeche(dc, Pinsel(26, 28, 32), null, new[]
                     {
                         mitte + new Vector(Math.Cos(zeiger) * 330, -Math.Sin(zeiger) * 330),
                         mitte + new Vector(Math.Cos(zeiger + Math.PI / 2) * 12, -Math.Sin(zeiger + Math.PI / 2) * 12),
                         mitte + new Vector(Math.Cos(zeiger - Math.PI / 2) * 12, -Math.Sin(zeiger - Math.PI / 2) * 12)
                     });
-                    double marke = Skalenwinkel(3, max);
+                    double marke = Zeigerwinkel(3, max);
                     dc.DrawLine(Stift(Rgb(200, 30, 30), 10),
                         mitte + new Vector(Math.Cos(marke) * 360, -Math.Sin(marke) * 360),
                         mitte + new Vector(Math.Cos(marke) * 290, -Math.Sin(marke) * 290));

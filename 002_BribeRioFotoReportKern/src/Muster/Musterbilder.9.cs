@@ -277,6 +277,9 @@ namespace BribeRio.FotoReport.Kern.Muster
                     dc.DrawEllipse(Pinsel(106, 112, 118), null, P(1530, hy), 4, 4);
                 }
 
+                var daten = new Renderzwischen { dc = dc };
+                void Neigung(Color farbe, params Point[] punkte) => Empfang(farbe, punkte, ref daten);
+                void Rohr(params Point[] punkte) => Faden(punkte, ref daten);
                 if (was)
                 {
                     // Querriegel auf Höhe 750

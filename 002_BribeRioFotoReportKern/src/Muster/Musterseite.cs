@@ -40,7 +40,7 @@ public static class Musterseite
             .Where(f => f.Wert.Length > 0).ToList();
         // altes Vorlagenformat: zwei Messpunkte zum Durchblättern;
         // im neuen ist der Messpunkt die Seite selbst (ein Punkt)
-        var punkte = s == Layout.Satz ? 1 : 2;
+        var punkte = s == Layout.Punkt ? 1 : 2;
 
         var liste = new List<InhaltPunkt>();
         // The image number runs across all points, so IDs stay unique: B-001, B-002 and onward.

@@ -12,10 +12,6 @@ namespace BribeRio.FotoReport.Kern.Muster;
 /// </summary>
 public static partial class Vorlagenbeispiele
 {
-    /// <summary>Alle Beispiele, beim ersten Zugriff gesammelt.</summary>
-    private static readonly Lazy<IReadOnlyList<Vorlagenbeispiel>> AlleBeispiele =
-        new(Sammeln);
-
     // --- Diagnose 1: Fehlerstrom-Schutzschalter löst aus (Isolationsfehler im Außenstromkreis) ---
 
     private static (ProjektAblage Ordner, Projekt Projekt) DiagnoseIsolationsfehler(string ordner)

@@ -1,7 +1,6 @@
 using System.Windows;
 using BribeRio.FotoReport.Kern.Ablage;
 using BribeRio.FotoReport.Kern.Modell;
-using BribeRio.FotoReport.Kern.Uebersetzung;
 using BribeRio.FotoReport.Kern.Vorlagen;
 
 namespace BribeRio.FotoReport.Kern.Muster;
@@ -12,12 +11,6 @@ namespace BribeRio.FotoReport.Kern.Muster;
 /// </summary>
 public static partial class Vorlagenbeispiele
 {
-    private const string Baufirma = "Bau Muster GmbH (fiktiv)";
-    private const string Hausverwaltung = "Hausverwaltung Muster (fiktiv)";
-    private const string Maler = "Malerbetrieb Beispiel (fiktiv)";
-    private const string Fliesenleger = "Fliesen Muster (fiktiv)";
-    private const string Eigentuemer = "Eigentümer Muster (fiktiv)";
-
     /// <summary>
     /// Sammeln runs once, on the first read of Alle, and the result is shared by all callers.
     /// Lazy&lt;T&gt; with a factory is thread-safe by default and caches an exception, so a throw

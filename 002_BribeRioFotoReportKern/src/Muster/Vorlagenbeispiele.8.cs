@@ -7,18 +7,6 @@ namespace BribeRio.FotoReport.Kern.Muster;
 public static partial class Vorlagenbeispiele
 {
     /// <summary>
-    /// Every party name ends in "(fiktiv)" so the sample reports mark themselves as fictional data
-    /// wherever the name is printed.
-    /// </summary>
-    private const string Haustechnik = "Haustechnik Muster GmbH (fiktiv)";
-
-    private const string Kanalbetrieb = "Kanalservice Muster GmbH (fiktiv)";
-    private const string Werkstatt = "Werkstatt Muster KG (fiktiv)";
-    private const string Hausverwaltung = "Hausverwaltung Muster (fiktiv)";
-    private const string Gebaeudeservice = "Gebäudeservice Muster GmbH (fiktiv)";
-    private const string Eigentuemer = "Eigentümer Muster (fiktiv)";
-
-    /// <summary>
     /// Builds a blockage report with one point and two photos. The pair returned by Fertig is what
     /// the gallery hands on.
     /// </summary>

@@ -1,5 +1,4 @@
 using BribeRio.FotoReport.Kern.Ablage;
-using BribeRio.FotoReport.Kern.Dokument;
 using BribeRio.FotoReport.Kern.Modell;
 
 namespace BribeRio.FotoReport.Kern.Muster;
