@@ -82,7 +82,7 @@ public static class Echtfotos
         Zeichnen(name, ausschnitt, einblendung, Array.Empty<Schild>());
 
     /// <summary>Ein Beispielfoto mit einem Schild (Kennzeichen oder Hinweistafel). Gibt zugleich das belegte Feld zurück, damit Beispielvorlagen es als Freigabe eintragen können.</summary>
-    public static (BitmapSource Bild, Rechteck Feld) MitSchild(string name, Rechteck feld, string text, bool kennzeichen = true, Rechteck? ausschnitt = null) =>
+    public static (BitmapSource Bild, Rechteck Schild) MitSchild(string name, Rechteck feld, string text, bool kennzeichen = true, Rechteck? ausschnitt = null) =>
         (Zeichnen(name, ausschnitt, Array.Empty<string>(), [new Schild(feld, text, kennzeichen ? SchildArt.Kennzeichen : SchildArt.Etikett)]), feld);
 
     /// <summary>Ein Beispielfoto mit beliebig vielen Schildern.</summary>
@@ -96,7 +96,7 @@ public static class Echtfotos
         return Bilder.Sta.Run(() =>
         {
             // OnLoad reads the whole stream during Create.
-            var bild = BitmapDecoder.Create(new MemoryStream(daten), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
+            BitmapSource bild = BitmapDecoder.Create(new MemoryStream(daten), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
             if (ausschnitt is { } a)
             {
                 // relativer Ausschnitt, an der Bildkante begrenzt

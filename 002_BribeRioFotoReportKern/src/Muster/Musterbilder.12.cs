@@ -99,10 +99,10 @@ namespace BribeRio.FotoReport.Kern.Muster
                         // cannot be changed after drawing anyway.
                         var koerper = new RadialGradientBrush(Rgb(0xD4, 0xD8, 0xDC), Rgb(0x7A, 0x80, 0x86)) { GradientOrigin = P(.35, .30) };
                         koerper.Freeze();
-                        dc.DrawGeometry(koerper, Stift(Rgb(0x4A, 0x50, 0x56), 2, glatt: true), Vieleck(zacken, true));
+                        dc.DrawGeometry(koerper, Stift(Rgb(0x4A, 0x50, 0x56), 2, rund: true), Vieleck(zacken, true));
                         // Sicke
-                        dc.DrawEllipse(null, Stift(Rgb(0x8A, 0x90, 0x96), 4, glatt: true), bildmitte, 250, 250);
-                        dc.DrawEllipse(Verlauf(Rgb(0xA8, 0xAE, 0xB4), Rgb(0x6E, 0x74, 0x7A), 45), Stift(Rgb(0x5A, 0x60, 0x66), 3, glatt: true), bildmitte, 120, 120);
+                        dc.DrawEllipse(null, Stift(Rgb(0x8A, 0x90, 0x96), 4, rund: true), bildmitte, 250, 250);
+                        dc.DrawEllipse(Verlauf(Rgb(0xA8, 0xAE, 0xB4), Rgb(0x6E, 0x74, 0x7A), 45), Stift(Rgb(0x5A, 0x60, 0x66), 3, rund: true), bildmitte, 120, 120);
                         dc.DrawEllipse(Pinsel(0x26, 0x28, 0x2A), null, bildmitte, 50, 50);
                         dc.DrawRectangle(Pinsel(0x26, 0x28, 0x2A), null, new Rect(bildmitte.X - 9, bildmitte.Y - 62, 18, 20));
                         // Rostflecken
@@ -121,12 +121,12 @@ namespace BribeRio.FotoReport.Kern.Muster
                         // gets it scaled to its own bounds.
                         var muffe = new RadialGradientBrush(Rgb(0xDE, 0xE2, 0xE6), Rgb(0x86, 0x8C, 0x92)) { GradientOrigin = P(.35, .30) };
                         muffe.Freeze();
-                        dc.DrawEllipse(muffe, Stift(Rgb(0x4A, 0x50, 0x56), 2, glatt: true), bildmitte, 260, 260);
+                        dc.DrawEllipse(muffe, Stift(Rgb(0x4A, 0x50, 0x56), 2, rund: true), bildmitte, 260, 260);
                         // Rings go from largest to smallest, so each one covers the middle of the
                         // one before it.
                         dc.DrawEllipse(Pinsel(0x1E, 0x20, 0x22), null, bildmitte, 214, 214);
                         dc.DrawEllipse(Pinsel(0x2A, 0x2C, 0x2E), null, bildmitte, 160, 160);
-                        dc.DrawEllipse(muffe, Stift(Rgb(0x4A, 0x50, 0x56), 2, glatt: true), bildmitte, 140, 140);
+                        dc.DrawEllipse(muffe, Stift(Rgb(0x4A, 0x50, 0x56), 2, rund: true), bildmitte, 140, 140);
                         dc.DrawEllipse(Pinsel(0x3A, 0x3E, 0x42), null, bildmitte, 100, 100);
                         Text(dc, "47 × 20 × 1", bildmitte.X - 140, bildmitte.Y - 196, 30, Pinsel(0xC8, 0xCC, 0xD0), Mono);
                         Text(dc, "4", bildmitte.X + 54, bildmitte.Y - 196, 30, Pinsel(0xC8, 0xCC, 0xD0, 50), Mono);
@@ -197,7 +197,7 @@ namespace BribeRio.FotoReport.Kern.Muster
 
                 // U-Profil Richtung Fußboden
                 var profil = bild == Leitungsbild.Beanstandet ? Verlauf(Rgb(0x9A, 0x7A, 0x3A), Rgb(0xB8, 0x96, 0x52)) : messing;
-                Flaeche(dc, profil, Stift(Rgb(0x6A, 0x4A, 0x18), 2, glatt: true),
+                Flaeche(dc, profil, Stift(Rgb(0x6A, 0x4A, 0x18), 2, rund: true),
                     P(752, 740), P(848, 740), P(860, 770), P(848, 800), P(752, 800), P(740, 770));
                 dc.DrawRectangle(profil, Stift(Rgb(0x6A, 0x4A, 0x18), 2), new Rect(764, 800, 72, 26));
 
@@ -208,11 +208,11 @@ namespace BribeRio.FotoReport.Kern.Muster
                 {
                     // Ablagerungen im Knick und Tropfen
                     dc.DrawGeometry(Pinsel(0x3E, 0x8E, 0x6E, 150), null,
-                        Vieleck(Klecks(zufall, 800, 790, 70, 40, verschieben: .3, saiten: 72), true));
+                        Vieleck(Klecks(zufall, 800, 790, 70, 40, unruhe: .3, n: 72), true));
                     dc.DrawRectangle(Verlauf(Rgb(0x6A, 0x62, 0x52, 90), Rgb(0x6A, 0x62, 0x52, 10), 90), null, new Rect(820, 800, 60, 250));
                     // Drops alternate 0/6 px sideways and sit 36 px apart: y = 850, 886, 922, 958.
                     for (var i = 0; i < 4; i++)
-                        dc.DrawEllipse(Pinsel(0xD8, 0xE4, 0xEA, 220), Stift(Rgb(0x4A, 0x5A, 0x62, 180), 1.5, glatt: true),
+                        dc.DrawEllipse(Pinsel(0xD8, 0xE4, 0xEA, 220), Stift(Rgb(0x4A, 0x5A, 0x62, 180), 1.5, rund: true),
                             P(806 + i % 2 * 6, 850 + i * 36), 6, 9);
                     // Auffangbehälter
                     dc.DrawRectangle(Verlauf(Rgb(0x6E, 0x74, 0x7A), Rgb(0x4A, 0x50, 0x56)), null, new Rect(700, 990, 200, 110));
@@ -253,11 +253,11 @@ namespace BribeRio.FotoReport.Kern.Muster
                     dc.DrawRectangle(Verlauf(Rgb(0x6E, 0x5E, 0x4C), Rgb(0x4E, 0x40, 0x32), 0), null, new Rect(1060, 0, 540, 1200));
                     // The random outline is centred at (700, 620) on the frame's left edge at 640,
                     // so the damage straddles the edge.
-                    var loch = Vieleck(Klecks(zufall, 700, 620, 90, 46, verschieben: .35, saiten: 72), true);
-                    dc.DrawGeometry(Verlauf(Rgb(0xD8, 0xB8, 0x86), Rgb(0xB8, 0x94, 0x60), 90), Stift(Rgb(0x8A, 0x6A, 0x3E), 3, glatt: true), loch);
+                    var loch = Vieleck(Klecks(zufall, 700, 620, 90, 46, unruhe: .35, n: 72), true);
+                    dc.DrawGeometry(Verlauf(Rgb(0xD8, 0xB8, 0x86), Rgb(0xB8, 0x94, 0x60), 90), Stift(Rgb(0x8A, 0x6A, 0x3E), 3, rund: true), loch);
                     dc.DrawEllipse(Fleckfuellung(Rgb(0, 0, 0, 60), Rgb(0, 0, 0, 0)), null, P(700, 640), 160, 90);
                     for (var i = 0; i < 5; i++)
-                        dc.DrawLine(Stift(Rgb(0x8A, 0x6A, 0x3E, 160), 2, glatt: true), P(640 + i * 20, 600 + i * 6), P(700 + i * 22, 610 + i * 8));
+                        dc.DrawLine(Stift(Rgb(0x8A, 0x6A, 0x3E, 160), 2, rund: true), P(640 + i * 20, 600 + i * 6), P(700 + i * 22, 610 + i * 8));
                     Vignette(dc, 55);
                     return;
                 }
@@ -296,16 +296,16 @@ namespace BribeRio.FotoReport.Kern.Muster
                     dc.DrawRectangle(Pinsel(0xD8, 0xDA, 0xDA), null, new Rect(712, 420, 16, 340));
                     // The same path is stroked 22 px wide and translucent first, then 16 px dark
                     // on top. This leaves a 3 px shadow rim on each side.
-                    dc.DrawGeometry(null, Stift(Rgb(0, 0, 0, 60), 22, glatt: true), geo);
-                    dc.DrawGeometry(null, Stift(Rgb(0x1E, 0x20, 0x22), 16, glatt: true), geo);
+                    dc.DrawGeometry(null, Stift(Rgb(0, 0, 0, 60), 22, rund: true), geo);
+                    dc.DrawGeometry(null, Stift(Rgb(0x1E, 0x20, 0x22), 16, rund: true), geo);
                 }
                 else
                 {
-                    dc.DrawRoundedRectangle(Verlauf(Rgb(0xD8, 0xDC, 0xE0), Rgb(0x9A, 0xA0, 0xA6)), Stift(Rgb(0x6A, 0x70, 0x76), 2, glatt: true), new Rect(590, 90, 110, 200), 12, 12);
+                    dc.DrawRoundedRectangle(Verlauf(Rgb(0xD8, 0xDC, 0xE0), Rgb(0x9A, 0xA0, 0xA6)), Stift(Rgb(0x6A, 0x70, 0x76), 2, rund: true), new Rect(590, 90, 110, 200), 12, 12);
                     dc.DrawEllipse(Pinsel(0x4A, 0x50, 0x56), null, P(645, 160), 14, 14);
                     Flaeche(dc, Pinsel(0x2A, 0x2E, 0x32), null, P(638, 154), P(652, 154), P(658, 160), P(652, 166), P(638, 166), P(632, 160));
-                    dc.DrawRoundedRectangle(Verlauf(Rgb(0xFA, 0xFA, 0xF8), Rgb(0xDC, 0xDE, 0xDE)), Stift(Rgb(0xB8, 0xBA, 0xBA), 2, glatt: true), new Rect(600, 640, 70, 90), 14, 14);
-                    dc.DrawRoundedRectangle(Verlauf(Rgb(0xFA, 0xFA, 0xF8), Rgb(0xDC, 0xDE, 0xDE), 90), Stift(Rgb(0xB8, 0xBA, 0xBA), 2, glatt: true), new Rect(615, 690, 40, 240), 16, 16);
+                    dc.DrawRoundedRectangle(Verlauf(Rgb(0xFA, 0xFA, 0xF8), Rgb(0xDC, 0xDE, 0xDE)), Stift(Rgb(0xB8, 0xBA, 0xBA), 2, rund: true), new Rect(600, 640, 70, 90), 14, 14);
+                    dc.DrawRoundedRectangle(Verlauf(Rgb(0xFA, 0xFA, 0xF8), Rgb(0xDC, 0xDE, 0xDE), 90), Stift(Rgb(0xB8, 0xBA, 0xBA), 2, rund: true), new Rect(615, 690, 40, 240), 16, 16);
                     dc.DrawEllipse(Fleckfuellung(Rgb(0x6A, 0x6E, 0x72, 120), Rgb(0x6A, 0x6E, 0x72, 0)), null, P(560, 360), 40, 110);
                 }
                 Vignette(dc, 55);

@@ -318,7 +318,7 @@ public static partial class Musterbilder
         return b;
     }
 
-    static LinearGradientBrush Verlauf(Color von, Color bis, double winkel)
+    static LinearGradientBrush Verlauf(Color von, Color bis, double winkel = 90)
     {
         LinearGradientBrush g = new LinearGradientBrush(von, bis, winkel);
         g.Freeze();

@@ -30,7 +30,7 @@ public static partial class Musterbilder
     }
 
     /// <summary>Gelber Zollstock als Messmittel im Bild.</summary>
-    private static void Zollstock(DrawingContext dc, double x, double y, double winkel, int vonCm, int bisCm, double pxProCm)
+    private static void Zollstock(DrawingContext dc, double x, double y, double winkel, int vonCm = 0, int bisCm = 100, double pxProCm = 10)
     {
         // The thickness is at least 11 px. At 10 px/cm it is 18 px.
         double dicke = Math.Max(11d, pxProCm * 1.8);

@@ -49,7 +49,7 @@ public static partial class Musterbilder
                 null, P(300, 120), P(2200, 88), P(2200, 1044), P(300, 1012));
             // warmes Putzkorn
             Koernung(dc, rnd, new Rect(300, 100, 1900, 930), 2600,
-                Rgb(228, 224, 216), 7, 1.0, 2.4, alpha: 110);
+                Rgb(228, 224, 216), 7, 1.0, 2.4, deckkraft: 110);
 
             // Raumkanten
             dc.DrawLine(Stift(Rgb(180, 175, 165), 3), P(300, 120), P(300, 1012));
@@ -100,9 +100,9 @@ public static partial class Musterbilder
                     // Keeps the stain on the right wall, past the corner at x = 300. The clip is
                     // popped only after the speckles.
                     dc.PushClip(new RectangleGeometry(new Rect(300, 118, 1900, 900)));
-                    dc.DrawGeometry(innen, Stift(Rgb(138, 114, 76, frisch ? (byte)150 : (byte)70), 5, round: true),
+                    dc.DrawGeometry(innen, Stift(Rgb(138, 114, 76, frisch ? (byte)150 : (byte)70), 5, rund: true),
                         Vieleck(form, true));
-                    dc.DrawGeometry(null, Stift(Rgb(138, 114, 76, frisch ? (byte)70 : (byte)30), 3, round: true),
+                    dc.DrawGeometry(null, Stift(Rgb(138, 114, 76, frisch ? (byte)70 : (byte)30), 3, rund: true),
                         Vieleck(form.Select(p => P(500 + (p.X - 500) * 0.72, 300 + (p.Y - 300) * 0.72)).ToArray(), true));
                     // Speckles draw from kleckser only for the fresh stain.
                     if (frisch)
@@ -132,13 +132,13 @@ public static partial class Musterbilder
                         for (double x = 560 + (i % 2) * 60; x < 1100; x += 120)
                             dc.DrawLine(Stift(Rgb(201, 194, 180), 6), P(x, y), P(x, y + 34));
                     }
-                    Koernung(dc, kleckser, new Rect(620, 480, 440, 300), 500, Rgb(154, 98, 76), 20, 1, 3.0, alpha: 200);
+                    Koernung(dc, kleckser, new Rect(620, 480, 440, 300), 500, Rgb(154, 98, 76), 20, 1, 3.0, deckkraft: 200);
                     // The clip is popped first so the outline strokes below are not cut in half.
                     dc.Pop();
                     // The dark wide stroke goes first so the light narrow rim stays visible on
                     // top.
-                    dc.DrawGeometry(null, Stift(Rgb(0, 0, 0, 70), 9, round: true), fg);
-                    dc.DrawGeometry(null, Stift(Rgb(250, 248, 242), 4, round: true), fg);
+                    dc.DrawGeometry(null, Stift(Rgb(0, 0, 0, 70), 9, rund: true), fg);
+                    dc.DrawGeometry(null, Stift(Rgb(250, 248, 242), 4, rund: true), fg);
                     for (int i = 0; i < 14; i++)
                     {
                         // Debris lies on the floor strip just in front of the baseboard.
@@ -161,7 +161,7 @@ public static partial class Musterbilder
                         lappen.Add(P(x, 958 + (x - 300) * 0.016 - kleckser.NextDouble() * 10 - 6 * Math.Sin(x / 60)));
                     lappen.Add(P(2200, 1044));
                     dc.DrawGeometry(Verlauf(Rgb(140, 122, 92, 40), Rgb(110, 94, 68, 90), 90), null, Vieleck(lappen, true));
-                    dc.DrawGeometry(null, Stift(Rgb(122, 99, 64, 170), 3.5, round: true),
+                    dc.DrawGeometry(null, Stift(Rgb(122, 99, 64, 170), 3.5, rund: true),
                         Vieleck(lappen.Skip(1).Take(lappen.Count - 2).ToArray(), false));
                     break;
             }

@@ -49,7 +49,7 @@ public static partial class Musterbilder
   /// Zeichnet das Muster samt Kennzeichnung auf 1600×1200 und legt je Pixel ein gleichmäßiges
   /// Rauschen von ±<paramref name="rauschen"/> auf alle drei Farbkanäle.
   /// </summary>
-  private static BitmapSource Rendern(Action<DrawingContext> zeichnen, int rauschen, int saat)
+  private static BitmapSource Rendern(Action<DrawingContext> zeichnen, int rauschen = 7, int saat = 0)
   {
     var visual = new DrawingVisual();
     using (var dc = visual.RenderOpen())

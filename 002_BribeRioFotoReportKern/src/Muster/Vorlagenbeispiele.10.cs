@@ -136,11 +136,11 @@ public static partial class Vorlagenbeispiele
         const string einbauort = "Einbauschrank im Flur der Wohnung 4";
 
         var heizkoerperSchild = Echtfotos.MitSchild("service/einschraubheizkoerper", new Rechteck(0.18, 0.47, 0.085, 0.17), "KS-30");
-        // The extra beleuchte rectangle is passed only for this photo. It covers the full width
+        // The crop rectangle (ausschnitt) is passed only for this photo. It covers the full width
         // and the upper 0.84 of the height.
         var speicherSchild = Echtfotos.MitSchild("service/warmwasserspeicher-schrank",
             new Rechteck(0.37, 0.235, 0.23, 0.125), "Musterwerk (fiktiv) | Speicher WS-120 | 120 l, 0,6 MPa | 230 V~ 3 kW",
-            beleuchte: new Rechteck(0, 0, 1, 0.84));
+            ausschnitt: new Rechteck(0, 0, 1, 0.84));
         var fotos = aufbau.Fotos(
             new Foto("MI014_01.jpg", "09:30", heizkoerperSchild.Bild),
             new Foto("MI014_02.jpg", "14:00", speicherSchild.Bild));

@@ -19,7 +19,7 @@ public static partial class Vorlagenbeispiele
         // stays readable and is not blacked out.
         var palette = Echtfotos.MitSchild("handel/palette-sackware",
             new Rechteck(0.546, 0.776, 0.185, 0.122), "Palettenetikett | LS-0000-MUSTER | Packstück 1/1",
-            suedseits: false, bereich: new Rechteck(0, 0, 1, 0.86)).Bild;
+            kennzeichen: false, ausschnitt: new Rechteck(0, 0, 1, 0.86)).Bild;
         // Below, f[0] is used as WE131_1 and f[1] as WE131_2, in the order they are passed here.
         var f = a.Fotos(
             new Foto("WE131_1.jpg", "07:30", palette),
