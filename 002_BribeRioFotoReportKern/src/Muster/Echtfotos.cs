@@ -148,9 +148,11 @@ public static class Echtfotos
         return p;
     }
 
-    private static readonly Typeface Sans = new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.SemiBold, FontStretches.Normal);
-    private static readonly Typeface Fett = new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
-    private static readonly Typeface Mono = new(new FontFamily("Consolas"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
+    // Properties, not static fields: the type initializer then needs no WPF, so Quellen and
+    // Rohdaten also work where WPF cannot load, such as the tests on Linux.
+    private static Typeface Sans => new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.SemiBold, FontStretches.Normal);
+    private static Typeface Fett => new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
+    private static Typeface Mono => new(new FontFamily("Consolas"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
 
     private static void Kennzeichnung(DrawingContext dc, int w, int h, Fotoquelle q)
     {
