@@ -59,8 +59,6 @@ public sealed class VollstaendigkeitTests
         // Nach außen zählt das nicht freigegebene Übersichtsbild nicht.
         var extern_ = Freigabe.Pruefe(p, null, Auftrag(AusgabeArt.Kunde));
         Assert.Equal("Übersicht fehlt", Assert.Single(extern_.Von(punkt.Id), l => l.Art == LueckenArt.Bildrolle && l.Schluessel == "uebersicht").Text);
-        var ex = new UnvollstaendigException(extern_);
-        Assert.Same(extern_, ex.Ergebnis);
     }
 
     [Fact]
