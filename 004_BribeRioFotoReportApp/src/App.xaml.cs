@@ -75,7 +75,7 @@ public partial class App : System.Windows.Application
             var zugriff = new BribeRio.FotoReport.Kern.Bilder.Bildzugriff(quellArchiv);
             // The fixed timestamp makes the sample report's date independent of when it is run.
             var auftrag = new BribeRio.FotoReport.Kern.Bericht.Berichtsauftrag(
-                BribeRio.FotoReport.Kern.Bericht.AusgabeArt.Pdf,
+                BribeRio.FotoReport.Kern.Bericht.AusgabeArt.Kunde,
                 BribeRio.FotoReport.Kern.Bericht.Ausgabeprofil.EMail,
                 BribeRio.FotoReport.Kern.Muster.Musterprojekt.Firma(),
                 null,

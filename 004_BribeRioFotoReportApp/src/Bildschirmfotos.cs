@@ -94,7 +94,7 @@ internal static class Bildschirmfotos
 
             // --- Bildeditor: Markierung, Detail, Schwärzung --------
             await BildEditorFoto(1, "B-006", Werkzeug.Pfeil,
-                (b, _) => b.Anmerkungen.FirstOrDefault(a => a.Art == AnmerkungsArt.MarkierterBereich)?.Id,
+                (b, _) => b.Anmerkungen.FirstOrDefault(a => a.Art == AnmerkungsArt.Pfeil)?.Id,
                 "app-markieren");
 
             await BildEditorFoto(0, "B-004", Werkzeug.Detail,
@@ -152,7 +152,7 @@ internal static class Bildschirmfotos
             // Clicks inside the image entry in PDF coordinates: horizontally centred and 20 below
             // its top edge.
             ausgabe.Waehle(bild.Seite, bild.X + bild.Breite / 2, bild.Y + 20);
-            ausgabe.VorschauAuswahl.Groesse = Bildgroesse.Gross;
+            ausgabe.VorschauAuswahl.Groesse = Bildgroesse.Ganz;
             await ausgabe.Erzeugen();
             await Ausgabe(ausgabe);
             // The page is looked up again in the new result, because the larger image size can
@@ -175,7 +175,7 @@ internal static class Bildschirmfotos
             // Single throws unless exactly one B-005 image and exactly one assignment of it exist
             // on the first point.
             p.Punkte[0].Zuordnungen.Single(z => z.BildId == p.Bilder.Single(b => b.Kennung is "B-005").Id)
-                .Groesse = Bildgroesse.Mittel;
+                .Groesse = Bildgroesse.Automatisch;
             // Copying from a fresh instance puts every design setting back to its default.
             g.UebernehmeVon(new());
             ausgabe.Reiter = 0;
@@ -196,7 +196,7 @@ internal static class Bildschirmfotos
             ve.FeldNeuCommand.Execute(null);
             var e = ve.GewaehltesFeld!;
             e.Bezeichnung = "Gewerk";
-            e.Typ = Werttyp.Auswahlliste;
+            e.Typ = Werttyp.Auswahl;
             e.WerteText = "Elektro\nSanitär\nHeizung\nMaler\nTrockenbau";
             e.Pflicht = true;
             e.Hilfe = "Wer den Mangel beheben soll";
@@ -251,7 +251,7 @@ internal static class Bildschirmfotos
             Szene(fenster, ziel, "luecke");
 
             var unvollstaendig = await Task.Run(() => Berichtsausgabe.Erzeugen(p, editor.Zugriff,
-                new Berichtsauftrag(AusgabeArt.Kunde, Ausgabeprofil.Druck, haupt.Firma)));
+                new Berichtsauftrag(AusgabeArt.Kunde, Ausgabeprofil.Druck, haupt.Firma, AlsUnvollstaendigBestaetigt: true)));
             await Seiten(unvollstaendig.Pdf.Pdf, ziel, "unvollstaendig-seite",
                 Enumerable.Range(1, unvollstaendig.Pdf.Seiten));
 

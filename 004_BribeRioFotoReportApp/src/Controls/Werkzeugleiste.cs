@@ -17,13 +17,13 @@ public sealed class Werkzeugleiste : Panel
 {
     /// Übergreifender Zustand, den die Kinder erben.
     public static readonly DependencyProperty KompaktProperty =
-        DependencyProperty.RegisterAttached(nameof(Kompakt), typeof(bool), typeof(Werkzeugleiste),
+        DependencyProperty.RegisterAttached("Kompakt", typeof(bool), typeof(Werkzeugleiste),
             new FrameworkPropertyMetadata(false,
                 FrameworkPropertyMetadataOptions.Inherits));
 
     /// Markiert den Schalter, der das Überlaufmenü öffnet. Er zählt nicht zu den Einträgen und erscheint nur, wenn Einträge überlaufen.
     public static readonly DependencyProperty UeberlaufProperty =
-        DependencyProperty.RegisterAttached(nameof(Ueberlauf), typeof(bool), typeof(Werkzeugleiste),
+        DependencyProperty.RegisterAttached("Ueberlauf", typeof(bool), typeof(Werkzeugleiste),
             new PropertyMetadata(false));
 
     public static bool GetKompakt(DependencyObject element) => (bool)element.GetValue(KompaktProperty);

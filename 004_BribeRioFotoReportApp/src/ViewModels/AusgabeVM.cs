@@ -45,7 +45,7 @@ public partial class AusgabeVM : ObservableObject
         }
         Projekt projekt = editor.Projekt;
         Gestaltung = new GestaltungVM(projekt.Gestaltung,
-            () => projekt.Vorlage.Layout, mitSeitenzeilen: true, Zuruecksetzen);
+            () => projekt.Vorlage.Layout, mitBildwahl: true, Zuruecksetzen);
         DeckblattBilderSetzen();
         _neuUhr = new DispatcherTimer(DispatcherPriority.Background)
         {
@@ -223,7 +223,7 @@ public partial class AusgabeVM : ObservableObject
     private void DeckblattBilderSetzen()
     {
         Projekt projekt = Editor.Projekt;
-        BerichtsAuftrag auftrag = Auftrag(true);
+        Berichtsauftrag auftrag = Auftrag(true);
         // An image assigned to several points is offered only once as a cover image.
         IEnumerable<(Guid Bild, string Bezeichnung)> bilder = Freigabe.PunkteFuer(projekt, auftrag)
             .SelectMany(p => Freigabe.SichtbareBilder(projekt, p, auftrag).Select(x => x.Bild))
@@ -451,7 +451,7 @@ public partial class AusgabeVM : ObservableObject
     public bool IstPaarbild(VorschauAuswahl a)
     {
         Projekt projekt = Editor.Projekt;
-        return projekt.Layout == Layout.Bildpaar && a.Zuordnung is not null
+        return projekt.Layout == Layout.Paar && a.Zuordnung is not null
             && projekt.Vorlage.Rollen.Take(2).Select(r => r.Schluessel).Contains(a.Zuordnung.Rolle);
     }
 

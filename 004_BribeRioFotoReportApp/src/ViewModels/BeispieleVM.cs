@@ -56,7 +56,7 @@ public partial class BeispieleVM : ObservableObject
 
         var bereiche = new List<string> { AlleBereiche };
         bereiche.AddRange(katalog.Bereiche);
-        Bereiche = new AhItemsSource<string>(bereiche);
+        Bereiche = bereiche;
         VorlagenZahl = _alle.Select(e => e.Beispiel.VorlageId).Distinct().Count();
 
         Filtern();

@@ -95,7 +95,7 @@ public partial class BildEditorVM : ObservableObject
         {
             // Loads off the UI thread. The constructor does not wait for it, so Hintergrund stays
             // null until loading finishes.
-            Hintergrund = await Task.Run(() => Editor.Zugriff.Vorschau(Original, vollAuflösung: true));
+            Hintergrund = await Task.Run(() => Editor.Zugriff.Vorschau(Original, gross: true));
         }
         catch (Exception ex) when (ex is System.IO.IOException or InvalidOperationException
             or NotSupportedException or UnauthorizedAccessException)

@@ -20,21 +20,21 @@ public partial class FeldVM(Feld feld, Func<string> lesen, Action<string> schrei
     public string Hinweis => Feldwerte.Hinweis(Feld);
 
     /// <summary>Text ist frei; die anderen Typen haben ein Steuerelement und eine Prüfung.</summary>
-    public bool IstText => Feld.Typ is Werttyp.Text or Werttyp.Mehrzeilig;
+    public bool IstText => Feld.Typ is Werttyp.Text or Werttyp.Langtext;
     /// <summary>
     /// Free text without offered values becomes multi-line when its key contains one of the
     /// LangeFelder words. The match is ordinal and case-sensitive, so a key "befund_ort" matches
     /// and "Befund_ort" does not.
     /// </summary>
-    public bool Mehrzeilig => Feld.Typ == Werttyp.Mehrzeilig
+    public bool Mehrzeilig => Feld.Typ == Werttyp.Langtext
         || (Feld.Typ == Werttyp.Text && Feld.Werte.Count == 0
             && LangeFelder.Any(w => Feld.Schluessel.Contains(w, StringComparison.Ordinal)));
-    public bool IstAuswahl => Feld.Typ == Werttyp.Datalist;
+    public bool IstAuswahl => Feld.Typ == Werttyp.Auswahl;
 
     /// <summary>Ob Schlüsselwörter oder Nachtragsbausteine angeboten werden.</summary>
     public bool MitVorschlaegen => Feld.Typ == Werttyp.Text && Feld.Werte.Count > 0;
     /// <summary>Einmalige Antworten, die als zusätzlicher Text in das Feld fließen.</summary>
-    public bool MitBausteinen => Feld.Typ == Werttyp.Mehrzeilig && Feld.Werte.Count > 0;
+    public bool MitBausteinen => Feld.Typ == Werttyp.Langtext && Feld.Werte.Count > 0;
     /// <summary>
     /// A plain input box is used only when the field has neither a selection list nor suggestions.
     /// </summary>

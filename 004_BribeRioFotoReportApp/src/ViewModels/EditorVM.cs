@@ -35,8 +35,8 @@ public partial class EditorVM : ObservableObject
     public static IReadOnlyList<Wahl<Bildgroesse>> Bildgroessen { get; } =
     [
         new(Bildgroesse.Automatisch, "Automatisch (nach Layout)"),
-        new(Bildgroesse.GanzBreit, "Ganz breit"),
-        new(Bildgroesse.HalbBreit, "Halb breit"),
+        new(Bildgroesse.Ganz, "Ganz breit"),
+        new(Bildgroesse.Halb, "Halb breit"),
         new(Bildgroesse.Drittel, "Ein Drittel"),
         new(Bildgroesse.Viertel, "Ein Viertel"),
     ];
@@ -331,7 +331,7 @@ public partial class EditorVM : ObservableObject
     public void Pruefen()
     {
         Pruefung = Vollstaendigkeit.Pruefe(Projekt,
-            vorhanden: original => File.Exists(Ablage.Pfad(original)));
+            originalVorhanden: original => File.Exists(Ablage.Pfad(original)));
     }
 
     partial void OnPruefungChanged(Pruefergebnis value)

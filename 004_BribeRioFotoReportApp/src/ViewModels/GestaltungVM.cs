@@ -122,7 +122,7 @@ public partial class GestaltungVM : ObservableObject
     /// Uses the effective layout, so a template-supplied Bildpaare counts too. A BilderJeReihe of 0
     /// means "by layout" and never triggers the hint.
     /// </summary>
-    public bool PaarHinweis => G.LayoutFuer(_vorlagenLayout()) == Layout.Bildpaare && G.BilderJeReihe > 0;
+    public bool PaarHinweis => G.LayoutFuer(_vorlagenLayout()) == Layout.Paar && G.BilderJeReihe > 0;
 
     public Wahl<Guid?>? DeckblattWahl
     {

@@ -6,7 +6,7 @@ namespace BribeRio.FotoReport.App.ViewModels
     /// Eine Zeile der Seiten-Liste. Eine reine Überschrift (Ziel <see cref="NavZiel.Gruppe"/>) wird
     /// dargestellt, führt aber zu keiner Seite.
     /// </summary>
-    public sealed class NavEintrag(NavZiel ziel, string titel, string hinweis = "") : ObservableObject
+    public sealed partial class NavEintrag(NavZiel ziel, string titel, string hinweis = "") : ObservableObject
     {
         /// <summary>
         /// The field starts from the constructor argument; the generated Titel property raises

@@ -216,7 +216,7 @@ public partial class VorlageEditorVM : ObservableObject
         // belegten Vorlage hat hier nichts zu suchen, jeder Bericht bringt sein eigenes
         G = (vorlage.Gestaltung ?? new()).Kopie();
         G.DeckblattBild = null;
-        Gestaltung = new GestaltungVM(G, () => Layout, anzeigeStattSpeichern: false, null);
+        Gestaltung = new GestaltungVM(G, () => Layout, mitBildwahl: false, null);
         // Any change to the page layout counts as a template change: it marks the template
         // unsaved, rechecks it and schedules the preview.
         G.PropertyChanged += (_, _) => Geaendert();
@@ -615,7 +615,7 @@ public partial class VorlageEditorVM : ObservableObject
             if (lauf.IsCancellationRequested) return;
             // breit mit breitem Format, wie im Bericht: die Musterseite soll das zeigen,
             // was der Bericht dann wirklich tut
-            var quer = vorlage.Gestaltung.Format == Seitenformat.Quer;
+            var quer = vorlage.Gestaltung.Format == Seitenformat.A4Quer;
             // Landscape pages are drawn and shown wider than portrait ones.
             var seiten = await PdfSeiten.Zeichnen(pdf.Pdf, quer ? 760u : 560u);
             if (lauf.IsCancellationRequested) return;

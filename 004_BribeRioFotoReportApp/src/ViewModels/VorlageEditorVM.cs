@@ -50,13 +50,13 @@ public partial class FeldEintragVM : ObservableObject
     /// the model as stored.
     /// </summary>
     public FeldEintragVM(VorlageEditorVM editor, ObservableCollection<FeldEintragVM> liste, Feld f,
-        bool schluesselFest, bool fest)
+        bool schluesselFest = false, bool istFest = false)
     {
         _editor = editor;
         _liste = liste;
         Schluessel = f.Schluessel;
         SchluesselFest = schluesselFest;
-        IstFest = fest;
+        IstFest = istFest;
         bezeichnung = f.Bezeichnung;
         typ = f.Typ;
         pflicht = f.Pflicht;
@@ -95,7 +95,7 @@ public partial class FeldEintragVM : ObservableObject
     public string VorgabeText => Vorgabe;
     public string SchluesselText => SchluesselFest ? Schluessel : Schluessel + " (vorläufig)";
 
-    public bool MitWerten => Typ is Werttyp.Text or Werttyp.Freitext or Werttyp.Auswahl;
+    public bool MitWerten => Typ is Werttyp.Text or Werttyp.Langtext or Werttyp.Auswahl;
 
     // Vorschlagswerte und Auswahlwerte sind dasselbe eine Format; die Beschriftung sagt,
     // was es im Bericht tut – bei Vorschlägen: anklicken, frei bleiben (siehe Hinweistext).
@@ -194,7 +194,7 @@ public partial class RolleEintragVM : ObservableObject
     private bool _schluesselFest;
 
     public RolleEintragVM(VorlageEditorVM editor, ObservableCollection<RolleEintragVM> liste, Bildrolle r,
-        bool schluesselFest)
+        bool schluesselFest = false)
     {
         _editor = editor;
         _liste = liste;

@@ -62,7 +62,7 @@ public sealed class ZuletztEintrag
 /// <summary>
 /// Liste der zuletzt geöffneten Berichte; die Angaben werden jeweils aus der Projektdatei des Berichts gelesen.
 /// </summary>
-public class ZuletztVM : ObservableObject
+public partial class ZuletztVM : ObservableObject
 {
     private readonly HauptVM _haupt;
 
