@@ -82,8 +82,8 @@ public static class Echtfotos
         Zeichnen(name, ausschnitt, einblendung, Array.Empty<Schild>());
 
     /// <summary>Ein Beispielfoto mit einem Schild (Kennzeichen oder Hinweistafel). Gibt zugleich das belegte Feld zurück, damit Beispielvorlagen es als Freigabe eintragen können.</summary>
-    public static (BitmapSource Bild, Rechteck Feld) MitSchild(string name, Rechteck feld, string text, bool kennzeichen = true, Rechteck? ausschnitt = null) =>
-        (Zeichnen(name, ausschnitt, Array.Empty<string>(), [new Schild(feld, text, kennzeichen ? SchildArt.Kennzeichen : SchildArt.Hinweistafel)]), feld);
+    public static (BitmapSource Bild, Rechteck Schild) MitSchild(string name, Rechteck feld, string text, bool kennzeichen = true, Rechteck? ausschnitt = null) =>
+        (Zeichnen(name, ausschnitt, Array.Empty<string>(), [new Schild(feld, text, kennzeichen ? SchildArt.Kennzeichen : SchildArt.Etikett)]), feld);
 
     /// <summary>Ein Beispielfoto mit beliebig vielen Schildern.</summary>
     public static BitmapSource MitSchildern(string name, Rechteck? ausschnitt, params Schild[] schilder) =>
@@ -96,7 +96,7 @@ public static class Echtfotos
         return Bilder.Sta.Run(() =>
         {
             // OnLoad reads the whole stream during Create.
-            var bild = BitmapDecoder.Create(new MemoryStream(daten), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
+            BitmapSource bild = BitmapDecoder.Create(new MemoryStream(daten), BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad).Frames[0];
             if (ausschnitt is { } a)
             {
                 // relativer Ausschnitt, an der Bildkante begrenzt
@@ -148,9 +148,11 @@ public static class Echtfotos
         return p;
     }
 
-    private static readonly Typeface Sans = new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.SemiBold, FontStretches.Normal);
-    private static readonly Typeface Fett = new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
-    private static readonly Typeface Mono = new(new FontFamily("Consolas"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
+    // Properties, not static fields: the type initializer then needs no WPF, so Quellen and
+    // Rohdaten also work where WPF cannot load, such as the tests on Linux.
+    private static Typeface Sans => new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.SemiBold, FontStretches.Normal);
+    private static Typeface Fett => new(new FontFamily("Segoe UI"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
+    private static Typeface Mono => new(new FontFamily("Consolas"), FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
 
     private static void Kennzeichnung(DrawingContext dc, int w, int h, Fotoquelle q)
     {
