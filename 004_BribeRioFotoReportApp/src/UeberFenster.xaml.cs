@@ -15,7 +15,7 @@ public partial class UeberFenster : Window
     {
         var fenster = new UeberFenster();
         // Owner is only set to a shown window; WPF refuses an owner that was never shown.
-        if (Application.Current?.MainWindow is { IsVisible: true } haupt && !ReferenceEquals(haupt, fenster))
+        if (Application.Current?.MainWindow is { IsVisible: true } haupt)
             fenster.Owner = haupt;
         fenster.ShowDialog();
     }

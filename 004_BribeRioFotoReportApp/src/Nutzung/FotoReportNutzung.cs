@@ -33,7 +33,7 @@ public static class FotoReportNutzung
         Einstellungen.Ordner,
         Nutzungszaehler.Stand,
         () => "de",
-        new NutzungsOptionen { NurLesen = Einstellungen.NurImSpeicher, StandardSenden = true, Adresse = Adresse() });
+        new NutzungsOptionen { NurLesen = Einstellungen.NurImSpeicher, StandardSenden = true });
 
     /// <summary>Beim Start einhängen: Takt für die Meldung und einmaliger Hinweis.</summary>
     public static void Starten(Window fenster)
@@ -113,11 +113,6 @@ public static class FotoReportNutzung
                    : "Noch nichts gesendet – der erste Bericht geht kurz nach dem Start hinaus, "
                      + "sobald der PC online ist.");
     }
-
-    /// <summary>Die beim Bauen eingetragene Meldeadresse (AssemblyMetadata „Nutzungsadresse“); leer heißt Entwicklungsfassung.</summary>
-    private static Uri? Adresse() => (Assembly.GetEntryAssembly() ?? typeof(FotoReportNutzung).Assembly)
-        .GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "Nutzungsadresse")?.Value is { Length: > 0 } text
-        && Uri.TryCreate(text, UriKind.Absolute, out var adresse) ? adresse : null;
 
     /// <summary>
     /// Falls back to this assembly when there is no entry assembly, and to "?" when no
