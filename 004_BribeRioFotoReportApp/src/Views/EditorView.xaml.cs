@@ -169,6 +169,31 @@ public partial class EditorView : UserControl
         Vm.AusPunktNehmenCommand.Execute(bild);
     }
 
+    /// <summary>Dateien über dem Fenster und nicht über einer Rolle: sie werden kopiert, nie verschoben.</summary>
+    private void Fenster_DarueberZiehen(object sender, DragEventArgs e)
+    {
+        // Images dragged within the view keep the effects their own handlers give them.
+        if (!e.Data.GetDataPresent(DataFormats.FileDrop))
+        {
+            return;
+        }
+        e.Effects = DragDropEffects.Copy;
+        e.Handled = true;
+    }
+
+    /// <summary>Fotos oder Ordner, die ins Fenster gezogen werden, landen im Eingang.</summary>
+    private async void Fenster_Ablegen(object sender, DragEventArgs e)
+    {
+        // Drops on a role are handled there and do not arrive here.
+        if (Vm is null || e.Data.GetData(DataFormats.FileDrop) is not string[] pfade)
+        {
+            return;
+        }
+        e.Effects = DragDropEffects.Copy;
+        e.Handled = true;
+        await Vm.Importieren(pfade);
+    }
+
     #endregion
 
     #region Menüs und Hinweis
