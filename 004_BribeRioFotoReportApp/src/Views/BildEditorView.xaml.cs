@@ -177,6 +177,8 @@ public partial class BildEditorView : UserControl
             // Text and number are placed with a single click.
             case Werkzeug.Text:
                 vm.AnmerkungHinzu(new Anmerkung(Guid.NewGuid(), AnmerkungsArt.Text, p.X, p.Y, 0, 0, "Text", 0, vm.Farbe));
+                // The text field has only just been shown, so it is focused once layout has run.
+                Dispatcher.BeginInvoke(() => { TextFeld.Focus(); TextFeld.SelectAll(); }, System.Windows.Threading.DispatcherPriority.Input);
                 return;
             case Werkzeug.Nummer:
                 vm.AnmerkungHinzu(new Anmerkung(Guid.NewGuid(), AnmerkungsArt.Nummer, p.X, p.Y, 0, 0, "", vm.NaechsteNummer, vm.Farbe));
