@@ -86,4 +86,8 @@ internal sealed record Picture(int Width, int Height, byte[] Rgb)
         int index = ((int)(y * dpi / 72) * Width + (int)(x * dpi / 72)) * 3;
         return (Rgb[index], Rgb[index + 1], Rgb[index + 2]);
     }
+
+    /// <summary>Whether any pixel between two heights (points, 72 dpi) is dark, as drawn text is.</summary>
+    internal bool HasInk(double top, double bottom) =>
+        Enumerable.Range((int)top, (int)(bottom - top)).Any(y => Enumerable.Range(0, Width).Any(x => At(x, y) is var (r, g, b) && r + g + b < 300));
 }
