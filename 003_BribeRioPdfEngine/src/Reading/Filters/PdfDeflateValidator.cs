@@ -107,7 +107,7 @@ internal ref struct PdfDeflateValidator
         if (literalCount > 286 || distanceCount > 30) throw Invalid("Invalid DEFLATE code counts.");
         Span<short> lengths = stackalloc short[320];
         for (int i = 0; i < codeCount; i++) lengths[Order[i]] = (short)Bits(3);
-        Huffman codeLengths = new(lengths[..19], true);
+        Huffman codeLengths = new(lengths[..19], false);
         int index = 0;
         while (index < literalCount + distanceCount)
         {
@@ -153,7 +153,8 @@ internal ref struct PdfDeflateValidator
         for (int i = 0; i < 288; i++) lengths[i] = (short)(i < 144 ? 8 : i < 256 ? 9 : i < 280 ? 7 : 8);
         short[] distances = new short[30];
         Array.Fill(distances, (short)5);
-        return (new Huffman(lengths, false), new Huffman(distances, false));
+        // 30 of the 32 five-bit distance codes are used, so this one code is incomplete by design.
+        return (new Huffman(lengths, false), new Huffman(distances, true));
     });
 
     /// <summary>Counts of codes per length and the symbols ordered by code.</summary>
@@ -163,10 +164,10 @@ internal ref struct PdfDeflateValidator
         internal readonly short[] Symbols;
 
         /// <summary>
-        /// An oversubscribed set is refused. An incomplete one is refused too, except for the
-        /// single-code sets RFC 1951 allows and the code length code, which may be incomplete.
+        /// An oversubscribed set is refused. An incomplete one is refused too, unless allowed or
+        /// made of at most one one-bit code, as RFC 1951 permits for a block with one distance.
         /// </summary>
-        internal Huffman(ReadOnlySpan<short> lengths, bool codeLengths)
+        internal Huffman(ReadOnlySpan<short> lengths, bool incompleteAllowed)
         {
             Symbols = new short[lengths.Length];
             foreach (short length in lengths) Counts[length]++;
@@ -176,8 +177,8 @@ internal ref struct PdfDeflateValidator
                 left = (left << 1) - Counts[length];
                 if (left < 0) throw Invalid("Oversubscribed DEFLATE Huffman code.");
             }
-            int used = lengths.Length - Counts[0];
-            if (left > 0 && !codeLengths && used > 1) throw Invalid("Incomplete DEFLATE Huffman code.");
+            if (left > 0 && !incompleteAllowed && lengths.Length != Counts[0] + Counts[1])
+                throw Invalid("Incomplete DEFLATE Huffman code.");
             Span<short> offsets = stackalloc short[16];
             for (int length = 1; length < 15; length++) offsets[length + 1] = (short)(offsets[length] + Counts[length]);
             for (short symbol = 0; symbol < lengths.Length; symbol++)
