@@ -75,7 +75,9 @@ public partial class BildEditorView : UserControl
         Flaeche.Width = w;
         Flaeche.Height = h;
         // Turning the surface as a layout transform keeps mouse positions in unturned original pixels.
-        Flaeche.LayoutTransform = new RotateTransform(_vm.Modell.Drehung);
+        // It is replaced only when the turn changes, so dragging does not redo the layout on every move.
+        if (Flaeche.LayoutTransform is not RotateTransform { Angle: var winkel } || winkel != _vm.Modell.Drehung)
+            Flaeche.LayoutTransform = new RotateTransform(_vm.Modell.Drehung);
         Rect Pixel(Rechteck r) => new(r.X * w, r.Y * h, r.B * w, r.H * h);
         double lang = Math.Max(w, h);
         var linie = new Pen(Brushes.DeepSkyBlue, Math.Max(1, lang * 0.002)) { DashStyle = DashStyles.Dash };
