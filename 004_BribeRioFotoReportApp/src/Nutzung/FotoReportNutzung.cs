@@ -33,7 +33,7 @@ public static class FotoReportNutzung
         Einstellungen.Ordner,
         Nutzungszaehler.Stand,
         () => "de",
-        new NutzungsOptionen { NurLesen = Einstellungen.NurImSpeicher, StandardSenden = true });
+        new NutzungsOptionen { NurLesen = Einstellungen.NurImSpeicher, StandardSenden = true, Adresse = Adresse() });
 
     /// <summary>Beim Start einhängen: Takt für die Meldung und einmaliger Hinweis.</summary>
     public static void Starten(Window fenster)
@@ -118,6 +118,12 @@ public static class FotoReportNutzung
     /// Falls back to this assembly when there is no entry assembly, and to "?" when no
     /// informational version is set.
     /// </summary>
+    // The build writes the address from the MSBuild property Nutzungsadresse; empty or relative means
+    // no address, so a development build never sends.
+    private static Uri? Adresse() => Uri.TryCreate((Assembly.GetEntryAssembly() ?? typeof(FotoReportNutzung).Assembly)
+        .GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "Nutzungsadresse")?.Value,
+        UriKind.Absolute, out var adresse) ? adresse : null;
+
     private static string Fassung() => (Assembly.GetEntryAssembly() ?? typeof(FotoReportNutzung).Assembly)
         .GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? "?";
 }
