@@ -1030,7 +1030,16 @@ public sealed partial class PdfDocument
             packet = PdfXmpWriter.Serialize(xmp);
         }
         // Metadata stays uncompressed, so tools that do not parse PDF can still find it.
-        catalog["Metadata"] = new PdfReference(objects.AddStream("/Type /Metadata /Subtype /XML", packet));
+        PdfStream stream = new(new PdfDictionary(new(StringComparer.Ordinal)
+        {
+            ["Type"] = new PdfName("Metadata"), ["Subtype"] = new PdfName("XML"),
+        }), packet);
+        // The copied catalog already names the number the source packet is copied to; that number
+        // takes the new packet, so the old one is not written beside it.
+        if (primary?.Reader.Catalog.Entries.GetValueOrDefault("Metadata") is PdfReference sourcePacket &&
+            catalog.GetValueOrDefault("Metadata") is PdfReference)
+            transfer.Rewrite(primary.Reader, sourcePacket, _ => stream);
+        else catalog["Metadata"] = new PdfReference(transfer.Add(stream));
 
         string? XmpValue(string key)
         {
