@@ -18,9 +18,9 @@ internal sealed class PdfTokenReader(byte[] data, int position, int end)
 
     internal int Position { get; set; } = position;
 
-    internal static bool IsWhiteSpace(byte b) => b is 0 or 9 or 10 or 12 or 13 or 32;
+    private static bool IsWhiteSpace(byte b) => b is 0 or 9 or 10 or 12 or 13 or 32;
 
-    internal static bool IsDelimiter(byte b) =>
+    private static bool IsDelimiter(byte b) =>
         b is (byte)'(' or (byte)')' or (byte)'<' or (byte)'>' or (byte)'[' or (byte)']' or
             (byte)'{' or (byte)'}' or (byte)'/' or (byte)'%';
 

@@ -65,6 +65,11 @@ public class PdfSavingTests
         Assert.Contains("<rdf:li>Anna Bauer</rdf:li>", xmp);
         Assert.Contains("2024-05-06T07:08:09+02:00</xmp:CreateDate>", xmp);
         Assert.Contains("<br:projekt>P-17</br:projekt>", xmp);
+
+        // A replaced packet is written exactly as given.
+        string packet = xmp.Replace("P-17", "P-18").TrimEnd();
+        document.XmpMetadata = packet;
+        Assert.Equal(packet, PdfTools.Run(document.ToArray(), "pdfinfo", file => ["-meta", file]).TrimEnd());
     }
 
     [Fact]
