@@ -79,6 +79,21 @@ public class PdfDrawingTests
     }
 
     [Fact]
+    public void Images_the_engine_cannot_embed_are_refused()
+    {
+        // A frame header (SOF0) with the given sample precision and channel count, 1 x 1 pixel.
+        static byte[] Jpeg(byte precision, byte channels) =>
+            [0xFF, 0xD8, 0xFF, 0xE0, 0x00, 0x04, 0x00, 0x00, 0xFF, 0xC0, 0x00, 0x0B, precision, 0x00, 0x01, 0x00, 0x01, channels, 0x01, 0x11, 0x00];
+
+        Assert.Equal((1, 1), (PdfImage.FromJpeg(Jpeg(8, 3)).Width, PdfImage.FromJpeg(Jpeg(8, 1)).Height));
+        Assert.Throws<NotSupportedException>(() => PdfImage.FromJpeg(Jpeg(8, 4)));
+        Assert.Throws<NotSupportedException>(() => PdfImage.FromJpeg(Jpeg(12, 3)));
+        Assert.Throws<FormatException>(() => PdfImage.FromJpeg([0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A]));
+        Assert.Throws<FormatException>(() => PdfImage.FromJpeg(Jpeg(8, 3)[..12]));
+        Assert.Throws<ArgumentException>(() => PdfImage.FromRgba(2, 2, new byte[15]));
+    }
+
+    [Fact]
     public void A_form_is_written_once_and_placed_on_every_page()
     {
         PdfForm stamp = PdfForm.Create(40, 40);
