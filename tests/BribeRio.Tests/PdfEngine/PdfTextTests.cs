@@ -42,7 +42,8 @@ public class PdfTextTests
 
         Assert.Equal(("DejaVu Sans", false, false), (regular.Font.FamilyName, regular.Font.IsBold, regular.SimulateBold));
         Assert.Equal((true, false), (bold.Font.IsBold, bold.SimulateBold));
-        // fonts-dejavu-core has no italic serif face, so the upright one is slanted when drawn.
+        // With fonts-dejavu-core alone there is no italic serif face; the upright one then comes
+        // with simulated italic.
         Assert.Equal(("DejaVu Serif", true), (italic.Font.FamilyName, italic.SimulateItalic || italic.Font.IsItalic));
         Assert.Null(PdfSystemFonts.Find("No Such Family"));
         // A font that has the character is its own fallback; none of the fallback families is

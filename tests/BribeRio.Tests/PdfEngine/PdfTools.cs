@@ -16,13 +16,15 @@ internal static class PdfTools
     [ModuleInitializer]
     internal static void LinkFonts()
     {
-        string windows = Path.Combine(Path.GetTempPath(), "briberio-tests-windir");
+        // One folder per test run, so runs side by side never race for the same links.
+        string windows = Path.Combine(Path.GetTempPath(), $"briberio-windir-{Environment.ProcessId}");
         string fonts = Path.Combine(windows, "Fonts");
         Directory.CreateDirectory(fonts);
         foreach (string file in new[] { DejaVuFolder, UrwFolder }.Where(Directory.Exists).SelectMany(Directory.EnumerateFiles))
         {
             string link = Path.Combine(fonts, Path.GetFileName(file));
-            if (!File.Exists(link)) File.CreateSymbolicLink(link, file);
+            File.Delete(link);
+            File.CreateSymbolicLink(link, file);
         }
         Environment.SetEnvironmentVariable("WINDIR", windows);
     }
