@@ -455,7 +455,7 @@ public sealed class PdfFont
             // The spec's idRangeOffset == 0 fast path never indexes glyphIdArray, so don't validate those bounds.
             if (rangeOffset != 0 && (arrayOffset < dynamic || arrayOffset + (end - start + 1) * 2 > data.Length))
                 throw Sfnt.Invalid("cmap glyph array offset lies outside its subtable.");
-            for (var code = start; code <= end; ++code)
+            for (int code = start; code <= end; ++code)
             {
                 int glyph;
                 if (rangeOffset == 0)

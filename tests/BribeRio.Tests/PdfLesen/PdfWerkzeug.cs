@@ -1,0 +1,95 @@
+using System.Diagnostics;
+using System.Text;
+using BribeRio.Pdf.Engine;
+
+namespace BribeRio.Tests.PdfLesen;
+
+/// <summary>Erzeugt Test-PDFs mit der Engine oder von Hand und prüft sie mit qpdf und poppler.</summary>
+internal static class PdfWerkzeug
+{
+    internal static readonly PdfFont Schrift = PdfFont.FromFile("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
+
+    /// <summary>Ein PDF der Engine mit einer Seite je Text.</summary>
+    internal static byte[] Erzeugen(params string[] seiten) => Dokument(seiten).ToArray();
+
+    internal static PdfDocument Dokument(params string[] seiten)
+    {
+        var dokument = new PdfDocument();
+        foreach (var text in seiten)
+            dokument.AddPage(300, 200).Canvas.DrawText(text, Schrift, 14, 20, 40, PdfColor.Black);
+        return dokument;
+    }
+
+    /// <summary>Die Seitentexte laut pdftotext, ohne Leerraum am Rand.</summary>
+    internal static string[] Seiten(byte[] pdf) =>
+        Ausfuehren("pdftotext", pdf, "{0}", "-").Split('\f')[..^1].Select(s => s.Trim()).ToArray();
+
+    /// <summary>Lässt qpdf die Datei umschreiben und gibt das Ergebnis zurück.</summary>
+    internal static byte[] Qpdf(byte[] pdf, params string[] schalter)
+    {
+        string ziel = Path.GetTempFileName();
+        try
+        {
+            Ausfuehren("qpdf", pdf, [.. schalter, "{0}", ziel]);
+            return File.ReadAllBytes(ziel);
+        }
+        finally { File.Delete(ziel); }
+    }
+
+    /// <summary>Startet ein Werkzeug; {0} steht für die Eingabedatei. qpdf-Warnungen (Code 3) gelten nicht als Fehler.</summary>
+    internal static string Ausfuehren(string programm, byte[] pdf, params string[] argumente)
+    {
+        string datei = Path.GetTempFileName();
+        try
+        {
+            File.WriteAllBytes(datei, pdf);
+            var start = new ProcessStartInfo(programm) { RedirectStandardOutput = true, RedirectStandardError = true };
+            foreach (var argument in argumente) start.ArgumentList.Add(argument.Replace("{0}", datei));
+            using var prozess = Process.Start(start)!;
+            var fehler = prozess.StandardError.ReadToEndAsync();
+            string ausgabe = prozess.StandardOutput.ReadToEnd();
+            prozess.WaitForExit();
+            if (prozess.ExitCode is not (0 or 3))
+                throw new InvalidOperationException($"{programm} {string.Join(' ', argumente)}: {fehler.Result}");
+            return ausgabe;
+        }
+        finally { File.Delete(datei); }
+    }
+
+    /// <summary>
+    /// Baut ein PDF von Hand mit klassischer Xref-Tabelle: Objekt i+1 ist objekte[i], Objekt 1 der Katalog.
+    /// Bytes über 0x7F stehen als Latin-1-Zeichen im Text.
+    /// </summary>
+    internal static byte[] Roh(params string[] objekte)
+    {
+        var text = new StringBuilder("%PDF-1.7\n");
+        var versatz = new List<int>();
+        for (int i = 0; i < objekte.Length; i++)
+        {
+            versatz.Add(text.Length);
+            text.Append($"{i + 1} 0 obj\n{objekte[i]}\nendobj\n");
+        }
+        int xref = text.Length;
+        text.Append($"xref\n0 {objekte.Length + 1}\n0000000000 65535 f \n");
+        foreach (int v in versatz) text.Append($"{v:D10} 00000 n \n");
+        text.Append($"trailer\n<< /Size {objekte.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
+        return Encoding.Latin1.GetBytes(text.ToString());
+    }
+
+    /// <summary>Ein Stream-Objekt mit passender Länge.</summary>
+    internal static string Strom(string eintraege, byte[] daten) =>
+        $"<< {eintraege} /Length {daten.Length} >>\nstream\n{Encoding.Latin1.GetString(daten)}\nendstream";
+
+    /// <summary>Katalog, Seitenbaum und eine Seite je Inhalt (Objekte 1 bis 2+n); weitere Objekte folgen.</summary>
+    internal static List<string> Gerippe(string katalogZusatz, params string[] seitenZusatz)
+    {
+        var kinder = string.Join(' ', seitenZusatz.Select((_, i) => $"{i + 3} 0 R"));
+        var objekte = new List<string>
+        {
+            $"<< /Type /Catalog /Pages 2 0 R {katalogZusatz} >>",
+            $"<< /Type /Pages /Kids [{kinder}] /Count {seitenZusatz.Length} >>",
+        };
+        objekte.AddRange(seitenZusatz.Select(z => $"<< /Type /Page /Parent 2 0 R /MediaBox [0 0 300 200] {z} >>"));
+        return objekte;
+    }
+}
