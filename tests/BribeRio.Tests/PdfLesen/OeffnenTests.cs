@@ -1,3 +1,5 @@
+using System.IO.Compression;
+using System.Text;
 using BribeRio.Pdf.Engine;
 using Xunit;
 using static BribeRio.Tests.PdfLesen.PdfWerkzeug;
@@ -6,6 +8,8 @@ namespace BribeRio.Tests.PdfLesen;
 
 public sealed class OeffnenTests
 {
+    static readonly byte[] Inhalt = Encoding.ASCII.GetBytes("abcxxxxxxxxxxyz Anhang 0123456789!");
+
     [Fact]
     public void OeffnetAusBytesStromUndPfad()
     {
@@ -22,5 +26,68 @@ public sealed class OeffnenTests
             }
         }
         finally { File.Delete(pfad); }
+    }
+
+    [Theory]
+    [InlineData("--object-streams=generate")] // Xref-Strom mit PNG-Prädiktor und Objektströme
+    [InlineData("--object-streams=disable", "--compress-streams=n")] // klassische Tabelle, Inhalte unkomprimiert
+    [InlineData("--linearize")] // zwei Xref-Abschnitte über Prev
+    public void LiestXrefFormenVonQpdf(params string[] schalter)
+    {
+        var quelle = Dokument("Eins", "Zwei", "Drei");
+        quelle.Title = "Xref-Probe";
+        var dokument = PdfDocument.Open(Qpdf(quelle.ToArray(), schalter));
+        Assert.Equal(3, dokument.PageCount);
+        Assert.Equal("Xref-Probe", dokument.Title);
+        Assert.Equal(["Eins", "Zwei", "Drei"], Seiten(dokument.ToArray()));
+    }
+
+    [Fact]
+    public void DekodiertJedenFilter()
+    {
+        var zeilen = Inhalt.Concat(new byte[(4 - Inhalt.Length % 4) % 4]).Chunk(4).ToArray();
+        // PNG-Prädiktor mit Zeilenfilter Sub, TIFF-Prädiktor 2: jedes Byte als Differenz zum linken Nachbarn.
+        byte[] Differenzen(byte[] zeile) => zeile.Select((b, i) => (byte)(b - (i > 0 ? zeile[i - 1] : 0))).ToArray();
+        var faelle = new (string Filter, byte[] Daten)[]
+        {
+            ("/Filter /AHx", Encoding.ASCII.GetBytes(Convert.ToHexString(Inhalt) + ">")),
+            ("/Filter /A85", Encoding.ASCII.GetBytes(Ascii85(Inhalt))),
+            ("/Filter /RL", [2, .. "abc"u8, 247, (byte)'x', (byte)(Inhalt.Length - 14), .. Inhalt[13..], 128]),
+            ("/Filter [/A85 /Fl] /DecodeParms [null << /Predictor 12 /Columns 4 >>]",
+                Encoding.ASCII.GetBytes(Ascii85(Zlib(zeilen.SelectMany(z => new byte[] { 1 }.Concat(Differenzen(z))).ToArray())))),
+            ("/Filter /FlateDecode /DecodeParms << /Predictor 2 /Columns 4 >>", Zlib(zeilen.SelectMany(Differenzen).ToArray())),
+        };
+        var objekte = Gerippe($"/Names << /EmbeddedFiles << /Names [{string.Join(' ', faelle.Select((_, i) => $"(f{i}) {4 + 2 * i} 0 R"))}] >> >>", "");
+        for (int i = 0; i < faelle.Length; i++)
+        {
+            objekte.Add($"<< /Type /Filespec /F (f{i}) /EF << /F {5 + 2 * i} 0 R >> >>");
+            objekte.Add(Strom($"/Type /EmbeddedFile {faelle[i].Filter}", faelle[i].Daten));
+        }
+        var anhaenge = PdfDocument.Open(Roh([.. objekte])).Attachments;
+        Assert.Equal(faelle.Length, anhaenge.Count);
+        foreach (var anhang in anhaenge)
+            Assert.Equal(anhang.FileName == "f3" || anhang.FileName == "f4" ? zeilen.SelectMany(z => z) : Inhalt, anhang.Data);
+    }
+
+    static byte[] Zlib(byte[] daten)
+    {
+        using var ziel = new MemoryStream();
+        using (var zlib = new ZLibStream(ziel, CompressionLevel.Optimal)) zlib.Write(daten);
+        return ziel.ToArray();
+    }
+
+    static string Ascii85(byte[] daten)
+    {
+        var text = new StringBuilder();
+        for (int i = 0; i < daten.Length; i += 4)
+        {
+            int n = Math.Min(4, daten.Length - i);
+            uint wert = 0;
+            for (int k = 0; k < 4; k++) wert = wert << 8 | (k < n ? daten[i + k] : 0u);
+            var zeichen = new char[5];
+            for (int k = 4; k >= 0; k--, wert /= 85) zeichen[k] = (char)('!' + wert % 85);
+            text.Append(zeichen, 0, n + 1);
+        }
+        return text + "~>";
     }
 }
