@@ -1,0 +1,70 @@
+using System.Text;
+using System.Text.Json;
+using BribeRio.Pdf.Engine;
+using Xunit;
+using static BribeRio.Tests.PdfLesen.PdfWerkzeug;
+
+namespace BribeRio.Tests.PdfLesen;
+
+public sealed class BearbeitenTests
+{
+    /// <summary>
+    /// Zwei Seiten mit Verweisen (URI, benanntes Ziel, GoTo-Aktion), dem benannten Ziel "ziel" auf Seite 2
+    /// und einer Gliederung, deren Einträge über Ziel, benanntes Ziel und GoTo-Aktion auf die Seiten zeigen.
+    /// </summary>
+    internal static byte[] Quelle()
+    {
+        const string schrift = "/Resources << /Font << /F1 5 0 R >> >>";
+        var objekte = Gerippe("/Outlines 7 0 R /Names << /Dests << /Names [(ziel) [4 0 R /Fit]] >> >>",
+            $"{schrift} /Contents 6 0 R /Annots [10 0 R 11 0 R 12 0 R]", $"{schrift} /Contents 13 0 R /Annots [14 0 R]");
+        string Verweis(int x, string ziel) => $"<< /Type /Annot /Subtype /Link /Rect [{x} 0 {x + 50} 50] {ziel} >>";
+        objekte.AddRange([
+            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
+            Strom("", "BT /F1 12 Tf 20 150 Td (Seite eins) Tj ET"u8.ToArray()),
+            "<< /Type /Outlines /First 8 0 R /Last 9 0 R /Count 3 >>",
+            "<< /Title (Kapitel 1) /Parent 7 0 R /Next 9 0 R /Dest [3 0 R /Fit] >>",
+            "<< /Title (Kapitel 2) /Parent 7 0 R /Prev 8 0 R /A << /S /GoTo /D (ziel) >> /First 15 0 R /Last 15 0 R /Count 1 >>",
+            Verweis(0, "/A << /S /URI /URI (https://example.org/bericht) >>"),
+            Verweis(50, "/Dest (ziel)"),
+            Verweis(100, "/A << /S /GoTo /D (ziel) >>"),
+            Strom("", "BT /F1 12 Tf 20 150 Td (Seite zwei) Tj ET"u8.ToArray()),
+            Verweis(0, "/A << /S /URI /URI (https://example.org/weg) >>"),
+            "<< /Title (Abschnitt 2.1) /Parent 9 0 R /Dest (ziel) >>",
+        ]);
+        return Roh([.. objekte]);
+    }
+
+    [Fact]
+    public void BearbeitetImportierteSeiten()
+    {
+        var dokument = PdfDocument.Open(Quelle());
+        var erste = dokument.Pages[0];
+        erste.Underlay.DrawRectangle(0, 0, 30, 30, fill: new PdfColor(128, 128, 128));
+        erste.Canvas.DrawText("Stempel", Schrift, 12, 150, 100, PdfColor.Black);
+        erste.CropBox = new PdfRectangle(10, 10, 280, 180);
+        dokument.Pages[1].Rotation = 90;
+        Assert.Equal(1, dokument.Pages[1].RemoveAnnotations());
+        byte[] pdf = dokument.ToArray();
+
+        Ausfuehren("qpdf", pdf, "--check", "{0}");
+        Assert.Equal(["Seite eins Stempel", "Seite zwei"], Seiten(pdf).Select(s => string.Join(' ', s.Split(default(char[]), StringSplitOptions.RemoveEmptyEntries))));
+        Assert.InRange(Grauwert(pdf, 5, 5), 100, 160);
+        string boxen = Ausfuehren("pdfinfo", pdf, "-box", "-l", "2", "{0}");
+        Assert.Matches(@"Page +1 CropBox: +10\.00 +10\.00 +290\.00 +190\.00", boxen);
+        Assert.Matches(@"Page +2 rot: +90", boxen);
+        string adressen = Ausfuehren("pdfinfo", pdf, "-url", "{0}");
+        Assert.Contains("https://example.org/bericht", adressen);
+        Assert.DoesNotContain("weg", adressen);
+        Assert.Matches(@"2 \[ Fit +\] ""ziel""", Ausfuehren("pdfinfo", pdf, "-dests", "{0}"));
+
+        // Benanntes Ziel und GoTo-Aktion der Verweise zeigen nun ausdrücklich auf die zweite Seite.
+        var objekte = Json(pdf, "qpdf")[1];
+        JsonElement Wert(JsonElement verweis) => objekte.GetProperty("obj:" + verweis.GetString()).GetProperty("value");
+        var seiten = Json(pdf, "pages");
+        var verweise = Wert(seiten[0].GetProperty("object")).GetProperty("/Annots").EnumerateArray().Select(Wert).ToArray();
+        Assert.Equal(3, verweise.Length);
+        string zweite = seiten[1].GetProperty("object").GetString()!;
+        Assert.Equal(zweite, verweise[1].GetProperty("/Dest")[0].GetString());
+        Assert.Equal(zweite, verweise[2].GetProperty("/A").GetProperty("/D")[0].GetString());
+    }
+}
