@@ -48,7 +48,7 @@ public sealed class BearbeitenTests
 
         Ausfuehren("qpdf", pdf, "--check", "{0}");
         Assert.Equal(["Seite eins Stempel", "Seite zwei"], Seiten(pdf).Select(s => string.Join(' ', s.Split(default(char[]), StringSplitOptions.RemoveEmptyEntries))));
-        Assert.InRange(Grauwert(pdf, 5, 5), 100, 160);
+        Assert.Equal((128, 128, 128), PdfEngine.PdfTools.Render(pdf).At(20, 20)); // Unterlage links oben in der CropBox
         string boxen = Ausfuehren("pdfinfo", pdf, "-box", "-l", "2", "{0}");
         Assert.Matches(@"Page +1 CropBox: +10\.00 +10\.00 +290\.00 +190\.00", boxen);
         Assert.Matches(@"Page +2 rot: +90", boxen);

@@ -1,7 +1,7 @@
-using System.Diagnostics;
 using System.Text;
 using System.Text.Json;
 using BribeRio.Pdf.Engine;
+using BribeRio.Tests.PdfEngine;
 
 namespace BribeRio.Tests.PdfLesen;
 
@@ -37,41 +37,13 @@ internal static class PdfWerkzeug
         finally { File.Delete(ziel); }
     }
 
-    /// <summary>Startet ein Werkzeug; {0} steht für die Eingabedatei. qpdf-Warnungen (Code 3) gelten nicht als Fehler.</summary>
+    /// <summary>Startet ein Werkzeug über PdfTools.Run; {0} steht für die Eingabedatei.</summary>
     internal static string Ausfuehren(string programm, byte[] pdf, params string[] argumente) =>
-        Encoding.UTF8.GetString(AusfuehrenRoh(programm, pdf, argumente));
-
-    internal static byte[] AusfuehrenRoh(string programm, byte[] pdf, params string[] argumente)
-    {
-        string datei = Path.GetTempFileName();
-        try
-        {
-            File.WriteAllBytes(datei, pdf);
-            var start = new ProcessStartInfo(programm) { RedirectStandardOutput = true, RedirectStandardError = true };
-            foreach (var argument in argumente) start.ArgumentList.Add(argument.Replace("{0}", datei));
-            using var prozess = Process.Start(start)!;
-            var fehler = prozess.StandardError.ReadToEndAsync();
-            using var ausgabe = new MemoryStream();
-            prozess.StandardOutput.BaseStream.CopyTo(ausgabe);
-            prozess.WaitForExit();
-            if (prozess.ExitCode is not (0 or 3))
-                throw new InvalidOperationException($"{programm} {string.Join(' ', argumente)}: {fehler.Result}");
-            return ausgabe.ToArray();
-        }
-        finally { File.Delete(datei); }
-    }
+        PdfTools.Run(pdf, programm, datei => argumente.Select(a => a.Replace("{0}", datei)).ToArray());
 
     /// <summary>Ein Abschnitt der JSON-Ausgabe von qpdf, etwa "outlines", "attachments" oder "qpdf" (alle Objekte).</summary>
     internal static JsonElement Json(byte[] pdf, string abschnitt) =>
         JsonDocument.Parse(Ausfuehren("qpdf", pdf, "--json", "--json-key=" + abschnitt, "{0}")).RootElement.GetProperty(abschnitt);
-
-    /// <summary>Der Grauwert eines Bildpunkts im CropBox-Ausschnitt der ersten Seite bei 72 dpi, gezählt von links oben.</summary>
-    internal static byte Grauwert(byte[] pdf, int x, int y)
-    {
-        byte[] bild = AusfuehrenRoh("pdftoppm", pdf, "-cropbox", "-gray", "-r", "72", "-f", "1", "-l", "1", "{0}");
-        string[] kopf = Encoding.ASCII.GetString(bild, 0, 32).Split('\n', 4); // P5, Breite Höhe, 255, Daten
-        return bild[kopf[0].Length + kopf[1].Length + kopf[2].Length + 3 + y * int.Parse(kopf[1].Split(' ')[0]) + x];
-    }
 
     /// <summary>
     /// Baut ein PDF von Hand mit klassischer Xref-Tabelle: Objekt i+1 ist objekte[i], Objekt 1 der Katalog.
