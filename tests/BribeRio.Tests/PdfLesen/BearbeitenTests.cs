@@ -58,8 +58,8 @@ public sealed class BearbeitenTests
         Assert.Matches(@"2 \[ Fit +\] ""ziel""", Ausfuehren("pdfinfo", pdf, "-dests", "{0}"));
 
         // Benanntes Ziel und GoTo-Aktion der Verweise zeigen nun ausdrücklich auf die zweite Seite.
-        var objekte = Json(pdf, "qpdf")[1];
-        JsonElement Wert(JsonElement verweis) => objekte.GetProperty("obj:" + verweis.GetString()).GetProperty("value");
+        var objekte = Objekte(pdf);
+        JsonElement Wert(JsonElement verweis) => objekte(verweis.GetString()!);
         var seiten = Json(pdf, "pages");
         var verweise = Wert(seiten[0].GetProperty("object")).GetProperty("/Annots").EnumerateArray().Select(Wert).ToArray();
         Assert.Equal(3, verweise.Length);

@@ -45,6 +45,13 @@ internal static class PdfWerkzeug
     internal static JsonElement Json(byte[] pdf, string abschnitt) =>
         JsonDocument.Parse(Ausfuehren("qpdf", pdf, "--json", "--json-key=" + abschnitt, "{0}")).RootElement.GetProperty(abschnitt);
 
+    /// <summary>Liest Objekte laut qpdf: ein Verweis wie "3 0 R" oder "trailer" gibt den Wert.</summary>
+    internal static Func<string, JsonElement> Objekte(byte[] pdf)
+    {
+        var alle = Json(pdf, "qpdf")[1];
+        return verweis => alle.GetProperty(verweis == "trailer" ? verweis : "obj:" + verweis).GetProperty("value");
+    }
+
     /// <summary>
     /// Baut ein PDF von Hand mit klassischer Xref-Tabelle: Objekt i+1 ist objekte[i], Objekt 1 der Katalog.
     /// Bytes über 0x7F stehen als Latin-1-Zeichen im Text.
