@@ -151,7 +151,7 @@ internal ref struct PdfDeflateValidator
     {
         short[] lengths = new short[288];
         for (int i = 0; i < 288; i++) lengths[i] = (short)(i < 144 ? 8 : i < 256 ? 9 : i < 280 ? 7 : 8);
-        short[] distances = new short[32]; // codes 30 and 31 complete the set but never occur
+        short[] distances = new short[30];
         Array.Fill(distances, (short)5);
         // 30 of the 32 five-bit distance codes are used, so this one code is incomplete by design.
         return (new Huffman(lengths, false), new Huffman(distances, true));
