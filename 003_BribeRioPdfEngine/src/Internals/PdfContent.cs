@@ -28,7 +28,7 @@ internal sealed class PdfContent
         foreach (ShapedGlyph shaped in PdfTextShaper.Shape(text, font, resources.MissingGlyphs))
         {
             bool tabStop = shaped.Text == "\t";
-            clusters.Add(new TextCluster(glyphs.Count, shaped.Glyph >= 0 ? 1 : 0, shaped.Text));
+            clusters.Add(new TextCluster(glyphs.Count, 1, shaped.Text));
             glyphs.Add(new TextGlyph(
                 shaped.Font,
                 shaped.Glyph,

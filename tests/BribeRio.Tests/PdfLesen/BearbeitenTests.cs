@@ -67,4 +67,29 @@ public sealed class BearbeitenTests
         Assert.Equal(zweite, verweise[1].GetProperty("/Dest")[0].GetString());
         Assert.Equal(zweite, verweise[2].GetProperty("/A").GetProperty("/D")[0].GetString());
     }
+
+    /// <summary>DejaVu Sans, deren cmap U+0020 nicht mehr zuordnet: alle übrigen Zeichen behalten ihre Glyphe.</summary>
+    static PdfFont OhneLeerzeichen()
+    {
+        byte[] f = File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
+        int U16(int o) => f[o] << 8 | f[o + 1];
+        int U32(int o) => U16(o) << 16 | U16(o + 2);
+        int cmap = Enumerable.Range(0, U16(4)).Select(i => 12 + 16 * i).Where(o => f[o..(o + 4)] is [(byte)'c', (byte)'m', (byte)'a', (byte)'p']).Select(o => U32(o + 8)).Single();
+        foreach (int tabelle in Enumerable.Range(0, U16(cmap + 2)).Select(i => cmap + U32(cmap + 8 + 8 * i)).Distinct())
+            if (U16(tabelle) == 4) // Segmentanfänge: 32 wird 33, der Abstand zur Glyphe bleibt
+                for (int s = tabelle + 16 + U16(tabelle + 6); s < tabelle + 16 + 2 * U16(tabelle + 6); s += 2) { if (U16(s) == 32) f[s + 1] = 33; }
+            else if (U16(tabelle) == 12) // Gruppen: Anfang 33, Anfangsglyphe eins weiter
+                for (int g = tabelle + 16; g < tabelle + 16 + 12 * U32(tabelle + 12); g += 12) if (U32(g) == 32) { f[g + 3] = 33; f[g + 11]++; }
+        return PdfFont.FromTrueType(f);
+    }
+
+    [Fact]
+    public void TabulatorRuecktAuchOhneLeerzeichenglyphe()
+    {
+        var schrift = OhneLeerzeichen();
+        Assert.False(schrift.HasGlyph(' '));
+        var dokument = new PdfDocument();
+        dokument.AddPage(300, 100).Canvas.DrawText("A\tB", schrift, 20, 10, 50, PdfColor.Black);
+        Assert.Matches(@"^A\s+B$", Seiten(dokument.ToArray())[0]);
+    }
 }
