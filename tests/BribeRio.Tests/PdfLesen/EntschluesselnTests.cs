@@ -9,18 +9,18 @@ namespace BribeRio.Tests.PdfLesen;
 public sealed class EntschluesselnTests
 {
     [Theory]
-    [InlineData("benutzer", "40", "--print=n")] // RC4 R2
-    [InlineData("benutzer", "128", "--use-aes=n", "--print=none")] // RC4 R3
-    [InlineData("benutzer", "128", "--use-aes=y", "--print=none")] // AES-128 R4
-    [InlineData("benutzer", "256", "--force-R5", "--print=none")] // AES-256 R5
-    [InlineData("benutzer", "256", "--print=none")] // AES-256 R6
-    [InlineData("", "256", "--print=none")] // leeres Benutzerkennwort
-    public void EntschluesseltMitBenutzerUndBesitzerKennwort(string benutzer, params string[] schalter)
+    [InlineData("benutzer", false, "40", "--print=n")] // RC4 R2
+    [InlineData("benutzer", false, "128", "--use-aes=n", "--print=none")] // RC4 R3
+    [InlineData("benutzer", true, "128", "--use-aes=y", "--print=none")] // AES-128 R4
+    [InlineData("benutzer", false, "256", "--force-R5", "--print=none")] // AES-256 R5
+    [InlineData("benutzer", true, "256", "--print=none", "--cleartext-metadata")] // AES-256 R6
+    [InlineData("", false, "256", "--print=none")] // leeres Benutzerkennwort
+    public void EntschluesseltMitBenutzerUndBesitzerKennwort(string benutzer, bool objektstroeme, params string[] schalter)
     {
         var quelle = Dokument("Geheimer Inhalt");
         quelle.Title = "Geheimer Titel";
         quelle.Attachments.Add(new PdfAttachment("daten.txt", Encoding.UTF8.GetBytes("Anhangsdaten")));
-        byte[] pdf = Qpdf(quelle.ToArray(), ["--allow-weak-crypto", "--encrypt", benutzer, "besitzer", .. schalter, "--"]);
+        byte[] pdf = Qpdf(quelle.ToArray(), ["--allow-weak-crypto", $"--object-streams={(objektstroeme ? "generate" : "disable")}", "--encrypt", benutzer, "besitzer", .. schalter, "--"]);
 
         foreach (string kennwort in new[] { benutzer, "besitzer" })
         {
@@ -29,10 +29,12 @@ public sealed class EntschluesselnTests
             Assert.False(dokument.Permissions.HasFlag(PdfPermissions.Print));
             Assert.True(dokument.Permissions.HasFlag(PdfPermissions.CopyContent));
             Assert.Equal("Geheimer Titel", dokument.Title);
+            Assert.Contains("<x:xmpmeta", dokument.XmpMetadata);
             Assert.Equal("Anhangsdaten", Encoding.UTF8.GetString(dokument.Attachments.Get("daten.txt")!.Data));
             byte[] offen = dokument.ToArray();
             Assert.Equal(["Geheimer Inhalt"], Seiten(offen));
             Assert.Matches(@"Encrypted:\s+no", Ausfuehren("pdfinfo", offen, "{0}"));
+            Assert.Equal("Anhangsdaten", Ausfuehren("qpdf", offen, "--show-attachment=daten.txt", "{0}"));
         }
         if (benutzer == "") return;
         Assert.False(Assert.Throws<PdfPasswordException>(() => PdfDocument.Open(pdf)).PasswordSupplied);

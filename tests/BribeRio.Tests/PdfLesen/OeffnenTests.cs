@@ -32,6 +32,7 @@ public sealed class OeffnenTests
     [InlineData("--object-streams=generate")] // Xref-Strom mit PNG-Prädiktor und Objektströme
     [InlineData("--object-streams=disable", "--compress-streams=n")] // klassische Tabelle, Inhalte unkomprimiert
     [InlineData("--linearize")] // zwei Xref-Abschnitte über Prev
+    [InlineData("--qdf")] // Stromlängen als indirekte Objekte
     public void LiestXrefFormenVonQpdf(params string[] schalter)
     {
         var quelle = Dokument("Eins", "Zwei", "Drei");
@@ -40,6 +41,27 @@ public sealed class OeffnenTests
         Assert.Equal(3, dokument.PageCount);
         Assert.Equal("Xref-Probe", dokument.Title);
         Assert.Equal(["Eins", "Zwei", "Drei"], Seiten(dokument.ToArray()));
+    }
+
+    [Fact]
+    public void LiestEigeneObjektstroemeUndInkrementelleAenderung()
+    {
+        var quelle = Dokument("Eins", "Zwei");
+        quelle.Title = "Eigene Objektströme";
+        var dokument = PdfDocument.Open(quelle.ToArray(new PdfSaveOptions { UseObjectStreams = true }));
+        Assert.Equal("Eigene Objektströme", dokument.Title);
+        Assert.Equal(["Eins", "Zwei"], Seiten(dokument.ToArray()));
+
+        // Ein Nachtrag mit eigenem Xref-Abschnitt ersetzt den Seiteninhalt (Objekt 5); Prev führt zum alten.
+        const string seite = "/Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R";
+        string Seiteninhalt(string text) => Strom("", Encoding.ASCII.GetBytes($"BT /F1 12 Tf 20 150 Td ({text}) Tj ET"));
+        var pdf = new StringBuilder(Encoding.Latin1.GetString(Roh([.. Gerippe("", seite), "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>", Seiteninhalt("alt")])));
+        string prev = pdf.ToString().Split("startxref\n")[1].Split('\n')[0];
+        int objekt = pdf.Length;
+        pdf.Append($"5 0 obj\n{Seiteninhalt("neu")}\nendobj\n");
+        int xref = pdf.Length;
+        pdf.Append($"xref\n5 1\n{objekt:D10} 00000 n \ntrailer\n<< /Size 6 /Root 1 0 R /Prev {prev} >>\nstartxref\n{xref}\n%%EOF\n");
+        Assert.Equal(["neu"], Seiten(PdfDocument.Open(Encoding.Latin1.GetBytes(pdf.ToString())).ToArray()));
     }
 
     [Fact]
