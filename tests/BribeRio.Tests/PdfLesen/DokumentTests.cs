@@ -87,6 +87,11 @@ public sealed class DokumentTests
         Assert.Equal("<r>2</r>", Ausfuehren("qpdf", neu, "--show-attachment=rechnung.xml", "{0}"));
         Assert.Equal("a;b", Ausfuehren("qpdf", neu, "--show-attachment=neu.csv", "{0}"));
         Assert.Matches(@"2 embedded files", Ausfuehren("pdfdetach", neu, "-list", "{0}"));
+        objekte = Objekte(neu);
+        Assert.Equal(2, objekte(objekte("trailer").GetProperty("/Root").GetString()!).GetProperty("/AF").GetArrayLength());
+        Assert.Equal(PdfConformance.PdfA3B, PdfDocument.Open(neu).Conformance);
+        dokument.Conformance = PdfConformance.PdfA2B; // PDF/A-2 erlaubt nur eingebettete PDFs
+        Assert.Throws<InvalidOperationException>(() => dokument.ToArray());
     }
 
     /// <summary>Ein Formular mit einem Textfeld und einem Elternfeld mit Widget; signiert setzt ein Unterschriftsfeld dazu.</summary>
