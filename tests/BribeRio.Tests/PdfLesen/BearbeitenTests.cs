@@ -43,12 +43,15 @@ public sealed class BearbeitenTests
         erste.Canvas.DrawText("Stempel", Schrift, 12, 150, 100, PdfColor.Black);
         erste.CropBox = new PdfRectangle(10, 10, 280, 180);
         dokument.Pages[1].Rotation = 90;
+        dokument.Pages[1].Canvas.DrawRectangle(0, 0, 30, 30, fill: new PdfColor(64, 64, 64));
         Assert.Equal(1, dokument.Pages[1].RemoveAnnotations());
         byte[] pdf = dokument.ToArray();
 
         Ausfuehren("qpdf", pdf, "--check", "{0}");
         Assert.Equal(["Seite eins Stempel", "Seite zwei"], Seiten(pdf).Select(s => string.Join(' ', s.Split(default(char[]), StringSplitOptions.RemoveEmptyEntries))));
         Assert.Equal((128, 128, 128), PdfEngine.PdfTools.Render(pdf).At(20, 20)); // Unterlage links oben in der CropBox
+        var gedreht = PdfEngine.PdfTools.Render(pdf, page: 2); // Leinwand folgt der gedrehten Ansicht
+        Assert.Equal((200, 300, (64, 64, 64)), (gedreht.Width, gedreht.Height, gedreht.At(10, 10)));
         string boxen = Ausfuehren("pdfinfo", pdf, "-box", "-l", "2", "{0}");
         Assert.Matches(@"Page +1 CropBox: +10\.00 +10\.00 +290\.00 +190\.00", boxen);
         Assert.Matches(@"Page +2 rot: +90", boxen);
