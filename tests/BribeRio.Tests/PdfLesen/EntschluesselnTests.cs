@@ -10,10 +10,10 @@ public sealed class EntschluesselnTests
 {
     [Theory]
     [InlineData("benutzer", false, "40", "--print=n")] // RC4 R2
-    [InlineData("benutzer", false, "128", "--use-aes=n", "--print=none")] // RC4 R3
+    [InlineData("Benützer", false, "128", "--use-aes=n", "--print=none")] // RC4 R3, Kennwort in PDFDocEncoding
     [InlineData("benutzer", true, "128", "--use-aes=y", "--print=none")] // AES-128 R4
     [InlineData("benutzer", false, "256", "--force-R5", "--print=none")] // AES-256 R5
-    [InlineData("benutzer", true, "256", "--print=none", "--cleartext-metadata")] // AES-256 R6
+    [InlineData("Benützer", true, "256", "--print=none", "--cleartext-metadata")] // AES-256 R6, Kennwort in UTF-8
     [InlineData("", false, "256", "--print=none")] // leeres Benutzerkennwort
     public void EntschluesseltMitBenutzerUndBesitzerKennwort(string benutzer, bool objektstroeme, params string[] schalter)
     {
