@@ -10,13 +10,13 @@ public sealed class BearbeitenTests
 {
     /// <summary>
     /// Zwei Seiten mit Verweisen (URI, benanntes Ziel, GoTo-Aktion), dem benannten Ziel "ziel" auf Seite 2
-    /// und einer Gliederung, deren Einträge über Ziel, benanntes Ziel und GoTo-Aktion auf die Seiten zeigen.
+    /// (dazu "alt" auf Seite 1 im Dests-Verzeichnis aus PDF 1.1) und einer Gliederung, deren Einträge über Ziel, benanntes Ziel und GoTo-Aktion auf die Seiten zeigen.
     /// </summary>
     internal static byte[] Quelle()
     {
         const string schrift = "/Resources << /Font << /F1 5 0 R >> >>";
-        var objekte = Gerippe("/Outlines 7 0 R /Names << /Dests << /Names [(ziel) [4 0 R /Fit]] >> >>",
-            $"{schrift} /Contents 6 0 R /Annots [10 0 R 11 0 R 12 0 R]", $"{schrift} /Contents 13 0 R /Annots [14 0 R]");
+        var objekte = Gerippe("/Outlines 7 0 R /Names << /Dests << /Names [(ziel) [4 0 R /Fit]] >> >> /Dests << /alt [3 0 R /Fit] >>",
+            $"{schrift} /Contents 6 0 R /Annots [10 0 R 11 0 R 12 0 R 16 0 R]", $"{schrift} /Contents 13 0 R /Annots [14 0 R]");
         string Verweis(int x, string ziel) => $"<< /Type /Annot /Subtype /Link /Rect [{x} 0 {x + 50} 50] {ziel} >>";
         objekte.AddRange([
             "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
@@ -30,6 +30,7 @@ public sealed class BearbeitenTests
             Strom("", "BT /F1 12 Tf 20 150 Td (Seite zwei) Tj ET"u8.ToArray()),
             Verweis(0, "/A << /S /URI /URI (https://example.org/weg) >>"),
             "<< /Title (Abschnitt 2.1) /Parent 9 0 R /Dest (ziel) >>",
+            Verweis(150, "/Dest /alt"),
         ]);
         return Roh([.. objekte]);
     }
@@ -58,15 +59,18 @@ public sealed class BearbeitenTests
         string adressen = Ausfuehren("pdfinfo", pdf, "-url", "{0}");
         Assert.Contains("https://example.org/bericht", adressen);
         Assert.DoesNotContain("weg", adressen);
-        Assert.Matches(@"2 \[ Fit +\] ""ziel""", Ausfuehren("pdfinfo", pdf, "-dests", "{0}"));
+        string ziele = Ausfuehren("pdfinfo", pdf, "-dests", "{0}");
+        Assert.Matches(@"2 \[ Fit +\] ""ziel""", ziele);
+        Assert.Matches(@"1 \[ Fit +\] ""alt""", ziele);
 
-        // Benanntes Ziel und GoTo-Aktion der Verweise zeigen nun ausdrücklich auf die zweite Seite.
+        // Benannte Ziele und GoTo-Aktion der Verweise zeigen nun ausdrücklich auf die zweite Seite.
         var objekte = Objekte(pdf);
         JsonElement Wert(JsonElement verweis) => objekte(verweis.GetString()!);
         var seiten = Json(pdf, "pages");
         var verweise = Wert(seiten[0].GetProperty("object")).GetProperty("/Annots").EnumerateArray().Select(Wert).ToArray();
-        Assert.Equal(3, verweise.Length);
+        Assert.Equal(4, verweise.Length);
         string zweite = seiten[1].GetProperty("object").GetString()!;
+        Assert.Equal(seiten[0].GetProperty("object").GetString(), verweise[3].GetProperty("/Dest")[0].GetString());
         Assert.Equal(zweite, verweise[1].GetProperty("/Dest")[0].GetString());
         Assert.Equal(zweite, verweise[2].GetProperty("/A").GetProperty("/D")[0].GetString());
     }
