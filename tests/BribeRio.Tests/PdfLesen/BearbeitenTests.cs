@@ -44,6 +44,7 @@ public sealed class BearbeitenTests
         erste.Canvas.DrawText("Stempel", Schrift, 12, 150, 100, PdfColor.Black);
         erste.CropBox = new PdfRectangle(10, 10, 280, 180);
         dokument.Pages[1].Rotation = 90;
+        dokument.Pages[1].MediaBox = new PdfRectangle(0, 0, 250, 200);
         dokument.Pages[1].Canvas.DrawRectangle(0, 0, 30, 30, fill: new PdfColor(64, 64, 64));
         Assert.Equal(1, dokument.Pages[1].RemoveAnnotations());
         byte[] pdf = dokument.ToArray();
@@ -52,9 +53,10 @@ public sealed class BearbeitenTests
         Assert.Equal(["Seite eins Stempel", "Seite zwei"], Seiten(pdf).Select(s => string.Join(' ', s.Split(default(char[]), StringSplitOptions.RemoveEmptyEntries))));
         Assert.Equal((128, 128, 128), PdfEngine.PdfTools.Render(pdf).At(20, 20)); // Unterlage links oben in der CropBox
         var gedreht = PdfEngine.PdfTools.Render(pdf, page: 2); // Leinwand folgt der gedrehten Ansicht
-        Assert.Equal((200, 300, (64, 64, 64)), (gedreht.Width, gedreht.Height, gedreht.At(10, 10)));
+        Assert.Equal((200, 250, (64, 64, 64)), (gedreht.Width, gedreht.Height, gedreht.At(10, 10)));
         string boxen = Ausfuehren("pdfinfo", pdf, "-box", "-l", "2", "{0}");
         Assert.Matches(@"Page +1 CropBox: +10\.00 +10\.00 +290\.00 +190\.00", boxen);
+        Assert.Matches(@"Page +2 MediaBox: +0\.00 +0\.00 +250\.00 +200\.00", boxen);
         Assert.Matches(@"Page +2 rot: +90", boxen);
         string adressen = Ausfuehren("pdfinfo", pdf, "-url", "{0}");
         Assert.Contains("https://example.org/bericht", adressen);
