@@ -68,15 +68,26 @@ public sealed class OeffnenTests
     public void DekodiertJedenFilter()
     {
         var zeilen = Inhalt.Concat(new byte[(4 - Inhalt.Length % 4) % 4]).Chunk(4).ToArray();
-        // PNG-Prädiktor mit Zeilenfilter Sub, TIFF-Prädiktor 2: jedes Byte als Differenz zum linken Nachbarn.
+        // TIFF-Prädiktor 2: jedes Byte als Differenz zum linken Nachbarn.
         byte[] Differenzen(byte[] zeile) => zeile.Select((b, i) => (byte)(b - (i > 0 ? zeile[i - 1] : 0))).ToArray();
+        // PNG-Prädiktor: Zeile r nutzt Zeilenfilter r % 5 (None, Sub, Up, Average, Paeth), ein Byte je Bildpunkt.
+        byte[] Png() => zeilen.SelectMany((zeile, r) => zeile.Select((b, i) =>
+        {
+            int links = i > 0 ? zeile[i - 1] : 0, oben = r > 0 ? zeilen[r - 1][i] : 0, schraeg = r > 0 && i > 0 ? zeilen[r - 1][i - 1] : 0;
+            int p = links + oben - schraeg, pl = Math.Abs(p - links), po = Math.Abs(p - oben), ps = Math.Abs(p - schraeg);
+            return (byte)(b - (r % 5) switch
+            {
+                0 => 0, 1 => links, 2 => oben, 3 => (links + oben) / 2,
+                _ => pl <= po && pl <= ps ? links : po <= ps ? oben : schraeg,
+            });
+        }).Prepend((byte)(r % 5))).ToArray();
         var faelle = new (string Filter, byte[] Daten)[]
         {
             ("/Filter /AHx", Encoding.ASCII.GetBytes(Convert.ToHexString(Inhalt) + ">")),
             ("/Filter /A85", Encoding.ASCII.GetBytes(Ascii85(Inhalt))),
             ("/Filter /RL", [2, .. "abc"u8, 247, (byte)'x', (byte)(Inhalt.Length - 14), .. Inhalt[13..], 128]),
             ("/Filter [/A85 /Fl] /DecodeParms [null << /Predictor 12 /Columns 4 >>]",
-                Encoding.ASCII.GetBytes(Ascii85(Zlib(zeilen.SelectMany(z => new byte[] { 1 }.Concat(Differenzen(z))).ToArray())))),
+                Encoding.ASCII.GetBytes(Ascii85(Zlib(Png())))),
             ("/Filter /FlateDecode /DecodeParms << /Predictor 2 /Columns 4 >>", Zlib(zeilen.SelectMany(Differenzen).ToArray())),
         };
         var objekte = Gerippe($"/Names << /EmbeddedFiles << /Names [{string.Join(' ', faelle.Select((_, i) => $"(f{i}) {4 + 2 * i} 0 R"))}] >> >>", "");
