@@ -236,7 +236,9 @@ public partial class StartVM : ObservableObject
             gewaehlt = Bereiche[2];
         else
             gewaehlt = Bereiche.FirstOrDefault(b => b.Titel == bisher) ?? Bereiche[0];
-        if (ReferenceEquals(GewaehlterBereich, gewaehlt))
+        // BereichEintrag is a record: setting an equal new entry raises no change and would
+        // leave the list built from the old templates, so it is filtered here instead.
+        if (Equals(GewaehlterBereich, gewaehlt))
             Filtern();
         else
             GewaehlterBereich = gewaehlt;
