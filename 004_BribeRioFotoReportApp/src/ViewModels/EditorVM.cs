@@ -324,6 +324,8 @@ public partial class EditorVM : ObservableObject
         }
         OnPropertyChanged(nameof(EingangZahl));
         OnPropertyChanged(nameof(StatusMitte));
+        // Imported, hidden or restored photos change the camera day the button offers.
+        OnPropertyChanged(nameof(KannAufnahmetagUebernehmen));
     }
 
     // MARK: - Prüfung und Speichern
