@@ -60,8 +60,6 @@ public static class Feldwerte
         {
             case Werttyp.Datum when DateTime.TryParseExact(wert, ["d.M.yyyy", "d.M.yy"], Inv, DateTimeStyles.None, out var d):
                 return d.ToString("yyyy-MM-dd", Inv);
-            case Werttyp.Ganzzahl when long.TryParse(wert, NumberStyles.Integer, Inv, out var g):
-                return g.ToString(Inv);
             case Werttyp.Dezimal when decimal.TryParse(wert.Replace(',', '.'), NumberStyles.Float, Inv, out var z):
                 return z.ToString(Inv);
             case Werttyp.Timecode when TimeSpan.TryParseExact(wert, [@"h\:mm\:ss", @"m\:ss"], Inv, out var t):
