@@ -134,7 +134,7 @@ public sealed class ProjektAblage
             // positions only need to be unique within one point.
             var zuordnungsreihe = 0;
             // Bildgroesse.Automatisch is stored as an empty string. When loading, an empty or unknown
-            // value falls back to Standard.
+            // value falls back to Automatisch.
             foreach (var zuordnung in punkt.Zuordnungen)
                 Einfuegen(c, t,
                     "INSERT INTO zuordnungen (punkt_id, position, bild_id, rolle, groesse) VALUES ($a,$b,$c,$d,$e)",
