@@ -114,16 +114,16 @@ public static class FotoReportNutzung
                      + "sobald der PC online ist.");
     }
 
-    /// <summary>
-    /// Falls back to this assembly when there is no entry assembly, and to "?" when no
-    /// informational version is set.
-    /// </summary>
     // The build writes the address from the MSBuild property Nutzungsadresse; empty or relative means
     // no address, so a development build never sends.
     private static Uri? Adresse() => Uri.TryCreate((Assembly.GetEntryAssembly() ?? typeof(FotoReportNutzung).Assembly)
         .GetCustomAttributes<AssemblyMetadataAttribute>().FirstOrDefault(a => a.Key == "Nutzungsadresse")?.Value,
         UriKind.Absolute, out var adresse) ? adresse : null;
 
+    /// <summary>
+    /// Falls back to this assembly when there is no entry assembly, and to "?" when no
+    /// informational version is set.
+    /// </summary>
     private static string Fassung() => (Assembly.GetEntryAssembly() ?? typeof(FotoReportNutzung).Assembly)
         .GetCustomAttribute<AssemblyInformationalVersionAttribute>()?.InformationalVersion ?? "?";
 }
