@@ -8,20 +8,18 @@ internal static class PdfValueWriter
 {
     /// <summary>
     /// Writes a value; a stream's /Length is computed from its data, whatever its dictionary
-    /// says. The optional transform is applied to every value before it is written, nested ones
-    /// included.
+    /// says. Some callers pass null as a second argument; nothing reads it.
     /// </summary>
-    internal static byte[] Serialize(PdfValue value, Func<PdfValue, PdfValue>? transform = null)
+    internal static byte[] Serialize(PdfValue value, object? unused = null)
     {
         using MemoryStream output = new();
-        Write(output, value, transform, 0);
+        Write(output, value, 0);
         return output.ToArray();
     }
 
-    private static void Write(MemoryStream output, PdfValue value, Func<PdfValue, PdfValue>? transform, int depth)
+    private static void Write(MemoryStream output, PdfValue value, int depth)
     {
         if (depth > 256) throw new InvalidOperationException("PDF value nesting is too deep to write.");
-        if (transform is not null) value = transform(value);
         switch (value)
         {
             case PdfNull:
@@ -47,19 +45,19 @@ internal static class PdfValueWriter
                 for (int i = 0; i < array.Items.Count; i++)
                 {
                     if (i > 0) output.WriteByte((byte)' ');
-                    Write(output, array.Items[i], transform, depth + 1);
+                    Write(output, array.Items[i], depth + 1);
                 }
                 output.WriteByte((byte)']');
                 break;
             case PdfDictionary dictionary:
-                WriteDictionary(output, dictionary.Entries, transform, depth);
+                WriteDictionary(output, dictionary.Entries, depth);
                 break;
             case PdfStream stream:
                 Dictionary<string, PdfValue> entries = new(stream.Dictionary.Entries, StringComparer.Ordinal)
                 {
                     ["Length"] = new PdfNumber(stream.Data.Length),
                 };
-                WriteDictionary(output, entries, transform, depth);
+                WriteDictionary(output, entries, depth);
                 Text(output, "\nstream\n");
                 output.Write(stream.Data);
                 Text(output, "\nendstream");
@@ -69,14 +67,13 @@ internal static class PdfValueWriter
         }
     }
 
-    private static void WriteDictionary(MemoryStream output, Dictionary<string, PdfValue> entries,
-        Func<PdfValue, PdfValue>? transform, int depth)
+    private static void WriteDictionary(MemoryStream output, Dictionary<string, PdfValue> entries, int depth)
     {
         Text(output, "<<");
         foreach ((string key, PdfValue item) in entries)
         {
             Text(output, PdfSyntax.Name(key) + " ");
-            Write(output, item, transform, depth + 1);
+            Write(output, item, depth + 1);
         }
         Text(output, ">>");
     }
