@@ -129,7 +129,7 @@ public sealed partial class PdfDocument
                 Encoding.ASCII.GetBytes(PdfDate.Format(modified)));
         // The checksum is the MD5 of the uncompressed data, just as Size is its uncompressed
         // length.
-        signatureParams["CheckSum"] = new PdfString(PdfMd5.Hash(data));
+        signatureParams["CheckSum"] = new PdfString(System.Security.Cryptography.MD5.HashData(data));
         PdfReference stream = new(transfer.Add(new PdfStream(new(
             new Dictionary<string, PdfValue>(StringComparer.Ordinal)
             {
