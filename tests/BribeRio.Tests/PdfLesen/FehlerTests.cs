@@ -49,13 +49,6 @@ public sealed class FehlerTests
         Assert.Throws<NotSupportedException>(() => PdfDocument.Open(MitAnhang("/Filter /LZWDecode", "\x80")).Attachments);
     }
 
-    static byte[] Zlib(byte[] daten)
-    {
-        using var ziel = new MemoryStream();
-        using (var zlib = new System.IO.Compression.ZLibStream(ziel, System.IO.Compression.CompressionLevel.Optimal)) zlib.Write(daten);
-        return ziel.ToArray();
-    }
-
     [Fact]
     public void GrenzenUndAbbruchGreifen()
     {

@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using BribeRio.Pdf.Engine;
 using Xunit;
@@ -100,13 +99,6 @@ public sealed class OeffnenTests
         Assert.Equal(faelle.Length, anhaenge.Count);
         foreach (var anhang in anhaenge)
             Assert.Equal(anhang.FileName == "f3" || anhang.FileName == "f4" ? zeilen.SelectMany(z => z) : Inhalt, anhang.Data);
-    }
-
-    static byte[] Zlib(byte[] daten)
-    {
-        using var ziel = new MemoryStream();
-        using (var zlib = new ZLibStream(ziel, CompressionLevel.Optimal)) zlib.Write(daten);
-        return ziel.ToArray();
     }
 
     static string Ascii85(byte[] daten)

@@ -76,6 +76,14 @@ internal static class PdfWerkzeug
     internal static string Strom(string eintraege, byte[] daten) =>
         $"<< {eintraege} /Length {daten.Length} >>\nstream\n{Encoding.Latin1.GetString(daten)}\nendstream";
 
+    /// <summary>Daten im zlib-Format, wie /FlateDecode sie erwartet.</summary>
+    internal static byte[] Zlib(byte[] daten)
+    {
+        using var ziel = new MemoryStream();
+        using (var zlib = new System.IO.Compression.ZLibStream(ziel, System.IO.Compression.CompressionLevel.Optimal)) zlib.Write(daten);
+        return ziel.ToArray();
+    }
+
     /// <summary>Katalog, Seitenbaum und eine Seite je Inhalt (Objekte 1 bis 2+n); weitere Objekte folgen.</summary>
     internal static List<string> Gerippe(string katalogZusatz, params string[] seitenZusatz)
     {
