@@ -11,21 +11,19 @@ internal static class PdfFileIdentifier
 {
     private const string Placeholder = "00000000000000000000000000000000";
 
-    internal static string TrailerEntry(byte[]? permanent) =>
-        $"/ID [<{(permanent is null ? Placeholder : Convert.ToHexString(permanent))}> <{Placeholder}>]";
+    internal static string TrailerEntry(byte[]? permanent) => Entry(permanent, Placeholder);
 
     /// <summary>
     /// Without a permanent identifier both halves are the same hash, as a new file's are.
     /// </summary>
     internal static byte[] Apply(byte[] file, byte[]? permanent)
     {
-        byte[] entry = Encoding.ASCII.GetBytes(TrailerEntry(permanent));
-        int at = file.AsSpan().LastIndexOf(entry);
+        int at = file.AsSpan().LastIndexOf(Encoding.ASCII.GetBytes(TrailerEntry(permanent)));
         if (at < 0) throw new InvalidOperationException("The trailer has no file identifier placeholder.");
-        string hash = Convert.ToHexString(MD5.HashData(file));
-        byte[] result = (byte[])file.Clone();
-        Encoding.ASCII.GetBytes(TrailerEntry(permanent ?? Convert.FromHexString(hash)).Replace("<" + Placeholder + ">", "<" + hash + ">"))
-            .CopyTo(result, at);
-        return result;
+        Encoding.ASCII.GetBytes(Entry(permanent, Convert.ToHexString(MD5.HashData(file)))).CopyTo(file, at);
+        return file;
     }
+
+    private static string Entry(byte[]? permanent, string changing) =>
+        $"/ID [<{(permanent is null ? changing : Convert.ToHexString(permanent))}> <{changing}>]";
 }
