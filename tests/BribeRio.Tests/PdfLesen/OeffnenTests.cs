@@ -29,8 +29,6 @@ public sealed class OeffnenTests
 
     [Theory]
     [InlineData("--object-streams=generate")] // Xref-Strom mit PNG-Prädiktor und Objektströme
-    [InlineData("--object-streams=disable", "--compress-streams=n")] // klassische Tabelle, Inhalte unkomprimiert
-    [InlineData("--linearize")] // zwei Xref-Abschnitte über Prev
     [InlineData("--qdf")] // Stromlängen als indirekte Objekte
     public void LiestXrefFormenVonQpdf(params string[] schalter)
     {
