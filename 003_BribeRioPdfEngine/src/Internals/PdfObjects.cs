@@ -29,8 +29,7 @@ internal sealed class PdfObjects
     {
         int id = Reserve();
         using MemoryStream body = new();
-        string dictionary = entries.Trim().Length == 0 ? "<< " : "<< " + entries.Trim() + " ";
-        body.Write(PdfSyntax.Ascii($"{dictionary}/Length {data.Length.ToString(CultureInfo.InvariantCulture)} >>\nstream\n"));
+        body.Write(PdfSyntax.Ascii($"<< {entries} /Length {data.Length.ToString(CultureInfo.InvariantCulture)} >>\nstream\n"));
         body.Write(data);
         body.Write(PdfSyntax.Ascii("\nendstream"));
         SetRaw(id, body.ToArray());
@@ -74,8 +73,7 @@ internal sealed class PdfObjects
         StringBuilder table = new($"xref\n0 {bodies.Count + 1}\n0000000000 65535 f \n");
         foreach (long offset in offsets)
             table.Append(offset.ToString("D10", CultureInfo.InvariantCulture)).Append(" 00000 n \n");
-        string extra = trailerEntry.Trim().Length == 0 ? "" : " " + trailerEntry.Trim();
-        table.Append($"trailer\n<< /Size {bodies.Count + 1} /Root {catalog} 0 R /Info {info} 0 R{extra} >>\n");
+        table.Append($"trailer\n<< /Size {bodies.Count + 1} /Root {catalog} 0 R /Info {info} 0 R {trailerEntry} >>\n");
         table.Append($"startxref\n{xref.ToString(CultureInfo.InvariantCulture)}\n%%EOF\n");
         output.Write(PdfSyntax.Ascii(table.ToString()));
         return output.ToArray();
