@@ -139,8 +139,9 @@ internal sealed class PdfTokenReader(byte[] data, int position, int end)
             case "":
                 throw Error("Unexpected PDF delimiter.");
         }
+        // A number too long for a double parses as infinity, which no writer can put out again.
         if (!double.TryParse(token, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint,
-                CultureInfo.InvariantCulture, out double number))
+                CultureInfo.InvariantCulture, out double number) || !double.IsFinite(number))
         {
             Position = start;
             throw Error($"Unexpected PDF token '{token}'.");

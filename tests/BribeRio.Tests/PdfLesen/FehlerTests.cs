@@ -27,6 +27,7 @@ public sealed class FehlerTests
             Ersetzen(gut, "0000000009 00000 n", "0000000011 00000 n"), // Xref-Eintrag des Katalogs verschoben
             Ersetzen(gut, "/Count 1", "/Count 2"), // Seitenbaum zählt falsch
             Ersetzen(gut, "/Type /Catalog", "/Type /Katalog"),
+            Roh([.. Gerippe("/Zahl " + new string('9', 400), "")]), // als double unendlich
         };
         foreach (byte[] pdf in beschaedigt)
             Assert.Throws<FormatException>(() => PdfDocument.Open(pdf));
