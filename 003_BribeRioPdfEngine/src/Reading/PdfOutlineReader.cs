@@ -41,7 +41,7 @@ internal static class PdfOutlineReader
         return items.AsReadOnly();
     }
 
-    internal static string Title(PdfFileReader reader, PdfDictionary node) =>
+    private static string Title(PdfFileReader reader, PdfDictionary node) =>
         node.Entries.TryGetValue("Title", out PdfValue? title) && reader.Resolve(title) is PdfString text
             ? PdfTextEncoding.Decode(text) : "";
 
