@@ -7,13 +7,11 @@ namespace BribeRio.Tests.PdfEngine;
 /// <summary>Save options, document metadata, PDF/A and encryption of written documents.</summary>
 public class PdfSavingTests
 {
-    private static readonly PdfFont DejaVu = PdfFont.FromFile(Path.Combine(PdfTools.DejaVuFolder, "DejaVuSans.ttf"));
-
     private static PdfDocument Document(string text = "Baustelle Süd")
     {
         PdfDocument document = new();
-        document.AddPage(200, 100).Canvas.DrawText(text, DejaVu, 12, 10, 30, PdfColor.Black);
-        document.AddPage(200, 100).Canvas.DrawText("Seite zwei", DejaVu, 12, 10, 30, PdfColor.Black);
+        document.AddPage(200, 100).Canvas.DrawText(text, PdfTools.DejaVu, 12, 10, 30, PdfColor.Black);
+        document.AddPage(200, 100).Canvas.DrawText("Seite zwei", PdfTools.DejaVu, 12, 10, 30, PdfColor.Black);
         return document;
     }
 

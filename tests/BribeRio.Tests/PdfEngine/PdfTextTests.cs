@@ -6,15 +6,13 @@ namespace BribeRio.Tests.PdfEngine;
 /// <summary>Embedded fonts, extractable text, the font lookup and the text layout.</summary>
 public class PdfTextTests
 {
-    private static readonly PdfFont DejaVu = PdfFont.FromFile(Path.Combine(PdfTools.DejaVuFolder, "DejaVuSans.ttf"));
-
     [Fact]
     public void TrueType_and_cff_text_is_embedded_as_subset_and_extractable()
     {
         PdfFont nimbus = PdfFont.FromFile(Path.Combine(PdfTools.UrwFolder, "NimbusSans-Regular.otf"));
         PdfDocument document = new();
         PdfCanvas canvas = document.AddPage(300, 100).Canvas;
-        canvas.DrawText("Prüfung: Größe ½ – fertig", DejaVu, 12, 10, 30, PdfColor.Black);
+        canvas.DrawText("Prüfung: Größe ½ – fertig", PdfTools.DejaVu, 12, 10, 30, PdfColor.Black);
         canvas.DrawText("Nimbus Sans zeigt CFF", nimbus, 12, 10, 70, PdfColor.Black);
 
         byte[] pdf = document.ToArray();
@@ -55,13 +53,13 @@ public class PdfTextTests
     [Fact]
     public void Layout_measures_and_wraps_text_to_the_width()
     {
-        PdfTextLayout layout = new(DejaVu, 10);
+        PdfTextLayout layout = new(PdfTools.DejaVu, 10);
         double word = layout.MeasureWidth("Wort");
         double space = layout.MeasureWidth(" ");
 
         PdfTextLayoutResult result = layout.Measure("Wort Wort Wort\nEnde", 2 * word + space + 1);
 
-        Assert.Equal(DejaVu.MeasureText("Wort", 10), word, 6);
+        Assert.Equal(PdfTools.DejaVu.MeasureText("Wort", 10), word, 6);
         Assert.Equal(["Wort Wort", "Wort", "Ende"], result.Lines.Select(line => line.Text));
         Assert.Equal(3 * layout.LineHeight, result.Height, 6);
         Assert.False(result.IsTruncated);

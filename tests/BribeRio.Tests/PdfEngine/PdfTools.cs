@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
+using BribeRio.Pdf.Engine;
 
 namespace BribeRio.Tests.PdfEngine;
 
@@ -8,6 +9,7 @@ internal static class PdfTools
 {
     internal const string DejaVuFolder = "/usr/share/fonts/truetype/dejavu";
     internal const string UrwFolder = "/usr/share/fonts/opentype/urw-base35";
+    internal static readonly PdfFont DejaVu = PdfFont.FromFile(Path.Combine(DejaVuFolder, "DejaVuSans.ttf"));
 
     /// <summary>
     /// PdfSystemFonts scans the Windows font folders only. Before any test runs, WINDIR points at

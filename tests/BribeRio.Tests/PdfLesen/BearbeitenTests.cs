@@ -41,7 +41,7 @@ public sealed class BearbeitenTests
         var dokument = PdfDocument.Open(Quelle());
         var erste = dokument.Pages[0];
         erste.Underlay.DrawRectangle(0, 0, 30, 30, fill: new PdfColor(128, 128, 128));
-        erste.Canvas.DrawText("Stempel", Schrift, 12, 150, 100, PdfColor.Black);
+        erste.Canvas.DrawText("Stempel", PdfEngine.PdfTools.DejaVu, 12, 150, 100, PdfColor.Black);
         erste.CropBox = new PdfRectangle(10, 10, 280, 180);
         dokument.Pages[1].Rotation = 90;
         dokument.Pages[1].MediaBox = new PdfRectangle(0, 0, 250, 200);

@@ -8,8 +8,6 @@ namespace BribeRio.Tests.PdfLesen;
 /// <summary>Erzeugt Test-PDFs mit der Engine oder von Hand und prüft sie mit qpdf und poppler.</summary>
 internal static class PdfWerkzeug
 {
-    internal static readonly PdfFont Schrift = PdfFont.FromFile("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
-
     /// <summary>Ein PDF der Engine mit einer Seite je Text.</summary>
     internal static byte[] Erzeugen(params string[] seiten) => Dokument(seiten).ToArray();
 
@@ -17,7 +15,7 @@ internal static class PdfWerkzeug
     {
         var dokument = new PdfDocument();
         foreach (var text in seiten)
-            dokument.AddPage(300, 200).Canvas.DrawText(text, Schrift, 14, 20, 40, PdfColor.Black);
+            dokument.AddPage(300, 200).Canvas.DrawText(text, PdfTools.DejaVu, 14, 20, 40, PdfColor.Black);
         return dokument;
     }
 
