@@ -27,6 +27,7 @@ public sealed class FehlerTests
             Ersetzen(gut, "0000000009 00000 n", "0000000011 00000 n"), // Xref-Eintrag des Katalogs verschoben
             Ersetzen(gut, "/Count 1", "/Count 2"), // Seitenbaum zählt falsch
             Ersetzen(gut, "/Type /Catalog", "/Type /Katalog"),
+            Roh([.. Gerippe("/Zahl " + new string('9', 400), "")]), // als double unendlich
         };
         foreach (byte[] pdf in beschaedigt)
             Assert.Throws<FormatException>(() => PdfDocument.Open(pdf));
@@ -47,13 +48,6 @@ public sealed class FehlerTests
         foreach (var (filter, daten) in filterFehler)
             Assert.Throws<FormatException>(() => PdfDocument.Open(MitAnhang(filter, daten)).Attachments);
         Assert.Throws<NotSupportedException>(() => PdfDocument.Open(MitAnhang("/Filter /LZWDecode", "\x80")).Attachments);
-    }
-
-    static byte[] Zlib(byte[] daten)
-    {
-        using var ziel = new MemoryStream();
-        using (var zlib = new System.IO.Compression.ZLibStream(ziel, System.IO.Compression.CompressionLevel.Optimal)) zlib.Write(daten);
-        return ziel.ToArray();
     }
 
     [Fact]

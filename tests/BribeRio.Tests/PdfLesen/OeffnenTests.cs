@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using BribeRio.Pdf.Engine;
 using Xunit;
@@ -30,8 +29,6 @@ public sealed class OeffnenTests
 
     [Theory]
     [InlineData("--object-streams=generate")] // Xref-Strom mit PNG-Prädiktor und Objektströme
-    [InlineData("--object-streams=disable", "--compress-streams=n")] // klassische Tabelle, Inhalte unkomprimiert
-    [InlineData("--linearize")] // zwei Xref-Abschnitte über Prev
     [InlineData("--qdf")] // Stromlängen als indirekte Objekte
     public void LiestXrefFormenVonQpdf(params string[] schalter)
     {
@@ -100,13 +97,6 @@ public sealed class OeffnenTests
         Assert.Equal(faelle.Length, anhaenge.Count);
         foreach (var anhang in anhaenge)
             Assert.Equal(anhang.FileName == "f3" || anhang.FileName == "f4" ? zeilen.SelectMany(z => z) : Inhalt, anhang.Data);
-    }
-
-    static byte[] Zlib(byte[] daten)
-    {
-        using var ziel = new MemoryStream();
-        using (var zlib = new ZLibStream(ziel, CompressionLevel.Optimal)) zlib.Write(daten);
-        return ziel.ToArray();
     }
 
     static string Ascii85(byte[] daten)

@@ -8,8 +8,6 @@ namespace BribeRio.Tests.PdfLesen;
 /// <summary>Erzeugt Test-PDFs mit der Engine oder von Hand und prüft sie mit qpdf und poppler.</summary>
 internal static class PdfWerkzeug
 {
-    internal static readonly PdfFont Schrift = PdfFont.FromFile("/usr/share/fonts/truetype/dejavu/DejaVuSans.ttf");
-
     /// <summary>Ein PDF der Engine mit einer Seite je Text.</summary>
     internal static byte[] Erzeugen(params string[] seiten) => Dokument(seiten).ToArray();
 
@@ -17,7 +15,7 @@ internal static class PdfWerkzeug
     {
         var dokument = new PdfDocument();
         foreach (var text in seiten)
-            dokument.AddPage(300, 200).Canvas.DrawText(text, Schrift, 14, 20, 40, PdfColor.Black);
+            dokument.AddPage(300, 200).Canvas.DrawText(text, PdfTools.DejaVu, 14, 20, 40, PdfColor.Black);
         return dokument;
     }
 
@@ -75,6 +73,14 @@ internal static class PdfWerkzeug
     /// <summary>Ein Stream-Objekt mit passender Länge.</summary>
     internal static string Strom(string eintraege, byte[] daten) =>
         $"<< {eintraege} /Length {daten.Length} >>\nstream\n{Encoding.Latin1.GetString(daten)}\nendstream";
+
+    /// <summary>Daten im zlib-Format, wie /FlateDecode sie erwartet.</summary>
+    internal static byte[] Zlib(byte[] daten)
+    {
+        using var ziel = new MemoryStream();
+        using (var zlib = new System.IO.Compression.ZLibStream(ziel, System.IO.Compression.CompressionLevel.Optimal)) zlib.Write(daten);
+        return ziel.ToArray();
+    }
 
     /// <summary>Katalog, Seitenbaum und eine Seite je Inhalt (Objekte 1 bis 2+n); weitere Objekte folgen.</summary>
     internal static List<string> Gerippe(string katalogZusatz, params string[] seitenZusatz)
