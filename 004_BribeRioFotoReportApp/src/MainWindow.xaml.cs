@@ -1,5 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
 using BribeRio.FotoReport.App.ViewModels;
 
 namespace BribeRio.FotoReport.App;
@@ -20,6 +22,8 @@ public partial class MainWindow : Window
     {
         if (DataContext is HauptVM vm)
         {
+            // A text box hands on its text only when it loses focus, which closing does not do.
+            (Keyboard.FocusedElement as TextBox)?.GetBindingExpression(TextBox.TextProperty)?.UpdateSource();
             if (!vm.DarfWechseln())
             {
                 e.Cancel = true;

@@ -1,6 +1,7 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using BribeRio.FotoReport.App.ViewModels;
@@ -29,6 +30,10 @@ public partial class BildEditorView : UserControl
         // The colour buttons show their colour in the bullet, taken from the core so it matches the output.
         foreach (RadioButton knopf in Leiste.Children.OfType<RadioButton>())
             if (knopf.CommandParameter is Markierungsfarbe f) knopf.Background = new SolidColorBrush(BildRechner.Farbe(f));
+        // The overflow menu checks a button through automation, which runs no command. A checked button
+        // therefore hands on its value once the click path is through, unless the view model already holds it.
+        Leiste.AddHandler(ToggleButton.CheckedEvent, new RoutedEventHandler((_, e) =>
+            Dispatcher.BeginInvoke(() => Uebernehmen((RadioButton)e.OriginalSource))));
         DataContextChanged += (_, _) => Anbinden();
     }
 
@@ -54,12 +59,21 @@ public partial class BildEditorView : UserControl
     {
         if (_vm is null) return;
         foreach (RadioButton knopf in Leiste.Children.OfType<RadioButton>())
-            knopf.IsChecked = knopf.CommandParameter switch
-            {
-                Werkzeug w => w == _vm.Werkzeug,
-                Markierungsfarbe f => f == _vm.Farbe,
-                _ => false,
-            };
+            knopf.IsChecked = Gewaehlt(knopf.CommandParameter);
+    }
+
+    /// <summary>Ob das Viewmodel das Werkzeug oder die Farbe eines Knopfes schon hält.</summary>
+    private bool Gewaehlt(object? wert) => wert switch
+    {
+        Werkzeug w => w == _vm?.Werkzeug,
+        Markierungsfarbe f => f == _vm?.Farbe,
+        _ => false,
+    };
+
+    private void Uebernehmen(RadioButton knopf)
+    {
+        if (_vm is not null && knopf.IsChecked == true && !Gewaehlt(knopf.CommandParameter) && knopf.Command is { } befehl)
+            befehl.Execute(knopf.CommandParameter);
     }
 
     #region Zeichnen
