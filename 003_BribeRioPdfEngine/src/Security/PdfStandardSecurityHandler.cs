@@ -390,6 +390,7 @@ internal sealed class PdfStandardSecurityHandler
 			PdfString text => new PdfString(Apply(StringMethod, text.Bytes, reference, decrypt)),
 			PdfArray array => new PdfArray(array.Items.Select(item => Transform(item, reference, decrypt, depth + 1)).ToList()),
 			PdfDictionary dictionary => TransformDictionary(dictionary, reference, decrypt, depth),
+			PdfStream xref when xref.Dictionary.Entries.GetValueOrDefault("Type") is PdfName { Value: "XRef" } => value,
 			PdfStream stream => TransformStream(
 				new PdfStream(TransformDictionary(stream.Dictionary, reference, decrypt, depth), stream.Data), reference,
 				decrypt),
