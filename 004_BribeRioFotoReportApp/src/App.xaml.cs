@@ -105,9 +105,16 @@ public partial class App : System.Windows.Application
         if (MainWindow?.DataContext is ViewModels.HauptVM vm)
         {
             // A failing save is swallowed so that the message below is still shown.
-            try { vm.Editor?.JetztSpeichern(); } catch (System.Exception) { }
-            vm.Melde("Unerwarteter Fehler: " + e.Exception.Message
-                     + " Der Bericht wurde gesichert.", fehler: true);
+            // JetztSpeichern reports its own write errors and leaves the report unsaved, so the
+            // result is read back; without an open report there is nothing to save or mention.
+            bool? gesichert = null;
+            try { if (vm.Editor is { } editor) { editor.JetztSpeichern(); gesichert = !editor.Ungespeichert; } } catch (System.Exception) { gesichert = false; }
+            vm.Melde("Unerwarteter Fehler: " + e.Exception.Message + gesichert switch
+            {
+                true => " Der Bericht wurde gesichert.",
+                false => " Der Bericht konnte nicht gesichert werden.",
+                null => ""
+            }, fehler: true);
             // Marked handled only when the main view model exists; otherwise the exception
             // continues as unhandled.
             e.Handled = true;

@@ -48,6 +48,7 @@ public partial class EditorVM : ObservableObject
     /// Set by every Veraendert and cleared only by a successful save.
     /// </summary>
     private bool _ungespeichert;
+    public bool Ungespeichert => _ungespeichert;
 
     public EditorVM(HauptVM haupt, ProjektAblage ablage, Projekt projekt)
     {
