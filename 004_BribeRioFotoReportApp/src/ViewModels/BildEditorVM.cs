@@ -104,7 +104,18 @@ public partial class BildEditorVM : ObservableObject
         }
     }
 
-    private Zustand Jetzt() => new(Modell.Anmerkungen, Original.Schwaerzungen, Modell.Ausschnitt, Modell.Drehung);
+    private Zustand Jetzt() => new(Modell.Anmerkungen, Original.Schwaerzungen, Modell.Ausschnitt, Modell.Drehung, DetailAusschnitte());
+
+    /// <summary>Die Ausschnitte der Detailbilder, auf die die Detailrahmen dieses Bildes zeigen.</summary>
+    private List<(Bild Ziel, Rechteck Ausschnitt)> DetailAusschnitte()
+    {
+        var liste = new List<(Bild Ziel, Rechteck Ausschnitt)>();
+        foreach (var a in Modell.Anmerkungen)
+            if (a.Art == AnmerkungsArt.Detail && a.ZielBildId is { } zielId
+                && Editor.Projekt.Bild(zielId) is { } ziel)
+                liste.Add((ziel, ziel.Ausschnitt));
+        return liste;
+    }
 
     private void Setze(Zustand z)
     {
@@ -112,6 +123,7 @@ public partial class BildEditorVM : ObservableObject
         Original.Schwaerzungen = z.Schwaerzungen;
         Modell.Ausschnitt = z.Ausschnitt;
         Modell.Drehung = z.Drehung;
+        foreach (var (ziel, ausschnitt) in z.Details) ziel.Ausschnitt = ausschnitt;
         Geaendert();
     }
 
@@ -328,7 +340,7 @@ public partial class BildEditorVM : ObservableObject
 
     private sealed record Zustand(
         IReadOnlyList<Anmerkung> Anmerkungen, IReadOnlyList<Schwaerzung> Schwaerzungen,
-        Rechteck Ausschnitt, int Drehung);
+        Rechteck Ausschnitt, int Drehung, IReadOnlyList<(Bild Ziel, Rechteck Ausschnitt)> Details);
 
     /// <summary>
     /// Each snapshot holds list references, not copies. Every change here assigns a new list
