@@ -36,7 +36,7 @@ public sealed class Nutzungsserver : IDisposable
     /// <summary>Startet den Server auf PORT und läuft bis Strg+C.</summary>
     public static int Main(string[] args)
     {
-        if (args.Length is < 1 or > 2 || !int.TryParse(args[0], out var port) || port is < 1 or > 65535)
+        if (args.Length is < 1 or > 2 || !int.TryParse(args[0], out var port) || port is < 1 or > IPEndPoint.MaxPort)
         {
             Console.Error.WriteLine("Aufruf: Nutzungsserver PORT [DATEI]");
             return 2;
