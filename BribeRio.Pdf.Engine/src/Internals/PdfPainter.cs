@@ -73,9 +73,9 @@ internal static class PdfPainter
         if (stops.All(stop => stop.Opacity == first))
         {
             if (first >= 1) return;
-            var resource0 = content.Resources.State(first, first);
-            content.Use("ExtGState", resource0);
-            content.Append("/" + resource0.Name + " gs\n");
+            var state = content.Resources.State(first, first);
+            content.Use("ExtGState", state);
+            content.Append("/" + state.Name + " gs\n");
             return;
         }
         var resource = content.Resources.SoftMask(brush, bounds);

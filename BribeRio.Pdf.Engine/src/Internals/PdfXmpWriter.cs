@@ -182,23 +182,23 @@ internal static class PdfXmpWriter
 
         foreach (var element in elements)
         {
-            var alternative2 = element.Element(Rdf + "Alt");
+            var alt = element.Element(Rdf + "Alt");
             // An element without rdf:Alt, such as plain text, loses its content and gets a fresh
             // alternative holding the value.
-            if (alternative2 == null)
+            if (alt == null)
             {
                 element.RemoveNodes();
-                alternative2 = Alternative(value);
-                element.Add(alternative2);
+                alt = Alternative(value);
+                element.Add(alt);
             }
 
-            var defaults = alternative2.Elements(Rdf + "li")
+            var defaults = alt.Elements(Rdf + "li")
                 .Where(li => (string?)li.Attribute(XNamespace.Xml + "lang") == "x-default").ToArray();
             // All x-default items get the value. When there is none, it is inserted as the first
             // item.
             if (defaults.Length == 0)
             {
-                alternative2.AddFirst(new XElement(Rdf + "li", new XAttribute(XNamespace.Xml + "lang", "x-default"), value));
+                alt.AddFirst(new XElement(Rdf + "li", new XAttribute(XNamespace.Xml + "lang", "x-default"), value));
             }
             else
             {
