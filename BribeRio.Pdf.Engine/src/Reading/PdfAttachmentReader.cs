@@ -64,11 +64,11 @@ static class PdfAttachmentReader
                 if (reader.Resolve(leaf) is not PdfArray items || items.Items.Count % 2 != 0) throw new FormatException("Invalid embedded file name tree entries.");
                 for (var i = 0; i < items.Items.Count; i += 2)
                 {
-                    if (reader.Resolve(items.Items[i]) is not PdfString tab) throw new FormatException("Embedded file name tree key must be a string.");
+                    if (reader.Resolve(items.Items[i]) is not PdfString key) throw new FormatException("Embedded file name tree key must be a string.");
                     if (tree.Count >= limit) throw new FormatException("Embedded file count exceeds the object limit.");
                     // The limit check runs first, and values that are not dictionaries are skipped
                     // without counting.
-                    if (reader.Resolve(items.Items[i + 1]) is PdfDictionary dictionary) tree.Add((tab, items.Items[i + 1], dictionary));
+                    if (reader.Resolve(items.Items[i + 1]) is PdfDictionary dictionary) tree.Add((key, items.Items[i + 1], dictionary));
                 }
             }
             if (node.Entries.TryGetValue("Kids", out var kids))
@@ -97,7 +97,7 @@ static class PdfAttachmentReader
             // A Subtype is kept only if it is longer than two characters, has '/' neither first
             // nor last, and is printable ASCII. "text/plain" passes, while "/x" and "text/" fall
             // back to octet-stream.
-            var media = stream.Dictionary.Entries.TryGetValue("Subtype", out var subtype) && reader.Resolve(subtype) is PdfName media2 && media2.Value.Length > 2 && media2.Value.IndexOf('/') > 0 && !media2.Value.EndsWith('/') && media2.Value.All(c => c is >= ' ' and <= '~') ? media2.Value : "application/octet-stream";
+            var media = stream.Dictionary.Entries.TryGetValue("Subtype", out var subtype) && reader.Resolve(subtype) is PdfName subtypeName && subtypeName.Value.Length > 2 && subtypeName.Value.IndexOf('/') > 0 && !subtypeName.Value.EndsWith('/') && subtypeName.Value.All(c => c is >= ' ' and <= '~') ? subtypeName.Value : "application/octet-stream";
             // Case-sensitive parse. Numeric names are refused because Enum.TryParse accepts
             // digits.
             var relationshipValue = specification.Entries.TryGetValue("AFRelationship", out var relationship) && reader.Resolve(relationship) is PdfName relation && Enum.TryParse<PdfAttachmentRelationship>(relation.Value, false, out var parsed) && Enum.IsDefined(parsed) && !int.TryParse(relation.Value, out _) ? parsed : PdfAttachmentRelationship.Unspecified;
@@ -108,7 +108,7 @@ static class PdfAttachmentReader
         }
         // An empty decoded string counts as absent, so the name fallbacks continue.
         string? Text(PdfDictionary dictionary, string name) =>
-            dictionary.Entries.TryGetValue(name, out var value) && reader.Resolve(value) is PdfString text && PdfTextEncoding.Decode(text) is { Length: > 0 } text2 ? text2 : null;
+            dictionary.Entries.TryGetValue(name, out var value) && reader.Resolve(value) is PdfString text && PdfTextEncoding.Decode(text) is { Length: > 0 } decoded ? decoded : null;
         // Without a Params dictionary, both dates are null.
         DateTimeOffset? Date(PdfDictionary? parameters, string entry) =>
             parameters is not null && Text(parameters, entry) is { } text ? PdfDate.Parse(text) : null;
