@@ -110,18 +110,18 @@ internal sealed class ImportedPdfDocument
     private bool HasSignatureFields()
     {
         if(!this.Reader.Catalog.Entries.TryGetValue("AcroForm",out PdfValue? form) || this.Reader.Resolve(form) is not PdfDictionary acro || !acro.Entries.TryGetValue("Fields",out PdfValue? fields)) return false;
-        // The traversal is depth-first despite the name. Repeated references are skipped, but
+        // The traversal is depth-first. Repeated references are skipped, but
         // every popped item, repeats included, counts toward MaxObjectCount.
-        var queue=new Stack<(PdfValue Value,int Depth)>(); queue.Push((fields,0)); var seen=new HashSet<PdfReference>(); int work=0;
-        while(queue.TryPop(out (PdfValue Value, int Depth) item)) {
+        var stack=new Stack<(PdfValue Value,int Depth)>(); stack.Push((fields,0)); var seen=new HashSet<PdfReference>(); int work=0;
+        while(stack.TryPop(out (PdfValue Value, int Depth) item)) {
             this.Options.CancellationToken.ThrowIfCancellationRequested();
             if(item.Depth>128 || ++work>this.Options.MaxObjectCount) throw new FormatException("Form field tree exceeds PDF limits.");
             if(item.Value is PdfReference reference && !seen.Add(reference)) continue;
             PdfValue value=this.Reader.Resolve(item.Value);
-            if(value is PdfArray list) foreach(PdfValue child in list.Items) queue.Push((child,item.Depth+1));
+            if(value is PdfArray list) foreach(PdfValue child in list.Items) stack.Push((child,item.Depth+1));
             if(value is PdfDictionary field){
                 if(field.Entries.TryGetValue("V",out PdfValue? v) && this.Reader.Resolve(v) is PdfDictionary sv && (sv.Entries.ContainsKey("ByteRange") || (sv.Entries.TryGetValue("Type",out PdfValue? type)&&this.Reader.Resolve(type) is PdfName{Value:"Sig"}))) return true;
-                if(field.Entries.TryGetValue("Kids",out PdfValue? kids)) queue.Push((kids,item.Depth+1));
+                if(field.Entries.TryGetValue("Kids",out PdfValue? kids)) stack.Push((kids,item.Depth+1));
             }
         }
         return false;
