@@ -306,9 +306,9 @@ internal sealed class PdfFileReader
                 // Registering the hybrid stream's offset stops a Prev or another XRefStm from
                 // reading it a second time.
                 AddSection(hybridOffset);
-                var hybridReference = ReadXrefStream(hybridOffset);
+                var hybridSection = ReadXrefStream(hybridOffset);
                 // Keep the classic section authoritative when both tables disagree.
-                foreach (KeyValuePair<int, XrefEntry> pair in hybridReference.Entries)
+                foreach (KeyValuePair<int, XrefEntry> pair in hybridSection.Entries)
                 {
                     // Stream entries fill only numbers that the classic table omits or marks free.
                     if (!section.TryGetValue(pair.Key, out XrefEntry existing) || existing.Kind == 0)
@@ -321,9 +321,9 @@ internal sealed class PdfFileReader
         }
         else
         {
-            var reference = ReadXrefStream(offset);
-            trailer = reference.Trailer;
-            foreach (KeyValuePair<int, XrefEntry> entry in reference.Entries)
+            var streamSection = ReadXrefStream(offset);
+            trailer = streamSection.Trailer;
+            foreach (KeyValuePair<int, XrefEntry> entry in streamSection.Entries)
                 entries.TryAdd(entry.Key, entry.Value);
         }
 
@@ -579,33 +579,33 @@ internal sealed class PdfFileReader
                 throw Error("Object stream is missing N or First.");
             int count = Count(Integer(Resolve(countValue)));
             byte[] decoded = DecodeStream(stream);
-            long triviaLength = Integer(Resolve(firstValue));
-            if (count == 0 || triviaLength < 0 || triviaLength > decoded.Length)
+            long headerLength = Integer(Resolve(firstValue));
+            if (count == 0 || headerLength < 0 || headerLength > decoded.Length)
                 throw Error("Invalid object stream N or First.");
-            PdfTokenReader triviaParser = new(decoded, 0, (int)triviaLength);
+            PdfTokenReader headerParser = new(decoded, 0, (int)headerLength);
             int[] numbers = new int[count];
             int[] offsets = new int[count];
             HashSet<int> seenNumbers = [];
             for (int i = 0; i < count; i++)
             {
-                numbers[i] = ObjectNumber(triviaParser.ReadInteger());
-                long objectOffset = triviaParser.ReadInteger();
+                numbers[i] = ObjectNumber(headerParser.ReadInteger());
+                long objectOffset = headerParser.ReadInteger();
                 // Offsets are relative to First, strictly increasing and inside the value section.
                 // For example, First 20 with 100 decoded bytes allows offsets 0–79.
                 if (!seenNumbers.Add(numbers[i]) ||
-                    objectOffset is < 0 || objectOffset >= decoded.Length - triviaLength ||
+                    objectOffset is < 0 || objectOffset >= decoded.Length - headerLength ||
                     (i > 0 && objectOffset <= offsets[i - 1]))
                     throw Error("Invalid object stream header or object boundaries.");
                 offsets[i] = (int)objectOffset;
             }
             // First declares exactly where the object-value section begins; after the header pairs,
             // no non-white-space header data may be ignored.
-            triviaParser.SkipWhiteSpaceAndComments();
-            if (triviaParser.Position != triviaLength)
+            headerParser.SkipWhiteSpaceAndComments();
+            if (headerParser.Position != headerLength)
                 throw Error("Object stream First does not follow its complete object header.");
             data = new ObjectStreamData(
                 decoded,
-                (int)triviaLength,
+                (int)headerLength,
                 numbers,
                 offsets);
             objectStreams.Add(entry.Field2, data);
