@@ -485,8 +485,8 @@ internal sealed class PdfFileReader
                 throw Error("Invalid xref stream Index.");
             for (int i = 0; i < index.Items.Count; i += 2)
             {
-                int start = ObjectNumber((long)Integer(index.Items[i]), allowZero: true);
-                int count = Count((long)Integer(index.Items[i + 1]));
+                int start = ObjectNumber(Integer(index.Items[i]), allowZero: true);
+                int count = Count(Integer(index.Items[i + 1]));
                 // Every Index range must stay within Size.
                 if ((long)start + count > size)
                     throw Error("Xref stream Index exceeds Size.");
@@ -698,7 +698,7 @@ internal sealed class PdfFileReader
             !double.IsFinite(number) ||
             number != Math.Truncate(number) ||
             number < long.MinValue ||
-            number >= 9.223372036854776E18)
+            number >= long.MaxValue)
         {
             throw Error("Expected an integer PDF value.");
         }
