@@ -46,7 +46,7 @@ public sealed class PdfFont
         var sfntVersion = Sfnt.U32(data, 0);
         if (sfntVersion is 0x774F4646 or 0x774F4632)
             throw new NotSupportedException("WOFF and WOFF2 fonts are not supported.");
-        if (sfntVersion == 0x74746366)
+        if (sfntVersion == Sfnt.Collection)
             return new PdfFont(Sfnt.ExtractFace(data, faceIndex));
         if (faceIndex != 0)
             throw new ArgumentOutOfRangeException(nameof(faceIndex), "A single font file only has face 0.");
@@ -63,7 +63,7 @@ public sealed class PdfFont
     private PdfFont(byte[] data)
     {
         FontData = data;
-        ContentHash = FontHash.Add(ulong.CreateChecked(0xCBF29CE484222325), data);
+        ContentHash = FontHash.Add(FontHash.Seed, data);
         _tables = Sfnt.ReadDirectory(data);
         // Zero-length tables are left out because they occupy no bytes. After sorting, only
         // neighbours need comparing. The long cast keeps Offset + Length from wrapping.

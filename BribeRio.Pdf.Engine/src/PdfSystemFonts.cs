@@ -152,7 +152,7 @@ public static class PdfSystemFonts
 
         var sector = Read(0, 12);
         var offsets = new List<long>();
-        if (Sfnt.U32(sector, 0) == 0x74746366)
+        if (Sfnt.U32(sector, 0) == Sfnt.Collection)
         {
             // Collection header: face offsets follow at byte 12. The count is capped at 256 to
             // bound the read.
