@@ -148,9 +148,9 @@ public sealed class PdfFont
         IsBold = (selection & 0x20) != 0 || Weight >= 700 || (os2.Length == 0 && (macStyle & 1) != 0);
         // Bit 0 marks italic and bit 9 marks oblique.
         IsItalic = (selection & 0x201) != 0 || (macStyle & 2) != 0;
-        var panose = os2.Length != 0 ? os2[30] : 0;
+        var familyClass = os2.Length != 0 ? os2[30] : 0;
         // Byte 30 is the class byte of sFamilyClass. Classes 1 to 7, except 6, count as serif.
-        IsSerif = panose is >= 1 and <= 7 and not 6;
+        IsSerif = familyClass is >= 1 and <= 7 and not 6;
         (Ascent, Descent, LineGap) = LineMetrics(hhea, os2, selection);
         // Cap height needs OS/2 version 2 or later with a positive value; otherwise it falls back
         // to Ascent.
@@ -428,8 +428,8 @@ public sealed class PdfFont
         var count = segments / 2;
         // This covers the 14-byte header, four arrays of count entries, and the 2-byte reserved
         // pad. For example, segCountX2 8 gives count 4 and 48 bytes.
-        var dynamic = 16 + count * 8;
-        Sfnt.Need(data, 0, dynamic);
+        var glyphArrayStart = 16 + count * 8;
+        Sfnt.Need(data, 0, glyphArrayStart);
         var endCodes = 14;
         var startCodes = endCodes + count * 2 + 2;
         var deltas = startCodes + count * 2;
@@ -453,7 +453,7 @@ public sealed class PdfFont
             // rangeOffset.
             var arrayOffset = offsets + i * 2 + rangeOffset;
             // The spec's idRangeOffset == 0 fast path never indexes glyphIdArray, so don't validate those bounds.
-            if (rangeOffset != 0 && (arrayOffset < dynamic || arrayOffset + (end - start + 1) * 2 > data.Length))
+            if (rangeOffset != 0 && (arrayOffset < glyphArrayStart || arrayOffset + (end - start + 1) * 2 > data.Length))
                 throw Sfnt.Invalid("cmap glyph array offset lies outside its subtable.");
             for (int code = start; code <= end; ++code)
             {
@@ -559,13 +559,13 @@ public sealed class PdfFont
             // Bounds are checked before the platform filter, so an out-of-range record throws even
             // when it would be skipped.
             Sfnt.Need(data, offset, length);
-            var required = platform == 0 || platform == 3 && encoding is 0 or 1 or 10;
+            var utf16Record = platform == 0 || platform == 3 && encoding is 0 or 1 or 10;
             var latin = platform == 1 && encoding == 0;
-            if (!required && !latin)
+            if (!utf16Record && !latin)
                 continue;
             var bytes = data.Slice(offset, length);
             string value;
-            if (required)
+            if (utf16Record)
             {
                 if ((bytes.Length & 1) != 0)
                     continue;
