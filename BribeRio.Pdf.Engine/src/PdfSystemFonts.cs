@@ -150,13 +150,13 @@ public static class PdfSystemFonts
             return buffer;
         }
 
-        var sector = Read(0, 12);
+        var header = Read(0, 12);
         var offsets = new List<long>();
-        if (Sfnt.U32(sector, 0) == Sfnt.Collection)
+        if (Sfnt.U32(header, 0) == Sfnt.Collection)
         {
             // Collection header: face offsets follow at byte 12. The count is capped at 256 to
             // bound the read.
-            var count = (int)Math.Min(Sfnt.U32(sector, 8), 256u);
+            var count = (int)Math.Min(Sfnt.U32(header, 8), 256u);
             var table = Read(12, count * 4);
             for (var i = 0; i < count; i++)
             {
@@ -203,7 +203,7 @@ public static class PdfSystemFonts
             }
             var os2 = Table("OS/2", 64)!;
             var head = Table("head", 54)!;
-            var selection = head.Length >= 46 ? Sfnt.U16(head, 44) : 0;
+            var macStyle = head.Length >= 46 ? Sfnt.U16(head, 44) : 0;
             var fsSelection = os2.Length >= 64 ? Sfnt.U16(os2, 62) : 0;
             var rawWeight = os2.Length >= 6 ? Sfnt.U16(os2, 4) : 0;
             // Weights 1 to 9 are read as hundreds, so 7 becomes 700. Values still outside 1 to
@@ -211,7 +211,7 @@ public static class PdfSystemFonts
             var weight = rawWeight is > 0 and < 10 ? rawWeight * 100 : rawWeight;
             if (weight is <= 0 or > 1000)
             {
-                weight = (selection & 1) != 0 || (fsSelection & 32) != 0 ? 700 : 400;
+                weight = (macStyle & 1) != 0 || (fsSelection & 32) != 0 ? 700 : 400;
             }
             // A face flagged bold but weighted under 600 is raised to 700.
             if ((fsSelection & 32) != 0 && weight < 600)
@@ -223,7 +223,7 @@ public static class PdfSystemFonts
                 faceIndex,
                 families,
                 weight,
-                (fsSelection & 513) != 0 || (selection & 2) != 0));
+                (fsSelection & 513) != 0 || (macStyle & 2) != 0));
         }
         return faces;
     }
