@@ -93,7 +93,7 @@ internal sealed class PdfFontResource(string name, int id, PdfFont font) : Resou
         // Weight maps linearly onto a stem from 10 to 230: weight 400 gives round(10 +
         // 220*350/900) = 96.
         int stem = (int)Math.Round(10 + 220 * Math.Clamp(Font.Weight - 50, 0, 900) / 900d);
-        int fontFile = objects.Add($"<< /Type /FontDescriptor /FontName {baseFont} /Flags {flags} /FontBBox [{Width(Font.XMin)} {Width(Font.YMin)} {Width(Font.XMax)} {Width(Font.YMax)}] /ItalicAngle {PdfSyntax.Number(Font.ItalicAngle)} /Ascent {Width(Font.Ascent)} /Descent {Width(Font.Descent)} /CapHeight {Width(Font.CapHeight)} /StemV {stem} {file} >>");
+        int descriptor = objects.Add($"<< /Type /FontDescriptor /FontName {baseFont} /Flags {flags} /FontBBox [{Width(Font.XMin)} {Width(Font.YMin)} {Width(Font.XMax)} {Width(Font.YMax)}] /ItalicAngle {PdfSyntax.Number(Font.ItalicAngle)} /Ascent {Width(Font.Ascent)} /Descent {Width(Font.Descent)} /CapHeight {Width(Font.CapHeight)} /StemV {stem} {file} >>");
         // Reserved code 0 is left out unless it is the only code.
         List<(ushort Code, ushort Glyph)> orderedGlyphs = HasOwnCodes
             ? pairs.Count != 1 ? pairs.Select((p, code) => ((ushort)code, p.Glyph)).Skip(1).ToList() : [(0, 0)]
@@ -125,7 +125,7 @@ internal sealed class PdfFontResource(string name, int id, PdfFont font) : Resou
             }
             cidMap = $" /CIDToGIDMap {objects.AddStream("/Filter /FlateDecode", PdfSyntax.Compress(map))} 0 R";
         }
-        int descendant = objects.Add($"<< /Type /Font /Subtype {subtype} /BaseFont {baseFont} /CIDSystemInfo << /Registry (Adobe) /Ordering (Identity) /Supplement 0 >> /FontDescriptor {fontFile} 0 R /DW 1000 /W {ranges}{cidMap} >>");
+        int descendant = objects.Add($"<< /Type /Font /Subtype {subtype} /BaseFont {baseFont} /CIDSystemInfo << /Registry (Adobe) /Ordering (Identity) /Supplement 0 >> /FontDescriptor {descriptor} 0 R /DW 1000 /W {ranges}{cidMap} >>");
         List<(ushort Code, string Text)> mapped = HasOwnCodes
             ? pairs.Select((p, code) => ((ushort)code, p.Text)).Skip(1).Where(t => t.Text != null).Select(t => (t.Item1, t.Item2!)).ToList()
             : texts.Select(t => (Code(t.Key), t.Value!)).OrderBy(t => t.Item1).ToList();
