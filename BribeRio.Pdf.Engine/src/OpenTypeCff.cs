@@ -7,8 +7,8 @@ namespace BribeRio.Pdf.Engine;
 internal sealed class OpenTypeCff
 {
     private readonly ushort[]? _cids;
-    private readonly int _charStrings;
-    private OpenTypeCff(ushort[]? cids, int charStrings) { _cids = cids; _charStrings = charStrings; }
+    private readonly int _charStringsOffset;
+    private OpenTypeCff(ushort[]? cids, int charStringsOffset) { _cids = cids; _charStringsOffset = charStringsOffset; }
     internal bool IsCidKeyed => _cids is not null;
     /// <summary>
     /// Fonts that are not CID-keyed use the glyph ID as its own CID.
@@ -62,10 +62,10 @@ internal sealed class OpenTypeCff
     /// </summary>
     internal void BlankUnused(byte[] cff, bool[] keep)
     {
-        int indexPosition = _charStrings;
+        int indexPosition = _charStringsOffset;
         var strings = ReadIndex(cff, ref indexPosition);
-        int offsetSize = cff[_charStrings + 2];
-        int offsets = _charStrings + 3;
+        int offsetSize = cff[_charStringsOffset + 2];
+        int offsets = _charStringsOffset + 3;
         int end = offsets + (strings.Count + 1) * offsetSize - 1;
         // Snapshot the old bodies first, because compaction writes over the same bytes it still
         // has to read.
