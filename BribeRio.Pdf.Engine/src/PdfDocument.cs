@@ -76,8 +76,8 @@ public sealed partial class PdfDocument
             associated.Add(spec);
         }
         catalog.TryGetValue("Names", out PdfValue? nameValue);
-        Dictionary<string, PdfValue> names = nameValue is PdfDictionary names0
-            ? names0.Entries.ToDictionary(StringComparer.Ordinal)
+        Dictionary<string, PdfValue> names = nameValue is PdfDictionary existingNames
+            ? existingNames.Entries.ToDictionary(StringComparer.Ordinal)
             : new(StringComparer.Ordinal);
         // EmbeddedFiles is always rebuilt, while the other name trees in Names stay.
         names.Remove("EmbeddedFiles");
@@ -115,27 +115,27 @@ public sealed partial class PdfDocument
     int WriteFileSpecification(PdfAttachment attachment, PdfImportContext transfer)
     {
         byte[] data = attachment.Data;
-        Dictionary<string, PdfValue> signatureParams = new(StringComparer.Ordinal)
+        Dictionary<string, PdfValue> parameters = new(StringComparer.Ordinal)
         {
             ["Size"] = new PdfNumber(data.Length),
         };
         if (attachment.CreationDate is { } created)
-            signatureParams["CreationDate"] = new PdfString(
+            parameters["CreationDate"] = new PdfString(
                 Encoding.ASCII.GetBytes(PdfDate.Format(created)));
         // ModDate falls back to the document's ModificationDate, then to its CreationDate. With
         // none of these it is omitted.
         if ((attachment.ModificationDate ?? info.ModificationDate ?? info.CreationDate) is { } modified)
-            signatureParams["ModDate"] = new PdfString(
+            parameters["ModDate"] = new PdfString(
                 Encoding.ASCII.GetBytes(PdfDate.Format(modified)));
         // The checksum is the MD5 of the uncompressed data, just as Size is its uncompressed
         // length.
-        signatureParams["CheckSum"] = new PdfString(System.Security.Cryptography.MD5.HashData(data));
+        parameters["CheckSum"] = new PdfString(System.Security.Cryptography.MD5.HashData(data));
         PdfReference stream = new(transfer.Add(new PdfStream(new(
             new Dictionary<string, PdfValue>(StringComparer.Ordinal)
             {
                 ["Type"] = new PdfName("EmbeddedFile"),
                 ["Subtype"] = new PdfName(attachment.MimeType),
-                ["Params"] = new PdfDictionary(signatureParams),
+                ["Params"] = new PdfDictionary(parameters),
                 ["Filter"] = new PdfName("FlateDecode"),
             }), PdfSyntax.Compress(data))));
         var specification = new Dictionary<string, PdfValue>(StringComparer.Ordinal)
@@ -486,11 +486,11 @@ public sealed partial class PdfDocument
         }
         resources.Complete();
 
-        bool transferredAttachments = attachments?.Modified ?? false;
+        bool attachmentsChanged = attachments?.Modified ?? false;
         // Entries that are rebuilt below are excluded. AF is also excluded when attachments
         // changed, because WriteAttachments rebuilds it.
         Dictionary<string, PdfValue> catalog = primary is null ? new(StringComparer.Ordinal) :
-            primary.Reader.Catalog.Entries.Where(e => e.Key is not ("Type" or "Pages" or "Outlines" or "Names" or "Dests") && (!transferredAttachments || e.Key != "AF"))
+            primary.Reader.Catalog.Entries.Where(e => e.Key is not ("Type" or "Pages" or "Outlines" or "Names" or "Dests") && (!attachmentsChanged || e.Key != "AF"))
                 .ToDictionary(e => e.Key, e => transfer.Copy(primary.Reader, e.Value), StringComparer.Ordinal);
         catalog["Type"] = new PdfName("Catalog");
         catalog["Pages"] = new PdfReference(pagesId);
@@ -516,7 +516,7 @@ public sealed partial class PdfDocument
                 // rebuilds it inside this Names dictionary.
                 if (resolved is PdfDictionary nameDictionary)
                     catalog["Names"] = PdfNamedDestinationTransfer.CopyNames(primary.Reader,
-                        transferredAttachments ? new(nameDictionary.Entries.Where(e => e.Key != "EmbeddedFiles")
+                        attachmentsChanged ? new(nameDictionary.Entries.Where(e => e.Key != "EmbeddedFiles")
                             .ToDictionary(StringComparer.Ordinal)) : nameDictionary, value => transfer.Copy(primary.Reader, value));
                 else if (resolved is not PdfNull) throw new FormatException("Catalog Names must be a dictionary.");
             }
