@@ -163,20 +163,20 @@ public sealed  class PdfTextLayout {
     // Rows are top, middle and bottom, and any further row puts the baseline at y.
     int column = (int)anchor % 3;
     int row = (int)anchor / 3;
-    double dx = column switch {
+    double left = column switch {
       0 => x,
       1 => x + ( width - lineWidth ) / 2,
       _ => x + width - lineWidth,
     };
     // Top puts the glyph tops at y, Bottom puts the descenders at y + height, and the default row
     // uses y as the baseline.
-    double dy = row switch {
+    double baseline = row switch {
       0 => y + Ascent,
       1 => y + height / 2 + Ascent * 3 / 8,
       2 => y + height - Descent,
       _ => y,
     };
-    canvas.DrawText(line, Font, FontSize, dx, dy, color);
+    canvas.DrawText(line, Font, FontSize, left, baseline, color);
   }
 
   /// <summary>Returns the longest unbroken text prefix with its ellipsis that fits in the width.</summary>
