@@ -74,7 +74,7 @@ internal sealed class PdfFontResource(string name, int id, PdfFont font) : Resou
         string Width(int value) => PdfSyntax.Number(value * scale);
         // With no glyphs used, only glyph 0 is embedded, so the subset is never empty.
         SortedSet<ushort> subset = glyphs.Count == 0 ? [0] : glyphs;
-        string resourceName = (Font.AllowsSubsetting ? TrueTypeSubsetter.Tag(Font, subset) + "+" : "") + Font.Name;
+        string fontName = (Font.AllowsSubsetting ? TrueTypeSubsetter.Tag(Font, subset) + "+" : "") + Font.Name;
         string file;
         if (Font.Cff != null)
         {
@@ -86,7 +86,7 @@ internal sealed class PdfFontResource(string name, int id, PdfFont font) : Resou
             byte[] bytes = Font.AllowsSubsetting ? TrueTypeSubsetter.Subset(Font, subset) : Font.FontData;
             file = $"/FontFile2 {objects.AddStream($"/Length1 {bytes.Length} /Filter /FlateDecode", PdfSyntax.Compress(bytes))} 0 R";
         }
-        string baseFont = PdfSyntax.Name(resourceName);
+        string baseFont = PdfSyntax.Name(fontName);
         // PDF descriptor flag bits: 1 fixed pitch, 2 serif, 4 symbolic or else 32 nonsymbolic, 64
         // italic.
         int flags = (Font.IsFixedPitch ? 1 : 0) | (Font.IsSerif ? 2 : 0) | (Font.IsSymbolic ? 4 : 32) | (Font.IsItalic ? 64 : 0);
