@@ -1,6 +1,7 @@
-// Satz des Berichts: Kopfdaten, Feldtabellen und Übersicht der Punkte.
+// Satz des Berichts: Deckblatt, Briefkopf, Firmenkopf und Berichtsstand.
 
 using BribeRio.Pdf.Engine;
+using BribeRio.FotoReport.Kern.Bilder;
 using BribeRio.FotoReport.Kern.Modell;
 using BribeRio.FotoReport.Kern.Vorlagen;
 
@@ -10,137 +11,232 @@ public static partial class PdfBericht
 {
     private sealed partial class Satz
     {
-        // ── Kopfdaten und Felder ────────────────────────────────────
+        // ── Deckblatt ────────────────────────────────────────────────
 
-        /// <summary>Die Berichtsdaten als Feldtabelle.</summary>
-        private void Kopftabelle()
+        private void Deckblatt()
         {
-            if (_inhalt.Kopf.Count == 0) return;
-            Tabelle(_inhalt.Kopf, "Bericht");
-            _y += 10;
+            Firmenkopf();
+            // Extra space only with more than 520 pt left, a quarter of the excess, at most 40.
+            // For example, Platz 640 gives 30.
+            _y += Math.Min(40, Math.Max(0, Platz - 520) / 4);
+            Einzeilig(Artzeile(), R, _y, B, Normal, S(11), _inhalt.Art == AusgabeArt.Intern ? Violett : Grau);
+            _y += S(11) * 1.6;
+            _y += Absatz(_inhalt.Titel, R, _y, B, Fett, S(26), Navy) + 6;
+            _y += Absatz(Metazeile(), R, _y, B, Normal, S(10.5), Text2) + 10;
+            Auszugsvermerk();
+            Stand();
+
+            // Estimated room for the data table below the photo: one row of S(12) + 9 per field,
+            // plus 18.
+            var kopfHoehe = _g.Berichtsdaten
+                ? _inhalt.Kopf.Count * (S(12) + 9) + 9 + 9
+                : 0;
+            var bild = _inhalt.Deckblattbild;
+            if (bild is not null)
+            {
+                var unterH = Hoehe(DeckblattUnterschrift(bild), B, Normal, S(8.5)) + 6;
+                // The photo height lies between 120 and DeckblattHoehe. Math.Clamp requires
+                // DeckblattHoehe ≥ 120.
+                var hoehe = Math.Clamp(Platz - kopfHoehe - unterH - 24, 120, _m.DeckblattHoehe);
+                var (w, h) = Bildmass(bild, B, hoehe);
+                // Centred horizontally when the fitted width is narrower than the content.
+                var x = R + (B - w) / 2;
+                _y += 4;
+                _c.DrawImage(PdfImage.FromJpeg(bild.Jpeg), x, _y, w, h);
+                _c.DrawRectangle(x, _y, w, h, null, Linie, 0.5);
+                // The suffix keeps the cover entry apart from the same image's entry under its
+                // point.
+                _bildbytes[bild.Kennung + " (Deckblatt)"] = bild.Jpeg.Length;
+                _eintraege.Add(new Satzeintrag(_seiten.Count, "Deckblatt", bild.Kennung, _y, h, x, w));
+                _y += h + 6;
+                // Die Unterschrift unter dem Titelfoto richtet sich nach den
+                // eingestellten Angaben wie die der Punktbilder.
+                _y += Absatz(DeckblattUnterschrift(bild), x, _y, w, Normal, S(8.5), Grau)
+                    + 14;
+            }
+            if (_g.Berichtsdaten) Kopftabelle();
         }
 
-        /// <summary>Felder als Tabelle. Zwei kurze Felder teilen sich eine Zeile;
-        /// ein Wert, der höher als der nutzbare Rahmen ist, läuft über die Seiten.</summary>
-        private void Tabelle(IReadOnlyList<InhaltFeld> felder, string kennung,
-            PdfColor? wertFarbe = null)
+        /// <summary>Unterschrift des Titelfotos: Kennung nach Einstellung, dazu
+        /// der Kurztext oder ersatzweise die Rolle.</summary>
+        private string DeckblattUnterschrift(InhaltBild b)
         {
-            // Two short fields share a row, each in half the width minus one gap.
-            var halb = (B - Spalt) / 2;
-            var paarLabel = LabelBreite;
-            // Passt Wert und Bezeichnung einzeilig in die halbe Breite?
-            bool Kurz(InhaltFeld f)
-                => !f.Wert.Contains('\n')
-                   && new PdfTextLayout(Normal, S(10)).MeasureWidth(f.Wert) <= halb - paarLabel - 6
-                   && new PdfTextLayout(Normal, S(9)).MeasureWidth(f.Bezeichnung) <= paarLabel - 8;
+            var teile = new List<string>();
+            if (_g.Bildkennung) teile.Add(b.Kennung);
+            if (b.Kurztext.Length > 0) teile.Add(b.Kurztext);
+            else if (_g.Bildrolle) teile.Add(b.Rolle);
+            return string.Join(" · ", teile);
+        }
 
-            Sicher(18);
-            _c.DrawLine(R, _y, R + B, _y, LinieZart, 0.5);
-            for (var i = 0; i < felder.Count; i++)
+        // ── Absätze ──────────────────────────────────────────────────
+
+        /// <summary>Rechtsbündiger Absatz, Höhe zurück.</summary>
+        private double RechtsAbsatz(string text, double x, double y, double breite,
+            PdfFont f, double groesse)
+            => RechtsAbsatz(text, x, y, breite, f, groesse, Grau);
+
+        private double RechtsAbsatz(string text, double x, double y, double breite,
+            PdfFont f, double groesse, PdfColor farbe)
+        {
+            // Unlike Absatz, whitespace-only text is also skipped here.
+            if (string.IsNullOrWhiteSpace(text)) return 0;
+            var layout = new PdfTextLayout(f, groesse)
             {
-                var f = felder[i];
-                // Pairing is greedy from the left. For example, short, long, short, short gives a
-                // single row, the long field, then one pair.
-                if (Kurz(f) && i + 1 < felder.Count && Kurz(felder[i + 1]))
+                Alignment = PdfTextAlignment.Right,
+                Overflow = PdfTextOverflow.Grow,
+            };
+            _texte.Add(text);
+            return layout.Draw(_c, text, x, y, breite, double.PositiveInfinity, farbe).Height;
+        }
+
+        // ── Firmenkopf und Logo ──────────────────────────────────────
+
+        /// <summary>Logo oder Firmenname links, Anschrift und Kontakt rechtsbündig,
+        /// darunter eine Linie in der Akzentfarbe.</summary>
+        private void Firmenkopf()
+        {
+            var firma = _inhalt.Firma;
+            var logoH = 0d;
+            var logoW = 0d;
+            var logo = firma.Logo is { Length: > 0 } daten ? LogoBild(daten) : null;
+            if (logo is not null)
+            {
+                // Fits the logo into 170 × 48 pt with its aspect ratio kept, scaling up as well as
+                // down. For example, 600×200 gives scale 0.24, so 144×48.
+                var massstab = Math.Min(170d / logo.Width, 48d / logo.Height);
+                logoW = logo.Width * massstab;
+                logoH = logo.Height * massstab;
+                _c.DrawImage(logo, R, _y, logoW, logoH);
+            }
+            else if (firma.Name.Length > 0)
+            {
+                logoH = Absatz(firma.Name, R, _y, B * 0.5, Fett, 14, Navy);
+                logoW = B * 0.5;
+            }
+            // The right column starts at the page middle at the earliest, or 24 pt right of the
+            // logo.
+            var xr = R + Math.Max(logoW + 24, B * 0.5);
+            var br = R + B - xr;
+            var yr = _y;
+            // The name goes on the right only when a logo took the left side. Otherwise it is
+            // already on the left.
+            if (logo is not null && firma.Name.Length > 0)
+                yr += RechtsAbsatz(firma.Name, xr, yr, br, Fett, 9.5, Navy);
+            foreach (var zeile in (firma.Anschrift ?? "").Replace("\r", "").Split('\n', StringSplitOptions.RemoveEmptyEntries))
+                yr += RechtsAbsatz(zeile.Trim(), xr, yr, br, Normal, 8.5, Grau);
+            if (firma.Kontakt.Length > 0)
+                yr += RechtsAbsatz(firma.Kontakt, xr, yr, br, Normal, 8.5, Grau);
+            // Continues below whichever side is taller.
+            _y = Math.Max(_y + logoH, yr) + 12;
+            _c.DrawLine(R, _y, R + B, _y, Akzent, 1.2);
+            _y += 14;
+        }
+
+        /// <summary>Logo aus den Rohdaten. JPEG geht direkt in die PDF-Maschine,
+        /// andere Formate werden über WPF zu RGBA-Pixeln gewandelt. Nicht lesbare
+        /// Daten ergeben kein Logo.</summary>
+        private static PdfImage? LogoBild(byte[] daten)
+        {
+            try
+            {
+                // FF D8 is the JPEG start marker. If the engine rejects the data, it falls through
+                // to the WPF path.
+                if (daten.Length > 3 && daten[0] == 0xFF && daten[1] == 0xD8)
                 {
-                    var g = felder[i + 1];
-                    // Both values are known to be single-line, so the row height is fixed.
-                    var h = S(12) + 8;
-                    Sicher(h);
-                    Absatz(f.Bezeichnung, R, _y + 4.5, paarLabel - 8, Normal, S(9), Grau);
-                    Absatz(f.Wert, R + paarLabel, _y + 4, halb - paarLabel, Normal, S(10), wertFarbe ?? Tinte);
-                    var x2 = R + halb + Spalt;
-                    Absatz(g.Bezeichnung, x2, _y + 4.5, paarLabel - 8, Normal, S(9), Grau);
-                    Absatz(g.Wert, x2 + paarLabel, _y + 4, halb - paarLabel, Normal, S(10), wertFarbe ?? Tinte);
-                    // Pair entries record no x or width.
-                    _eintraege.Add(new Satzeintrag(_seiten.Count, "Feld", kennung + "/" + f.Bezeichnung, _y, h, 0, 0));
-                    _eintraege.Add(new Satzeintrag(_seiten.Count, "Feld", kennung + "/" + g.Bezeichnung, _y, h, 0, 0));
-                    _y += h;
-                    i++;
+                    try { return PdfImage.FromJpeg(daten); }
+                    catch (Exception ex) when (ex is NotSupportedException or FormatException or ArgumentException) { }
                 }
-                else
+                return Sta.Run(() =>
                 {
-                    var x = R + LabelBreite;
-                    var bw = B - LabelBreite;
-                    var labelHoch = Hoehe(f.Bezeichnung, LabelBreite - 10, Normal, S(9));
-                    var wertHoch = Hoehe(f.Wert, bw, Normal, S(10));
-                    var h = Math.Max(labelHoch, wertHoch) + 8;
-                    // A value taller than a follow page flows across pages and gets no "Feld"
-                    // entry.
-                    if (h > Nutzhoehe)
-                    {
-                        // Zu lang für eine Seite: der Wert läuft als Fließtext weiter.
-                        Sicher(labelHoch + 30);
-                        Absatz(f.Bezeichnung, R, _y + 4.5, LabelBreite - 10, Normal, S(9), Grau);
-                        _y += 4;
-                        Fliesstext(f.Wert, x, bw, Normal, S(10), wertFarbe ?? Tinte, f.Bezeichnung);
-                        _y += 4;
-                    }
-                    else
-                    {
-                        Sicher(h);
-                        Absatz(f.Bezeichnung, R, _y + 4.5, LabelBreite - 10, Normal, S(9), Grau);
-                        Absatz(f.Wert, x, _y + 4, bw, Normal, S(10), wertFarbe ?? Tinte);
-                        _eintraege.Add(new Satzeintrag(_seiten.Count, "Feld", kennung + "/" + f.Bezeichnung, _y, h, 0, 0));
-                        _y += h;
-                    }
-                }
-                // A separator follows every row, including after a value that ran across pages.
-                _c.DrawLine(R, _y, R + B, _y, LinieZart, 0.5);
+                    var img = new System.Windows.Media.Imaging.BitmapImage();
+                    img.BeginInit();
+                    // OnLoad decodes the whole stream at EndInit.
+                    img.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                    img.StreamSource = new MemoryStream(daten, false);
+                    img.EndInit();
+                    var konv = new System.Windows.Media.Imaging.FormatConvertedBitmap(
+                        img, System.Windows.Media.PixelFormats.Bgra32, null, 0);
+                    var w = konv.PixelWidth;
+                    var h = konv.PixelHeight;
+                    var gesamt = w * h * 4;
+                    var puffer = new byte[gesamt];
+                    konv.CopyPixels(puffer, w * 4, 0);
+                    // BGRA → RGBA
+                    for (var i = 0; i < puffer.Length; i += 4)
+                        (puffer[i], puffer[i + 2]) = (puffer[i + 2], puffer[i]);
+                    return PdfImage.FromRgba(w, h, puffer);
+                });
+            }
+            catch (Exception ex) when (ex is NotSupportedException or FormatException or ArgumentException or IOException
+                or InvalidOperationException or System.Runtime.InteropServices.COMException)
+            {
+                return null;
             }
         }
 
-        // ── Übersicht ────────────────────────────────────────────────
+        // ── Kopfdaten ────────────────────────────────────────────────
 
-        /// <summary>Tabelle aller Punkte mit Bezeichnung, Bilderzahl und Stand.</summary>
-        private void Uebersicht()
+        /// <summary>Dokumentart, auf Wunsch mit Vorlagenname, dazu die Berichtsart.</summary>
+        private string Artzeile()
         {
-            Sicher(60);
-            _y += Abschnittstitel("Übersicht der Punkte");
-            var xNr = R;
-            var xTitel = R + 46 * _s;
-            // The columns are fixed from the right edge: images at 150, status at 100 scaled
-            // points.
-            var xBilder = R + B - 150 * _s;
-            var xStand = R + B - 100 * _s;
-            Einzeilig("Punkt", xNr, _y, 44 * _s, Normal, S(8), Grau);
-            Einzeilig("Bezeichnung", xTitel, _y, xBilder - xTitel - 8, Normal, S(8), Grau);
-            Einzeilig("Bilder", xBilder, _y, 44 * _s, Normal, S(8), Grau);
-            Einzeilig("Stand", xStand, _y, 100 * _s, Normal, S(8), Grau);
-            _y += S(13);
-            _c.DrawLine(R, _y, R + B, _y, Linie, 0.5);
-            foreach (var p in _inhalt.Punkte)
+            var art = _inhalt.Art switch
             {
-                // An untitled point shows its first field value instead.
-                var titel = p.Titel.Length > 0 ? p.Titel : p.Felder.FirstOrDefault()?.Wert ?? "";
-                // At least one line high, so empty titles still give a full row.
-                var h = Math.Max(Hoehe(titel, xBilder - xTitel - 8, Normal, S(9.5)), S(12)) + 7;
-                Sicher(h);
-                Einzeilig(p.Kennung, xNr, _y + 3.5, 44 * _s, Fett, S(9.5), Akzent);
-                Absatz(titel, xTitel, _y + 3.5, xBilder - xTitel - 8, Normal, S(9.5), Tinte);
-                Einzeilig(p.Bilder.Count.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                    xBilder, _y + 3.5, 44 * _s, Normal, S(9.5), Tinte);
-                // The status counts p.Luecken. The image column counts only images that are
-                // present.
-                var vollstaendig = p.Luecken.Count == 0;
-                _c.DrawRectangle(xStand, _y + 6.5 * _s, 5, 5, vollstaendig ? Gut : Warn);
-                var stand = vollstaendig
-                    ? "vollständig"
-                    : $"{p.Luecken.Count} {(p.Luecken.Count == 1 ? "Lücke" : "Lücken")}";
-                Einzeilig(stand, xStand + 10, _y + 3.5, 90 * _s, Normal, S(9.5), vollstaendig ? Text2 : Warn);
-                _y += h;
-                _c.DrawLine(R, _y, R + B, _y, LinieZart, 0.5);
-            }
-            _y += 16;
+                AusgabeArt.Intern => " · Interner Bericht",
+                AusgabeArt.Auszug => " · Auszug",
+                _ => "",
+            };
+            return _g.DokumentartText + (_g.Vorlagenname ? " · " + _inhalt.Vorlagenname : "") + art;
         }
 
-        /// <summary>Abschnittstitel mit Linie darunter, Höhe samt Abstand zurück.</summary>
-        private double Abschnittstitel(string titel)
+        /// <summary>Berichtsnummer, Version und Erstellungsdatum.</summary>
+        private string Metazeile()
         {
-            var h = Absatz(titel, R, _y, B, Fett, S(12), Navy);
-            _c.DrawLine(R, _y + h + 3, R + B, _y + h + 3, Linie, 0.5);
-            // 9 = 3 pt down to the rule plus 6 pt below it.
-            return h + 9;
+            List<string> teile = [];
+            if (_inhalt.Berichtsnummer.Length > 0) teile.Add("Bericht " + _inhalt.Berichtsnummer);
+            if (_inhalt.Version.Length > 0) teile.Add("Version " + _inhalt.Version);
+            teile.Add("erstellt am " + _inhalt.Zeitpunkt.ToString("dd.MM.yyyy",
+                System.Globalization.CultureInfo.GetCultureInfo("de-DE")));
+            return string.Join(" · ", teile);
+        }
+
+        // ── Bausteine ────────────────────────────────────────────────
+
+        private void Briefkopf()
+        {
+            Firmenkopf();
+            Einzeilig(Artzeile(), R, _y, B, Normal, S(9), _inhalt.Art == AusgabeArt.Intern ? Violett : Grau);
+            _y += S(9) * 1.55;
+            _y += Absatz(_inhalt.Titel, R, _y, B, Fett, S(17), Navy) + 3;
+            _y += Absatz(Metazeile(), R, _y, B, Normal, S(9.5), Text2) + 8;
+            Auszugsvermerk();
+            Stand();
+        }
+
+        /// <summary>Vermerk, aus welchem Bericht und welchen Punkten ein Auszug stammt.</summary>
+        private void Auszugsvermerk()
+        {
+            var aus = _inhalt.AuszugAus;
+            if (aus is not { Count: > 0 }) return;
+            // Without a report number, the title names the source report.
+            var vom = _inhalt.Berichtsnummer.Length > 0 ? _inhalt.Berichtsnummer : _inhalt.Titel;
+            var wort = aus.Count == 1 ? "Punkt" : "Punkte";
+            var text = $"Auszug aus Bericht {vom}: {wort} {string.Join(", ", aus)}. Die Punkt- und Bildkennungen entsprechen dem Hauptbericht.";
+            _y += Absatz(text, R, _y, B, Normal, S(9), Text2) + 6;
+        }
+
+        /// <summary>Der Berichtsstand: vollständig nach Vorlage oder die Zahl der Lücken.
+        /// Ein vollständiger Bericht ohne Vorlagenvermerk zeigt nichts.</summary>
+        private void Stand()
+        {
+            // The 6 pt spacing is kept even when no status line is shown.
+            if (_inhalt.Vollstaendig && !_g.Vorlagenvermerk) { _y += 6; return; }
+            var (farbe, text) = _inhalt.Vollstaendig
+                ? (Gut, $"Vollständig nach Vorlage „{_inhalt.Vorlagenname}“ (Vorlagenstand {_inhalt.Vorlagenstand})")
+                : (Warn, $"Unvollständig: {_inhalt.Luecken.Count} {(_inhalt.Luecken.Count == 1 ? "Lücke" : "Lücken")} nach Vorlage „{_inhalt.Vorlagenname}“. Die Liste steht am Ende des Berichts.");
+            // The marker sits 3.2 × scale below the line top, level with the first text line.
+            _c.DrawRectangle(R, _y + 3.2 * _s, 6, 6, farbe);
+            _y += Absatz(text, R + 12, _y, B - 12, _inhalt.Vollstaendig ? Normal : Fett, S(9.5),
+                _inhalt.Vollstaendig ? Text2 : Warn) + 12;
         }
     }
 }
