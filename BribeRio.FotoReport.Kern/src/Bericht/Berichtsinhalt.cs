@@ -4,7 +4,7 @@ using BribeRio.FotoReport.Kern.Vorlagen;
 namespace BribeRio.FotoReport.Kern.Bericht;
 
 /// <summary>
-/// Der Berichtsinhalt (Inhaltsplan §11.2) ist eine je Prüfung berechnete SICHT
+/// Der Berichtsinhalt ist eine je Prüfung berechnete SICHT
 /// aus Stammdaten, Prüfungsdaten, Bibliothek und Bilddaten:
 /// Berichtskopf, Prüfpunkte mit ihren Feldern und Bildern, Lücken, Abschlussfrage.
 /// </summary>

@@ -1,7 +1,7 @@
 namespace BribeRio.FotoReport.Kern.Bericht;
 
 /// <summary>
-/// Ein Prüfpunkt im Berichtsinhalt (Inhaltsplan §11.2): Nummer, Titel, die
+/// Ein Prüfpunkt im Berichtsinhalt: Nummer, Titel, die
 /// Feldwerte, die zugeordneten Bilder, die leeren Felder und die Hinweise der Lücken.
 /// </summary>
 public sealed record InhaltPunkt(

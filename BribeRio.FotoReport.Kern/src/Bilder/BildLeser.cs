@@ -9,7 +9,7 @@ namespace BribeRio.FotoReport.Kern.Bilder;
 /// <summary>
 /// Liest JPEG- und PNG-Dateien ohne Fremdbibliothek über die Windows-Bildstapel.
 /// Diese Datei ist reine Windows-Technik und steht in diesem Projekt bewusst,
-/// weil nur hier <c>System.Windows.Media</c> eine Abhängigkeit ist (PLAN 3.1, 4.4).
+/// weil nur hier <c>System.Windows.Media</c> eine Abhängigkeit ist.
 /// </summary>
 public static class BildLeser
 {
@@ -90,7 +90,7 @@ public static class BildLeser
         if (md is not null && format == "JPEG")
         {
             // Nur JPEG fragt die Tags ab: IFD0 Lage, Exif-eigene Zeit, sonst IFD0 Zeit,
-            // Zeitzone, Kamera, GPS (PLAN 6.1.5.2).
+            // Zeitzone, Kamera, GPS.
             if (Frage(md, "/app1/ifd/{ushort=274}") is ushort drehn and >= 1 and <= 8)
             {
                 // Values outside 1 to 8 are ignored, and the photo stays at 1.
@@ -136,7 +136,7 @@ public static class BildLeser
     }
 
     /// <summary>Ein Metadatenwert; null, wenn der Pfad fehlt oder die Abfrage
-    /// scheitert (PLAN 6.1.5.2).</summary>
+    /// scheitert.</summary>
     private static object? Frage(WinImaging.BitmapMetadata md, string pfad)
     {
         try
@@ -171,7 +171,7 @@ public static class BildLeser
     }
 
     /// <summary>
-    /// Zeitzonen-Tag (Exif 0x8791) nur bei gültigem Format: ±hh:mm (PLAN 6.1.5.2).
+    /// Zeitzonen-Tag (Exif 0x8791) nur bei gültigem Format: ±hh:mm.
     /// </summary>
     private static string? SaubereZeitzone(string? s)
     {
@@ -182,7 +182,7 @@ public static class BildLeser
     }
 
     /// <summary>Format nach Signatur; null, falls das Bild in diesem Projekt noch nicht
-    /// unterstützt wird (PLAN 6.1: zuerst JPEG und PNG).</summary>
+    /// unterstützt wird (zuerst JPEG und PNG).</summary>
     public static string? ErkenneFormat(ReadOnlySpan<byte> d)
     {
         // A JPEG starts with FF D8 followed by another FF marker byte. A PNG is recognised by the
@@ -253,7 +253,7 @@ public static class BildLeser
         return aufrecht;
     }
 
-    /// <summary>Bild nach EXIF-Orientierung zurückdrehen (1 aufrecht … 8, PLAN 6.1.4).
+    /// <summary>Bild nach EXIF-Orientierung zurückdrehen (1 aufrecht … 8).
     /// Die Werte 2, 4, 5 und 7 spiegeln das Bild zusätzlich.</summary>
     public static WinMedia.Imaging.BitmapSource Ausrichten(WinMedia.Imaging.BitmapSource roh, int orientierung)
     {

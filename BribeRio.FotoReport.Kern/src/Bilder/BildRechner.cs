@@ -5,7 +5,7 @@ using BribeRio.FotoReport.Kern.Modell;
 namespace BribeRio.FotoReport.Kern.Bilder;
 
 /// <summary>
-/// Die Bildableitung aus Ausschnitt, Drehung und Anmerkungen (PLAN 6.1.4, 6.1.6).
+/// Die Bildableitung aus Ausschnitt, Drehung und Anmerkungen.
 /// </summary>
 public static class BildRechner
 {
@@ -27,7 +27,7 @@ public static class BildRechner
 
     /// <summary>
     /// Das Bitmap mit Ausschnitt, Drehung, Schwärzungen und Anmerkungen. Darstellung
-    /// und Export teilen sich diesen einen Pfad (PLAN 6.1.6: kein zweiter Renderer).
+    /// und Export teilen sich diesen einen Pfad (kein zweiter Renderer).
     /// </summary>
     public static WinMedia.Imaging.BitmapSource Zeichne(
         WinMedia.Imaging.BitmapSource aufrecht, Original o, Bild b, int maxLangeSeite,
@@ -169,7 +169,7 @@ public static class BildRechner
 
     /// <summary>
     /// Eine Anmerkung im idealen Koordinatensystem (normiert, x rechts, y unten).
-    /// Diese eine Zeichenroutine tragen Darstellung und Export gemeinsam (PLAN 6.1.6).
+    /// Diese eine Zeichenroutine tragen Darstellung und Export gemeinsam.
     /// </summary>
     public static void ZeichneAnmerkung(WinMedia.DrawingContext dc, Anmerkung an,
         Func<double, double, System.Windows.Point> abb, double lang)
@@ -319,7 +319,7 @@ public static class BildRechner
         }
     }
 
-    /// <summary>Sachliche Bildtextanmerkung mit Hintergrund ab dem Anker (6.1.6).</summary>
+    /// <summary>Sachliche Bildtextanmerkung mit Hintergrund ab dem Anker.</summary>
     private static void Beschriftung(WinMedia.DrawingContext dc, string text,
         System.Windows.Point anker, double lang, WinMedia.Brush grund, WinMedia.Brush schrift)
     {

@@ -3,7 +3,7 @@ namespace BribeRio.FotoReport.Kern.Pruefung;
 using BribeRio.FotoReport.Kern.Modell;
 using BribeRio.FotoReport.Kern.Vorlagen;
 
-/// <summary>Eine Unvollständigkeit (Foto, Fotoheft_Grundgerüst.md Abschnitt 7.4.1).</summary>
+/// <summary>Eine Unvollständigkeit.</summary>
 /// <param name="Grund">Eine begründete Lücke: Grund geht ins Prüfprotokoll, das Merkmal wird nicht erzwungen.</param>
 public sealed record Luecke(LueckenArt Art, Guid? PunktId, string? Punktkennung, string Schluessel, string Text, string? Grund = null)
 {
@@ -15,7 +15,7 @@ public sealed record Luecke(LueckenArt Art, Guid? PunktId, string? Punktkennung,
                             + (Begruendet ? " (Grund: " + Grund + ")" : "");
 }
 
-/// <summary>Das Ergebnis einer Prüfung (Fotoheft_Grundgerüst.md Abschnitt 7.4.1).</summary>
+/// <summary>Das Ergebnis einer Prüfung.</summary>
 public sealed record Pruefergebnis(IReadOnlyList<Luecke> Luecken)
 {
     /// <summary>
@@ -23,12 +23,11 @@ public sealed record Pruefergebnis(IReadOnlyList<Luecke> Luecken)
     /// </summary>
     public bool Vollstaendig => Luecken.Count == 0;
 
-    /// <summary>Lücken mit Grund gelten gemeldet, andere verhindern den Abschluss und blockieren den Export
-    /// (Grundgerüst Abschnitte 7.4.1 und 7.4.4).</summary>
+    /// <summary>Lücken mit Grund gelten gemeldet, andere verhindern den Abschluss und blockieren den Export.</summary>
     public int Begruendete => Luecken.Count(l => l.Begruendet);
     public int Offene => Luecken.Count(l => !l.Begruendet);
 
-    /// <summary>„Vollständig" oder Zahl und Art der Lücken (Grundgerüst Abschnitt 7.4.1).</summary>
+    /// <summary>„Vollständig" oder Zahl und Art der Lücken.</summary>
     public string Kurztext => Vollstaendig
         ? "Vollständig"
         : Begruendete == Luecken.Count
@@ -42,13 +41,13 @@ public sealed record Pruefergebnis(IReadOnlyList<Luecke> Luecken)
 }
 
 /// <summary>
-/// Prüft die Vollständigkeit eines Berichts (Fotoheft_Grundgerüst.md Abschnitt 7.4).
+/// Prüft die Vollständigkeit eines Berichts.
 /// </summary>
 public static class Vollstaendigkeit
 {
     /// <param name="nurFreigegebeneBilder">Zählt für die Pflichtrollen nur freigegebene Aufnahmen;
     /// die Erfassungs-Filmstreifen prüfen weiter alle Aufnahmen, PDF und Vorab-PDF derselben Unterlage sollen sich
-    /// aber nicht unterscheiden (Fotoheft_Grundgerüst.md Abschnitt 7.4.4).</param>
+    /// aber nicht unterscheiden.</param>
     public static Pruefergebnis Pruefe(Projekt p, IEnumerable<Punkt>? punkte = null,
                                        bool nurFreigegebeneBilder = false,
                                        Func<Original, bool>? originalVorhanden = null)
@@ -58,7 +57,7 @@ public static class Vollstaendigkeit
         // gap.
         var pkt = (punkte ?? p.Punkte).ToList();
 
-        // Berichtsweite Pflichtfelder und Werttypen (Foto Grundgerüst Abschnitt 5.11.3).
+        // Berichtsweite Pflichtfelder und Werttypen.
         foreach (var f in p.Berichtsfelder)
         {
             var wert = p.Berichtswert(f.Schluessel);
@@ -115,7 +114,7 @@ public static class Vollstaendigkeit
                 // checked, not the file.
                 if (o is null || originalVorhanden is not null && !originalVorhanden(o))
                     luecken.Add(new(LueckenArt.OriginalFehlt, pu.Id, pu.Kennung, zu.Rolle, b.Kennung + ": Originaldatei fehlt oder wurde verändert"));
-                // Ein Detailrahmen ohne Ausschnitt (Fotoheft_Grundgerüst.md Abschnitt 4.5): das Zielbild fehlt
+                // Ein Detailrahmen ohne Ausschnitt: das Zielbild fehlt
                 // oder ist ausgeblendet.
                 foreach (var a in b.Anmerkungen.Where(a => a.Art == AnmerkungsArt.Detail))
                 {
