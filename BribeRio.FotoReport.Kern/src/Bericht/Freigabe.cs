@@ -187,10 +187,10 @@ public static class Freigabe
             p.Berichtswert("version"),
             felder, punkteInhalt,
             pruefung.Vollstaendig,
-            (IReadOnlyList<string>)pruefung.Luecken.Select(l => l.Volltext).ToList(),
+            pruefung.Luecken.Select(l => l.Volltext).ToList(),
             p.Vorlage.Abschlussfrage, p.AbschlussfrageBestaetigt,
             a.Firma.Kopie(), a.Zeitpunkt, Programmname, a.Profil.Dpi,
-            (IReadOnlyList<string>)(a.Art == AusgabeArt.Auszug ? punkte.Select(x => x.Kennung).ToList() : null))
+            a.Art == AusgabeArt.Auszug ? punkte.Select(x => x.Kennung).ToList() : null)
         { Gestaltung = gestaltung, Deckblattbild = deckblatt };
     }
 

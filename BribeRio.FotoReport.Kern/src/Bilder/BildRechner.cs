@@ -384,7 +384,7 @@ public static class BildRechner
         // The bitmap is frozen after an OnLoad decode, so it can leave this thread without the
         // stream.
         bi.Freeze();
-        return (WinMedia.Imaging.BitmapSource)bi;
+        return bi;
     });
 
     /// <summary>Farbe der Schwärzungen.</summary>

@@ -111,7 +111,7 @@ public static class VorlagenJson
                 o["options"] = new JsonArray([.. f.Werte.Select(w => JsonValue.Create(w))]);
             if (f.Vorgabe.Length > 0)
                 o["default"] = f.Vorgabe;
-            return (JsonNode)o;
+            return o;
         })]);
 
     /// <summary>
@@ -150,7 +150,7 @@ public static class VorlagenJson
             };
             if (r.Hinweis.Length > 0)
                 o["hint"] = r.Hinweis;
-            return (JsonNode)o;
+            return o;
         })]);
 
     /// <summary>
