@@ -378,10 +378,9 @@ public sealed class ProjektAblage
 
     public string Vorschaupfad(Original o, bool gross)
     {
-        var namensraum = VorschauOrdner;
         // Each original has two previews, "<id without hyphens>-g.jpg" (large) and "-k.jpg"
         // (small), in the preview folder.
-        return Path.Combine(namensraum, $"{o.Id:N}-{(gross ? "g" : "k")}.jpg");
+        return Path.Combine(VorschauOrdner, $"{o.Id:N}-{(gross ? "g" : "k")}.jpg");
     }
 
     public void LoescheOriginalDateien(Original o)

@@ -185,11 +185,10 @@ public static partial class PdfBericht
             // Must run after all content, because "Seite i von n" needs the final page count.
             Fusszeilen();
 
-            var result = new PdfErgebnis(
+            return new PdfErgebnis(
                 _doc.ToArray(new PdfSaveOptions { UseObjectStreams = true, CompressUncompressedStreams = true }),
                 _seiten.Count, _eintraege, _texte, _kuerzungen, _bildbytes)
             { SeiteBreite = _m.SeiteBreite, SeiteHoehe = _m.SeiteHoehe };
-            return result;
         }
 
         private void NeueSeite()
@@ -293,8 +292,7 @@ public static partial class PdfBericht
             _texte.Add(text);
             var layout = Satzlayout(f, groesse);
             // The height is unlimited, so Draw never clips. Page overflow is the caller's job.
-            var result = layout.Draw(_c, text, x, y, breite, double.PositiveInfinity, farbe);
-            return result.Height;
+            return layout.Draw(_c, text, x, y, breite, double.PositiveInfinity, farbe).Height;
         }
 
         /// <summary>Einzeilig, gekürzt mit „…", rechtsbündig wenn angegeben.</summary>
