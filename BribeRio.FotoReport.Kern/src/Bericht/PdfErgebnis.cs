@@ -32,12 +32,12 @@ namespace BribeRio.FotoReport.Kern.Bericht;
         /// <summary>
         /// A4-Hochformat
         /// </summary>
-        public double SeiteBreite { get; init; } = 595.2756;
+        public double SeiteBreite { get; init; } = Satzmasse.SeiteBreite;
 
         /// <summary>
         /// A4-Hochformat
         /// </summary>
-        public double SeiteHoehe { get; init; } = 841.8898;
+        public double SeiteHoehe { get; init; } = Satzmasse.SeiteHoehe;
 
     /// <summary>
     /// Die größten Bilder (Debug-Hilfe).

@@ -128,9 +128,9 @@ public sealed class Seitenmasse(
     /// </summary>
     public double Hoehe(Zellgroesse g) => g switch
     {
-        Zellgroesse.Ganz => Quer ? 300d : 250d,
-        Zellgroesse.Halb => Quer ? 230d : 190d,
-        Zellgroesse.Drittel => Quer ? 160d : 124d,
+        Zellgroesse.Ganz => Quer ? 300d : Satzmasse.GrossHoehe,
+        Zellgroesse.Halb => Quer ? 230d : Satzmasse.HalbHoehe,
+        Zellgroesse.Drittel => Quer ? 160d : Satzmasse.DrittelHoehe,
         _ => Quer ? 120 : 96,
     };
 

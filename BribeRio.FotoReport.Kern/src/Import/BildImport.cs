@@ -198,11 +198,11 @@ public sealed class BildImport
 		try
 		{
 			rohdaten = BildLeser.Lies(daten);
-			vorschau = Bildzugriff.ErzeugeVorschau(daten, rohdaten.Orientierung, 400);
+			vorschau = Bildzugriff.ErzeugeVorschau(daten, rohdaten.Orientierung, Bildzugriff.Klein);
 			// The large preview is only rendered when the longer side exceeds 400. Otherwise the
 			// 400 bytes are reused, so both files are identical.
-			vorschau1600 = Math.Max(rohdaten.Breite, rohdaten.Hoehe) > 400
-				? Bildzugriff.ErzeugeVorschau(daten, rohdaten.Orientierung, 1600)
+			vorschau1600 = Math.Max(rohdaten.Breite, rohdaten.Hoehe) > Bildzugriff.Klein
+				? Bildzugriff.ErzeugeVorschau(daten, rohdaten.Orientierung, Bildzugriff.Gross)
 				: vorschau;
 			// A truncated file can still decode and yield previews. It is rejected here anyway,
 			// and nothing has been written yet.
