@@ -260,8 +260,8 @@ public sealed class ProjektAblage
         // These checks run without a transaction and change nothing. An older file is only
         // upgraded by the next Speichern, so the queries below substitute the constants 0 and ''
         // for missing columns. This keeps the reader column indexes the same.
-        var punktReihenform = HatSpalte(c, null, "punkte", "neue_seite");
-        var zuordnungReihenform = HatSpalte(c, null, "zuordnungen", "groesse");
+        var punktHatNeueSeite = HatSpalte(c, null, "punkte", "neue_seite");
+        var zuordnungHatGroesse = HatSpalte(c, null, "zuordnungen", "groesse");
         Lies(c, "SELECT * FROM originale", r =>
         {
             var o = new Original
@@ -305,7 +305,7 @@ public sealed class ProjektAblage
             };
             projekt.Bilder.Add(b);
         });
-        Lies(c, "SELECT id, nummer, position, titel, interne_notiz, freigegeben, felder, fehlgruende" + (punktReihenform ? ", neue_seite" : ", 0") + " FROM punkte ORDER BY position", r =>
+        Lies(c, "SELECT id, nummer, position, titel, interne_notiz, freigegeben, felder, fehlgruende" + (punktHatNeueSeite ? ", neue_seite" : ", 0") + " FROM punkte ORDER BY position", r =>
         {
             var punkt = new Punkt { Id = Guid.Parse(r.GetString(0)), Nummer = r.GetInt32(1), Titel = r.GetString(3), InterneNotiz = r.GetString(4), Freigegeben = r.GetInt32(5) == 1 };
             foreach (var (k, v) in JsonSerializer.Deserialize<Dictionary<string, string>>(r.GetString(6), Json) ?? [])
@@ -318,7 +318,7 @@ public sealed class ProjektAblage
         // Points are already loaded, so each row finds its point by id. Rows whose point no longer
         // exists are skipped by the null-conditional. Sorting by position within each punkt_id
         // restores the saved order.
-        Lies(c, "SELECT punkt_id, bild_id, rolle" + (zuordnungReihenform ? ", groesse" : ", ''") + " FROM zuordnungen ORDER BY punkt_id, position", r =>
+        Lies(c, "SELECT punkt_id, bild_id, rolle" + (zuordnungHatGroesse ? ", groesse" : ", ''") + " FROM zuordnungen ORDER BY punkt_id, position", r =>
         {
             var punkt = projekt.Punkt(Guid.Parse(r.GetString(0)));
             var groesse = Enum.TryParse<Bildgroesse>(r.GetString(3), out var g) ? g : Bildgroesse.Automatisch;

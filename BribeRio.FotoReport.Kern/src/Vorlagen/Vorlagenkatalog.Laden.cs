@@ -96,11 +96,11 @@ public sealed class VorlagenKatalog
             var felder = Felder(v.GetProperty("fields"), id);
             var rollen = new List<Bildrolle>();
             // Role keys need only be unique within one template.
-            var roll = new HashSet<string>(StringComparer.Ordinal);
+            var rollenGesehen = new HashSet<string>(StringComparer.Ordinal);
             foreach (var r in v.GetProperty("photoRoles").EnumerateArray())
             {
                 var schluessel = Text(r, "key");
-                if (!roll.Add(schluessel))
+                if (!rollenGesehen.Add(schluessel))
                 {
                     throw new FormatException($"Vorlage „{id}“: Bildrolle „{schluessel}“ doppelt.");
                 }
