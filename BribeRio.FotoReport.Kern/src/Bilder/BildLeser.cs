@@ -216,12 +216,12 @@ public static class BildLeser
             // Ueber den Frame, nicht bi.PixelWidth: vor EndInit ist das Bild noch nicht
             // geladen. Der Rahmen liest die Kopfdaten ohne Dekodieren; die lange Seite
             // waehlt Breite oder Hoehe.
-            WinImaging.BitmapFrame rand = WinImaging.BitmapDecoder.Create(
+            WinImaging.BitmapFrame rahmen = WinImaging.BitmapDecoder.Create(
                 new MemoryStream(daten, writable: false),
                 WinImaging.BitmapCreateOptions.DelayCreation,
                 WinImaging.BitmapCacheOption.None).Frames[0];
-            int breite = rand.PixelWidth;
-            int hoehe = rand.PixelHeight;
+            int breite = rahmen.PixelWidth;
+            int hoehe = rahmen.PixelHeight;
             // Smaller images are never enlarged. Setting only one side keeps the aspect ratio:
             // 4000 × 3000 with langeSeite 1600 decodes to 1600 × 1200. These are the sides of the
             // stored pixels, before the orientation is applied.

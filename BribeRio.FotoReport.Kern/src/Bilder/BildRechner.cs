@@ -76,8 +76,8 @@ public static class BildRechner
             // Das Bild ganz einzeichnen (es ist groesser als das Ziel); den Ausschnitt
             // schneidet die Zielgroesse ab.
             dc.DrawImage(aufrecht, new System.Windows.Rect(-cx * s, -cy * s, W * s, H * s));
-            var warenb = new WinMedia.SolidColorBrush(Schwaerzungsfarbe);
-            warenb.Freeze();
+            var schwaerzungsPinsel = new WinMedia.SolidColorBrush(Schwaerzungsfarbe);
+            schwaerzungsPinsel.Freeze();
             // Redactions belong to the original and are drawn inside the transform on every call,
             // even when annotations are switched off.
             foreach (Schwaerzung sw in o.Schwaerzungen)
@@ -93,7 +93,7 @@ public static class BildRechner
                 // Each redaction grows by 2 output pixels per side, so a 10 × 10 area covers 14 ×
                 // 14.
                 bez.Inflate(2, 2);
-                dc.DrawRectangle(warenb, null, bez);
+                dc.DrawRectangle(schwaerzungsPinsel, null, bez);
             }
             // Annotations are drawn after Pop. Their points still go through m, but shapes and
             // text are not rotated, so numbers and labels stay upright.
