@@ -57,21 +57,21 @@ public static class Berichtsausgabe
         if (p.Berichtsnummer.Length > 0) teile.Add(p.Berichtsnummer);
         // Without a title, the template name is used.
         teile.Add(p.Titel.Length > 0 ? p.Titel : p.Vorlage.Name);
-        string? Version = p.Berichtswert("version");
-        if (Version is { Length: > 0 }) teile.Add("v" + Version);
+        string? version = p.Berichtswert("version");
+        if (version is { Length: > 0 }) teile.Add("v" + version);
         teile.Add(a.Art switch
         {
             AusgabeArt.Intern => "intern",
             AusgabeArt.Auszug => "Auszug " + string.Join(" ", Freigabe.PunkteFuer(p, a).Select(x => x.Kennung)),
             _                 => "Kundenbericht",
         });
-        string Name = string.Join(" ", teile);
+        string name = string.Join(" ", teile);
         // Each invalid character becomes '-', so "A/B" turns into "A-B".
-        foreach (char zeichen in Path.GetInvalidFileNameChars()) Name = Name.Replace(zeichen, '-');
+        foreach (char zeichen in Path.GetInvalidFileNameChars()) name = name.Replace(zeichen, '-');
         // The 120-character cap applies before ".pdf" is appended, so the result has at most 124
         // characters.
-        if (Name.Length > 120) Name = Name[..120].TrimEnd();
-        return Name + ".pdf";
+        if (name.Length > 120) name = name[..120].TrimEnd();
+        return name + ".pdf";
     }
 
     /// <summary>

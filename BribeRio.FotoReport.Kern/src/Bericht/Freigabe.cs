@@ -65,7 +65,7 @@ public static class Freigabe
     /// steht anschließend im Bericht.
     /// </summary>
     public static Berichtsinhalt Erstellen(Projekt p, Bildzugriff zugriff, Berichtsauftrag a,
-        IProgress<(int heute, int gesamt)>? fortschritt = null, CancellationToken abbruch = default)
+        IProgress<(int fertig, int gesamt)>? fortschritt = null, CancellationToken abbruch = default)
     {
         var punkte = PunkteFuer(p, a);
         // An excerpt without a selection, or with only unreleased points, ends up here. Internal
@@ -104,7 +104,7 @@ public static class Freigabe
         // plus a cover sheet give a total of 7.
         var sichtbar = punkte.ToDictionary(pu => pu.Id, pu => SichtbareZuordnungen(p, pu, a).ToList());
         var gesamt = sichtbar.Values.Sum(l => l.Count) + (gestaltung.Deckblatt ? 1 : 0);
-        var heute = 0;
+        var fertig = 0;
 
         var punkteInhalt = new List<InhaltPunkt>();
         foreach (var pu in punkte)
@@ -133,7 +133,7 @@ public static class Freigabe
                 });
                 // The progress report is advanced after each image, so it shows the number of
                 // images already rendered.
-                if (fortschritt != null) fortschritt.Report((++heute, gesamt));
+                if (fortschritt != null) fortschritt.Report((++fertig, gesamt));
             }
 
             // Was an Pflichtbildern fehlt und wie es begründet ist.
@@ -177,7 +177,7 @@ public static class Freigabe
             }
             // The cover step is always counted when the cover sheet is enabled, even if no image
             // was found, so the progress still reaches the total.
-            if (fortschritt != null) fortschritt.Report((++heute, gesamt));
+            if (fortschritt != null) fortschritt.Report((++fertig, gesamt));
         }
 
         return new Berichtsinhalt(

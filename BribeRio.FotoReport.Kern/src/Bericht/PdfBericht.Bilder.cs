@@ -196,7 +196,7 @@ public static partial class PdfBericht
             var spalte = reihe.Zellen.Skip(1).ToList();
             // A gap in the main cell is planned with a 74 pt placeholder.
             var bildH = haupt.Bild is { } rb ? Bildmass(rb, hb, hMax).hoehe : 74;
-            var mehr = bildH + 6 + Unterschrift(haupt, 0, 0, hb, messen: true);
+            var hauptH = bildH + 6 + Unterschrift(haupt, 0, 0, hb, messen: true);
             // Each side image gets an equal share of the main image height, less 10 pt between
             // cells and 28 pt for its caption. The share is capped at the Drittel height and never
             // below 60. For example, bildH 300 with 2 cells gives (300 - 10) / 2 - 28 = 117.
@@ -208,7 +208,7 @@ public static partial class PdfBericht
                 text: Unterschrift(z, 0, 0, sb, messen: true)
             )).ToList();
             var spaltenH2 = spaltenH.Sum(m => m.bild + 6 + m.text) + 10 * Math.Max(0, spaltenH.Count - 1);
-            var hoehe = Math.Max(mehr, spaltenH2);
+            var hoehe = Math.Max(hauptH, spaltenH2);
             // If it is too tall for a page, it falls back to a Ganz row plus one Drittel row for
             // the at most two side cells.
             if (hoehe > Nutzhoehe)

@@ -257,9 +257,9 @@ public static partial class PdfBericht
                 {
                     // B - 90 keeps the left texts clear of the right-aligned "Seite i von n" on
                     // the same line.
-                    var m1 = fuss.Truncate(links, B - 90);
-                    if (m1 != links) _kuerzungen.Add("Fußzeile gekürzt");
-                    fuss.DrawString(c, m1, R, linieY + 6, PdfTextAnchor.TopLeft, Grau);
+                    var linksKurz = fuss.Truncate(links, B - 90);
+                    if (linksKurz != links) _kuerzungen.Add("Fußzeile gekürzt");
+                    fuss.DrawString(c, linksKurz, R, linieY + 6, PdfTextAnchor.TopLeft, Grau);
                 }
                 fuss.DrawString(c, fuss.Truncate(meta, B - 90), R, linieY + 16, PdfTextAnchor.TopLeft, Grau);
                 var seite = $"Seite {i + 1} von {gesamt}";
