@@ -12,9 +12,6 @@ namespace BribeRio.FotoReport.Kern.Muster;
 /// Die in das Programm eingebetteten <b>Beispielfotos</b> der Beispielvorlagen. Zu jedem Foto liegen in <c>quellen.json</c> Titel, Urheber, Lizenz samt Adresse, Quelle und
 /// Bearbeitung vor; die Kurzform dieses Nachweises wird in jedes gerenderte Foto eingeblendet. Deterministisch und ohne Aufruf nach außen.
 /// </summary>
-/// <remarks>
-/// SAFe #2916992
-/// </remarks>
 public static class Echtfotos
 {
     private const string Praefix = "Fotos/";

@@ -11,10 +11,8 @@ namespace BribeRio.FotoReport.Kern.Muster;
 /// </summary>
 public static partial class Vorlagenbeispiele
 {
-    // Maßnahmen, die Schicht 3 ohne bebilderte Vorlagenbeispiele verzeichnen muss
-    // (Überarbeitungsplan E9-E11). Die Foto-Schlüssel stammen aus D1 oder sind mit
-    // dem Motiv des zugehörigen Vorlagenbeispiels gezeichnet.
-    // Leckage: Außenwandfeuchte (E9): Messung über dem Sockel an der Fuge,
+    // Die Foto-Schlüssel sind mit dem Motiv des zugehörigen Vorlagenbeispiels gezeichnet.
+    // Leckage: Außenwandfeuchte: Messung über dem Sockel an der Fuge,
     // dazu eine Detailaufnahme der grünlich-grauen Verfärbung im Mauerwerk.
     private static (ProjektAblage Ablage, Projekt Projekt) LeckageAussenwand(string ordner)
     {
@@ -48,7 +46,7 @@ public static partial class Vorlagenbeispiele
             ("vermutung",
                 "Vermutung: Feuchte dringt von außen ins Mauerwerk ein; Tauwasser ist mit einem "
                 + "einzelnen Wert nicht auszuschließen."));
-        // Entwurf nach D1: Messstelle (Übersicht) und Anzeige des Feuchteindikators (Messanzeige).
+        // Entwurf: Messstelle (Übersicht) und Anzeige des Feuchteindikators (Messanzeige).
         a.Zu(p, bilder[0], "ubersicht",
             "Messstelle über dem Sockel, Kugelsonde an der Fuge (Kreis)");
         // The caption above says "(Kreis)", so keep this circle and that caption in step. Red is
@@ -67,7 +65,7 @@ public static partial class Vorlagenbeispiele
         return a.Fertig();
     }
 
-    // Leckage: Wasser im Heizungskeller (E10): ganze Bodenfläche, Wasseroberfläche und
+    // Leckage: Wasser im Heizungskeller: ganze Bodenfläche, Wasseroberfläche und
     // abgeplatzte Wand werden unverändert gezeigt.
     private static (ProjektAblage Ablage, Projekt Projekt) LeckageHeizungskeller(string ordner)
     {
@@ -93,7 +91,7 @@ public static partial class Vorlagenbeispiele
             ("vermutung",
                 "Vermutung: Grundwasser oder Rückstau aus dem Kanal; eine undichte Leitung ist nicht "
                 + "auszuschließen. Aus den Aufnahmen nicht unterscheidbar."));
-        // Entwurf nach D1: Raumaufnahme (Übersicht), Detail der abgeplatzten Wand, Wasseroberfläche (Detail).
+        // Entwurf: Raumaufnahme (Übersicht), Detail der abgeplatzten Wand, Wasseroberfläche (Detail).
         a.Zu(p, bilder[0], "ubersicht",
             "Heizungskeller vom Zugang: Wasser auf dem ganzen Boden, Schläuche im Wasser");
         // The crop starts at 0 on the second axis and uses 0.6 and 0.4 on the first. If these are
@@ -109,7 +107,7 @@ public static partial class Vorlagenbeispiele
         return a.Fertig();
     }
 
-    // Betrieb und Außendienst (E11): Beispiele für Fahrzeuge, Objektservice, Witterung,
+    // Betrieb und Außendienst: Beispiele für Fahrzeuge, Objektservice, Witterung,
     // Inventar und Muster; jedes Szenario dokumentiert ein anderes Ziel.
     private static IEnumerable<Vorlagenbeispiel> BetriebUndAussendienst() =>
     [
@@ -177,7 +175,7 @@ public static partial class Vorlagenbeispiele
             1, 2, MusterPutz),
     ];
 
-    // Fahrzeug-Übergabe (E11 D3): Gesamtansicht mit geschwärztem Kennzeichen,
+    // Fahrzeug-Übergabe: Gesamtansicht mit geschwärztem Kennzeichen,
     // bekannter Vorschaden im Ausschnitt, Kilometerstand abgelesen.
     private static (ProjektAblage Ablage, Projekt Projekt) FahrzeugServicewagen(string ordner)
     {
@@ -211,7 +209,7 @@ public static partial class Vorlagenbeispiele
             ("offener_punkt",
                 "Keine neuen Schäden festgestellt; Unterboden und Dach nicht besichtigt. "
                 + "Kilometerstand abgelesen, nicht fotografiert."));
-        // Entwurf nach D3: Heckbereich und Seite (Übersicht), bekannter Vorschaden an der Tür (Detail).
+        // Entwurf: Heckbereich und Seite (Übersicht), bekannter Vorschaden an der Tür (Detail).
         a.Zu(p, bilder[0], "aussenansicht", "Heck und rechte Seite, Kennzeichen geschwärzt");
         // The caption names a yellow circle, so the marking below must stay Gelb.
         a.Zu(p, bilder[1], "aussenansicht", "Rechte Seite mit Schiebetür und Beifahrertür",
@@ -266,7 +264,7 @@ public static partial class Vorlagenbeispiele
                 "Neu beobachtet: Loch von etwa 2 cm im hinteren Stoßfänger rechts der Mitte, Rand rostig; "
                 + "im Übergabeprotokoll nicht vermerkt. Wann es entstanden ist, ist aus den Aufnahmen nicht "
                 + "ablesbar; Klärung mit dem Mieter."));
-        // Entwurf nach D3: Heckansicht (Übersicht), neuer Schaden im Stoßfänger (Detail, rot),
+        // Entwurf: Heckansicht (Übersicht), neuer Schaden im Stoßfänger (Detail, rot),
         // bekannter Schweller-Rost aus dem Protokoll (Detail, gelb).
         a.Zu(p, bilder[0], "aussenansicht", "Heckansicht, Kennzeichen geschwärzt");
         // Red marks the newly observed hole on the overview. This separates it from the rust
@@ -283,7 +281,7 @@ public static partial class Vorlagenbeispiele
         return a.Fertig();
     }
 
-    // Grundreinigung (E11): vorher und nachher als Paar im selben Raum.
+    // Grundreinigung: vorher und nachher als Paar im selben Raum.
     private static (ProjektAblage Ablage, Projekt Projekt) ObjektserviceWerkstatt(string ordner)
     {
         // One point and two photos match the catalogue figures 1, 2 for this sample.
@@ -323,7 +321,7 @@ public static partial class Vorlagenbeispiele
         return a.Fertig();
     }
 
-    // Unterhaltsreinigung (E11 Bü): zwei Räume derselben Begehung, bearbeitete
+    // Unterhaltsreinigung: zwei Räume derselben Begehung, bearbeitete
     // Flächen, verschlossener Raum als Restpunkt.
     private static (ProjektAblage Ablage, Projekt Projekt) ObjektserviceBuero(string ordner)
     {
@@ -372,7 +370,7 @@ public static partial class Vorlagenbeispiele
         return a.Fertig();
     }
 
-    // Sturmschaden am Turmdach (E11): Umfeld mit markierter Fehlstelle und möglichem
+    // Sturmschaden am Turmdach: Umfeld mit markierter Fehlstelle und möglichem
     // Bruchstück, Detail der fehlenden Ziegel; die Angabe des Küsters bleibt getrennt.
     private static (ProjektAblage Ablage, Projekt Projekt) WitterungSturmDach(string ordner)
     {
