@@ -14,7 +14,7 @@ public static partial class Vorlagenbeispiele
 {
     // --- Diagnose 1: Fehlerstrom-Schutzschalter löst aus (Isolationsfehler im Außenstromkreis) ---
 
-    private static (ProjektAblage Ordner, Projekt Projekt) DiagnoseIsolationsfehler(string ordner)
+    private static (ProjektAblage Ablage, Projekt Projekt) DiagnoseIsolationsfehler(string ordner)
     {
         var aufbau = new Aufbau(ordner, "diagnose", "SD-2026-031", "Fehlerstrom-Schutzschalter löst aus (fiktiv)",
             "AU-0331 (Muster)", Datum(11, 13), Elektro, Musterkunde,
@@ -71,7 +71,7 @@ public static partial class Vorlagenbeispiele
 
     // --- Diagnose 2: Heizkreis Obergeschoss bleibt kalt (blockierte Umwälzpumpe) ---
 
-    private static (ProjektAblage Ordner, Projekt Projekt) DiagnoseHeizkreis(string ordner)
+    private static (ProjektAblage Ablage, Projekt Projekt) DiagnoseHeizkreis(string ordner)
     {
         var aufbau = new Aufbau(ordner, "diagnose", "SD-2026-036", "Heizkreis Obergeschoss bleibt kalt (fiktiv)",
             "AU-0336 (Muster)", Datum(12, 1), Haustechnik, Eigentuemergemeinschaft,
@@ -127,7 +127,7 @@ public static partial class Vorlagenbeispiele
 
     // --- Montage 1: Einschraubheizkörper und Speicher 120 l ---
 
-    private static (ProjektAblage Ordner, Projekt Projekt) MontageSpeicher(string ordner)
+    private static (ProjektAblage Ablage, Projekt Projekt) MontageSpeicher(string ordner)
     {
         var aufbau = new Aufbau(ordner, "montage", "MI-2026-014", "Montage Warmwasserspeicher 120 l (fiktiv)",
             "AU-0414 (Muster)", Datum(11, 20), Haustechnik, Eigentuemergemeinschaft,
@@ -170,7 +170,7 @@ public static partial class Vorlagenbeispiele
 
     // --- Montage 2: Unterverteilung im Werkstattflur ---
 
-    private static (ProjektAblage Ordner, Projekt Projekt) MontageUnterverteilung(string ordner)
+    private static (ProjektAblage Ablage, Projekt Projekt) MontageUnterverteilung(string ordner)
     {
         var aufbau = new Aufbau(ordner, "montage", "MI-2026-021", "Montage Unterverteilung Werkstatt (fiktiv)",
             "AU-0421 (Muster)", Datum(12, 3), Elektro, Musterkunde,
@@ -209,7 +209,7 @@ public static partial class Vorlagenbeispiele
 
     // --- Werkzeug 1: Messtasche MT-3 an M. Muster ausgegeben ---
 
-    private static (ProjektAblage Ordner, Projekt Projekt) WerkzeugAusgabe(string ordner)
+    private static (ProjektAblage Ablage, Projekt Projekt) WerkzeugAusgabe(string ordner)
     {
         var aufbau = new Aufbau(ordner, "werkzeug", "WZ-2026-071", "Ausgabe Messtasche MT-3 (fiktiv)",
             "AU-0471 (Muster)", Datum(11, 16), Elektro, "Elektro Beispiel GmbH, Lager (fiktiv)",
@@ -245,7 +245,7 @@ public static partial class Vorlagenbeispiele
 
     // --- Werkzeug 2: Bohrhammer BH-26 vom Selbstbedienungsgerätelager zurück ---
 
-    private static (ProjektAblage Ordner, Projekt Projekt) WerkzeugRuecknahme(string ordner)
+    private static (ProjektAblage Ablage, Projekt Projekt) WerkzeugRuecknahme(string ordner)
     {
         var aufbau = new Aufbau(ordner, "werkzeug", "WZ-2026-074", "Rücknahme Bohrhammer BH-26 (fiktiv)",
             "AU-0474 (Muster)", Datum(11, 21), Baufirma, "Bau Muster GmbH, Gerätelager (fiktiv)",

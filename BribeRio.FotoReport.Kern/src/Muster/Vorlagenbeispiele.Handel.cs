@@ -84,15 +84,15 @@ public static partial class Vorlagenbeispiele
             "Eingang Büro, Musterring 5 (fiktiv)", "S. Beispiel");
         // The second value is passed to Schwaerze below, so the address stamped here is blacked
         // out on f[0].
-        var (idan, iden) = Echtfotos.MitSchild("handel/paket-ecke-eingedrueckt",
+        var (paket, anschrift) = Echtfotos.MitSchild("handel/paket-ecke-eingedrueckt",
             new Rechteck(0.484, 0.217, 0.168, 0.034), "Elektro Beispiel GmbH (fiktiv) | Musterring 5 | 00000 Musterstadt");
         // The times 10:12 and 10:18 fall on either side of the 10:15 opening noted in
         // zeitpunkt_der_feststellung. The carton photo comes before it and the inner packaging
         // after.
         var f = a.Fotos(
-            new Foto("TS017_1.jpg", "10:12", idan),
+            new Foto("TS017_1.jpg", "10:12", paket),
             new Foto("TS017_2.jpg", "10:18", Echtfotos.Foto("handel/multimeter-originalverpackung")));
-        a.Schwaerze(f[0], iden);
+        a.Schwaerze(f[0], anschrift);
         var sch = a.Punkt("Paket 1/1: Messgerät MG-7", [
             ("lieferreferenz", "Lieferschein LS-0000-MUSTER-17 (Muster)"),
             ("artikel", "Digitalmultimeter MG-7 (Muster-Nr. MG-7)"),
@@ -170,8 +170,8 @@ public static partial class Vorlagenbeispiele
             new Rechteck(0.688, 0.500, 0.098, 0.178), "ET-0034 | Gehäuse | 1 Satz");
         var (pol, _) = Echtfotos.MitSchild("handel/bausatz-luftpolster",
             new Rechteck(0.483, 0.243, 0.078, 0.188), "ET-0034 | Gehäuse | 1 Satz");
-        // etiden is reused below to place the blackout on this label.
-        var (eti, etiden) = Echtfotos.MitSchild("handel/versandbeutel-etikett",
+        // etikettBereich is reused below to place the blackout on this label.
+        var (etikett, etikettBereich) = Echtfotos.MitSchild("handel/versandbeutel-etikett",
             new Rechteck(0.343, 0.098, 0.390, 0.470),
             "Versandetikett 1/1 | Musterkunde GmbH (fiktiv) | Musterallee 3 | 00000 Musterstadt | Sendung 0000 0000 00 | Von: Großhandel Muster");
         // The photos at 14:02–14:07 come before the 14:08 sealing in zeitpunkt_verschluss, and the
@@ -181,11 +181,11 @@ public static partial class Vorlagenbeispiele
             new Foto("KV088_1.jpg", "14:02", Echtfotos.Foto("handel/bausatz-inhalt")),
             new Foto("KV088_2.jpg", "14:05", inh),
             new Foto("KV088_3.jpg", "14:07", pol),
-            new Foto("KV088_4.jpg", "14:09", eti));
-        // The horizontal extent comes from etiden, but the vertical band is set here: y 0.175 to
+            new Foto("KV088_4.jpg", "14:09", etikett));
+        // The horizontal extent comes from etikettBereich, but the vertical band is set here: y 0.175 to
         // 0.430, inside the stamped rectangle's 0.098–0.568. Only that band of the label is
         // covered.
-        a.Schwaerze(f[3], new Rechteck(etiden.X, 0.175, etiden.B, 0.255));
+        a.Schwaerze(f[3], new Rechteck(etikettBereich.X, 0.175, etikettBereich.B, 0.255));
         var pak = a.Punkt("Versandbeutel 1/1 zu Auftrag AU-0588", [
             ("auftragsbezug", "AU-0588 (Muster), Lieferschein LS-0588"),
             ("packstuck", "Versandbeutel 1/1, rund 18 × 15 cm (am Maßstab abgelesen), 0,3 kg"),
@@ -210,13 +210,13 @@ public static partial class Vorlagenbeispiele
             Elektro, "Elektro Beispiel GmbH, Prüfmittelverwaltung (fiktiv)",
             "Lager, Musterring 5 (fiktiv)", "S. Beispiel");
         // The second value is dropped. A fixed rectangle is blacked out on this photo instead.
-        var (eti, _) = Echtfotos.MitSchild("handel/versandkarton-etikett",
+        var (etikett, _) = Echtfotos.MitSchild("handel/versandkarton-etikett",
             new Rechteck(0.278, 0.348, 0.166, 0.058), "Kalibrierlabor Muster (fiktiv) | Beispielweg 2");
         // The label photo at 11:38 follows the 11:37 closing in zeitpunkt_verschluss.
         var f = a.Fotos(
             new Foto("KV091_1.jpg", "11:30", Echtfotos.Foto("handel/multimeter-vor-versand")),
             new Foto("KV091_2.jpg", "11:33", Echtfotos.Foto("handel/versandkarton-holzwolle", new Rechteck(0, 0.07, 1, 0.93))),
-            new Foto("KV091_3.jpg", "11:38", eti));
+            new Foto("KV091_3.jpg", "11:38", etikett));
         // Covers x 0.272–0.587 and y 0.338–0.416, enclosing the label stamped at 0.278–0.444 by
         // 0.348–0.406.
         a.Schwaerze(f[2], new Rechteck(0.272, 0.338, 0.315, 0.078));

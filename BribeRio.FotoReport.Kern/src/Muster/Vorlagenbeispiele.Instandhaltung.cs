@@ -143,10 +143,10 @@ public static partial class Vorlagenbeispiele
         // Read as left, top, width and height, this crop spans 0.430–0.650 by 0.410–0.650. It
         // encloses the plate area passed to MitSchild above, 0.455–0.625 by 0.445–0.615. Moving
         // either rectangle alone can cut the plate off the detail.
-        Modell.Bild eingangS = a.Detail(b[0], new Modell.Rechteck(0.430, 0.410, 0.220, 0.240),
+        Modell.Bild typenschild = a.Detail(b[0], new Modell.Rechteck(0.430, 0.410, 0.220, 0.240),
             "Typenschild am Gehäuse");
         // The detail's Kurztext doubles as the caption.
-        a.Zu(p, eingangS, "typenschild", eingangS.Kurztext);
+        a.Zu(p, typenschild, "typenschild", typenschild.Kurztext);
         a.Zu(p, b[1], "ergebnis", "Nach der Reparatur: Probelauf unter Last auf dem Prüfstand", "Gerät mit eingesetztem Bohrer auf dem Betonblock des Prüfstands; die dünnen Kabel gehören zu den Schwingungsaufnehmern.");
         // The arrow and label name the drill, the only marking on the test-bench photo. The thin
         // sensor cables are explained in text only and are not marked.

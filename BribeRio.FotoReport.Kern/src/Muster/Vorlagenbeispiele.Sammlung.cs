@@ -245,9 +245,9 @@ public static partial class Vorlagenbeispiele
         var etikett = a.Detail(bilder[0], new Rechteck(0.50, 0.17, 0.17, 0.17),
             "Kein Inventaretikett: Reste eines abgelösten Aufklebers");
         a.Zu(ruettelplatte, etikett, "inventaretikett", etikett.Kurztext, "");
-        var seriennummer = a.Detail(bilder[0], new Rechteck(0.40, 0.53, 0.180, 0.18),
+        var typenschild = a.Detail(bilder[0], new Rechteck(0.40, 0.53, 0.180, 0.18),
             "Typenschild verwittert, nicht lesbar; darüber der handschriftliche Prüfvermerk");
-        a.Zu(ruettelplatte, seriennummer, "typenschild", seriennummer.Kurztext, "");
+        a.Zu(ruettelplatte, typenschild, "typenschild", typenschild.Kurztext, "");
 
         // This point has a seriennummer field while the Rüttelplatte above has none. That one's
         // plate is described as unreadable in its condition note instead.

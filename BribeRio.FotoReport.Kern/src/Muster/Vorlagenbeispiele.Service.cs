@@ -14,20 +14,20 @@ public static partial class Vorlagenbeispiele
     {
         // The report number VS-2026-022 also shows up as VS022 in the photo file names below.
         // Change both together so the photos still read as belonging to this report.
-        var b = new Aufbau(ordner, "verstopfung", "VS-2026-022",
+        var aufbau = new Aufbau(ordner, "verstopfung", "VS-2026-022",
             "Überfluteter Keller, Rückstauklappe blockiert (fiktiv)", "AU-2022 (Muster)", Datum(11, 15),
             Kanalbetrieb, Hausverwaltung, "Musterallee 3, Keller (fiktiv)", "M. Muster", 2);
 
         // The order of the Foto arguments decides the indices. fotos[0] and fotos[1] below take
         // captions and markers by position, so reordering the arguments swaps which picture they
         // describe.
-        var fotos = b.Fotos(new Foto("VS022_1.jpg", "19:05", Echtfotos.Foto("kanal/keller-wasser")),
+        var fotos = aufbau.Fotos(new Foto("VS022_1.jpg", "19:05", Echtfotos.Foto("kanal/keller-wasser")),
             new Foto("VS022_2.jpg", "21:40", Echtfotos.Foto("kanal/feuchttuch-zopf")));
 
         // Keep the field keys spelled exactly as written. Each report kind here uses its own set;
         // blockage reports use "einsatzstelle" and "sichtbefund", while the "einsatz" kind uses
         // "einsatzort" and "ausgefuhrte_arbeit" without an umlaut.
-        var punkt = b.Punkt("Kellerraum, Rückstauklappe der Grundleitung",
+        var punkt = aufbau.Punkt("Kellerraum, Rückstauklappe der Grundleitung",
             ("einsatzstelle", "Kellerraum am Treppenabgang, Rückstauklappe und Grundleitung im Keller"),
             ("anlass", "Anruf der Hausverwaltung um 18:30 Uhr: Nach Starkregen steht Wasser im Keller."),
             ("sichtbefund", "Bei Ankunft steht Wasser im Kellerraum bis kurz unter den Treppenabsatz, Gegenstände schwimmen; die Wassertiefe wurde nicht gemessen. Nach dem Abpumpen: In der Rückstauklappe hing ein Zopf aus verdrillten Feuchttüchern, die Klappe ließ sich nicht schließen."),
@@ -37,14 +37,14 @@ public static partial class Vorlagenbeispiele
 
         // The time in the caption repeats the photo time 19:05 given above. It comes after the
         // 18:30 call in "anlass", so keep all three consistent when editing.
-        b.Zu(punkt, fotos[0], "einsatzubersicht", "Kellerraum bei Ankunft, 19:05 Uhr: Wasser bis kurz unter den Treppenabsatz", "");
+        aufbau.Zu(punkt, fotos[0], "einsatzubersicht", "Kellerraum bei Ankunft, 19:05 Uhr: Wasser bis kurz unter den Treppenabsatz", "");
         // All marker coordinates in this file lie between 0 and 1. The label sits left of the
         // arrow at the water line.
         Markiere(fotos[0], Pfeil(0.36, 0.9, 0.46, 0.78, Markierungsfarbe.Rot), Beschriftung(0.04, 0.86, "Wasserstand", Markierungsfarbe.Rot));
         // An empty string as the last argument means the photo has no extra note. This one carries
         // the measured width instead.
-        b.Zu(punkt, fotos[1], "hindernis", "Zopf aus Feuchttüchern aus der Rückstauklappe, Zollstock als Maßstab", "Ausgelegt etwa 24 cm breit (am Zollstock abgelesen); gestreckt länger, nicht gemessen.");
-        return b.Fertig();
+        aufbau.Zu(punkt, fotos[1], "hindernis", "Zopf aus Feuchttüchern aus der Rückstauklappe, Zollstock als Maßstab", "Ausgelegt etwa 24 cm breit (am Zollstock abgelesen); gestreckt länger, nicht gemessen.");
+        return aufbau.Fertig();
     }
 
     /// <summary>
@@ -53,15 +53,15 @@ public static partial class Vorlagenbeispiele
     /// </summary>
     private static (ProjektAblage Ablage, Projekt Projekt) VerstopfungKueche(string ordner)
     {
-        var b = new Aufbau(ordner, "verstopfung", "VS-2026-027",
+        var aufbau = new Aufbau(ordner, "verstopfung", "VS-2026-027",
             "Verstopfter Bodenablauf Gaststättenküche (fiktiv)", "AU-2027 (Muster)", Datum(12, 6),
             Kanalbetrieb, "Gaststätte Muster (fiktiv)", "Beispielplatz 4, Küche (fiktiv)", "M. Muster", 2);
 
-        var fotos = b.Fotos(new Foto("VS027_1.jpg", "21:10", Echtfotos.Foto("kanal/bodenablauf-verstopft")),
+        var fotos = aufbau.Fotos(new Foto("VS027_1.jpg", "21:10", Echtfotos.Foto("kanal/bodenablauf-verstopft")),
             new Foto("VS027_2.jpg", "21:32", Echtfotos.Foto("kanal/rohrbogen-fett")),
             new Foto("VS027_3.jpg", "21:50", Echtfotos.Foto("kanal/fettfang-geoeffnet")));
 
-        var punkt = b.Punkt("Küche, Bodenablauf vor der Spülstraße",
+        var punkt = aufbau.Punkt("Küche, Bodenablauf vor der Spülstraße",
             ("einsatzstelle", "Küche: Bodenablauf vor der Spülstraße, Ablaufleitung und Fettfang im Boden"),
             ("anlass", "Anruf um 20:40 Uhr: Der Bodenablauf läuft nicht ab, Wasser steht."),
             ("sichtbefund", "Im Bodenablauf steht Abwasser und läuft nicht ab. Der Bogen der Ablaufleitung ist mit Fett vollständig zugesetzt (ausgebaut, siehe Foto). Im Fettfang liegt eine Fett- und Schlammschicht, die Wände sind dick belegt."),
@@ -69,13 +69,13 @@ public static partial class Vorlagenbeispiele
             ("ergebnis", "Das Wasser läuft am Ablauf ab (Sichtprüfung). Eine Funktionsprüfung mit Durchflussmessung wurde nicht durchgeführt."),
             ("weiteres_vorgehen", "Fettfang regelmäßig leeren lassen (letzte Leerung unbekannt); Wartung prüfen lassen."));
 
-        b.Zu(punkt, fotos[0], "einsatzubersicht", "Bodenablauf bei Ankunft: Rost hochgeklappt, Abwasser steht im Ablauf", "");
+        aufbau.Zu(punkt, fotos[0], "einsatzubersicht", "Bodenablauf bei Ankunft: Rost hochgeklappt, Abwasser steht im Ablauf", "");
         Markiere(fotos[0], Kreis(0.36, 0.38, 0.85, 0.73, Markierungsfarbe.Rot));
-        b.Zu(punkt, fotos[1], "hindernis", "Ausgebauter Bogen der Ablaufleitung: Querschnitt mit Fett zugesetzt", "");
+        aufbau.Zu(punkt, fotos[1], "hindernis", "Ausgebauter Bogen der Ablaufleitung: Querschnitt mit Fett zugesetzt", "");
         Markiere(fotos[1], Kreis(0.44, 0.38, 0.73, 0.76, Markierungsfarbe.Rot));
-        b.Zu(punkt, fotos[2], "hindernis", "Fettfang im Küchenboden geöffnet: Fett- und Schlammschicht", "Ein Teil des Fetts ist bereits in den Eimer links abgeschöpft.");
+        aufbau.Zu(punkt, fotos[2], "hindernis", "Fettfang im Küchenboden geöffnet: Fett- und Schlammschicht", "Ein Teil des Fetts ist bereits in den Eimer links abgeschöpft.");
         Markiere(fotos[2], Pfeil(0.47, 0.4, 0.5, 0.66, Markierungsfarbe.Rot), Beschriftung(0.36, 0.3, "Fett und Schlamm", Markierungsfarbe.Rot));
-        return b.Fertig();
+        return aufbau.Fertig();
     }
 
     /// <summary>
@@ -84,16 +84,16 @@ public static partial class Vorlagenbeispiele
     /// </summary>
     private static (ProjektAblage Ablage, Projekt Projekt) OrtungHof(string ordner)
     {
-        var b = new Aufbau(ordner, "ortung", "OR-2026-009",
+        var aufbau = new Aufbau(ordner, "ortung", "OR-2026-009",
             "Ortung Grundleitung vor der Hofeinfahrt (fiktiv)", "AU-2109 (Muster)", Datum(12, 5),
             Kanalbetrieb, Eigentuemer, "Am Musterhof 7, Gehweg vor der Einfahrt (fiktiv)", "M. Muster", 1);
 
-        var fotos = b.Fotos(new Foto("OR009_1.jpg", "11:10", Echtfotos.Foto("kanal/markierung-gehweg")),
+        var fotos = aufbau.Fotos(new Foto("OR009_1.jpg", "11:10", Echtfotos.Foto("kanal/markierung-gehweg")),
             new Foto("OR009_2.jpg", "11:12", Echtfotos.Foto("kanal/markierung-gehweg", new Rechteck(0.12, 0.3, 0.42, 0.42))));
 
         // "O-2" appears in the point title, in punkt_id and in the caption of the second photo.
         // Rename it in all three places.
-        var punkt = b.Punkt("Ortungspunkt O-2, Grundleitung unter dem Gehweg",
+        var punkt = aufbau.Punkt("Ortungspunkt O-2, Grundleitung unter dem Gehweg",
             ("punkt_id", "O-2"),
             ("objektbezug", "Grundleitung vom Hof zum Straßenkanal, Verlauf unter dem Gehweg (siehe AD-2026-015)"),
             ("lagebeschreibung", "Im Gehwegpflaster vor der Einfahrt: rote Linie mit Querstrichen, 1,10 m von der Bordsteinkante und 0,90 m neben der Abdeckung im Gehweg. Die übrigen Markierungen (gelb, blau, weiß, grün) stammen von anderen Sparten und sind nicht von uns."),
@@ -101,7 +101,7 @@ public static partial class Vorlagenbeispiele
             ("genauigkeitsangabe", "Ortung mit Sonde, angezeigte Tiefe 1,1 m; Lagegenauigkeit nicht bestimmt (unbekannt)"),
             ("referenzmass", "Kein Maßstab im Bild; Abstände mit dem Maßband gemessen und im Übersichtsfoto eingetragen"));
 
-        b.Zu(punkt, fotos[0], "umfeld", "Gehweg vor der Einfahrt mit Markierungen; O-2 rot, Maße zu Bordkante und Abdeckung", "");
+        aufbau.Zu(punkt, fotos[0], "umfeld", "Gehweg vor der Einfahrt mit Markierungen; O-2 rot, Maße zu Bordkante und Abdeckung", "");
         // The labels "1,10 m" and "0,90 m" repeat the distances stated in lagebeschreibung. A
         // changed measurement has to be updated in both the text and the label.
         Markiere(fotos[0], Kreis(0.23, 0.41, 0.45, 0.61, Markierungsfarbe.Rot),
@@ -109,9 +109,9 @@ public static partial class Vorlagenbeispiele
             Beschriftung(0.08, 0.27, "1,10 m", Markierungsfarbe.Rot),
             Pfeil(0.36, 0.6, 0.33, 0.74, Markierungsfarbe.Rot),
             Beschriftung(0.08, 0.62, "0,90 m", Markierungsfarbe.Rot));
-        b.Zu(punkt, fotos[1], "markierung", "Markierung O-2 im Pflaster: rote Linie mit Querstrichen", "");
+        aufbau.Zu(punkt, fotos[1], "markierung", "Markierung O-2 im Pflaster: rote Linie mit Querstrichen", "");
         Markiere(fotos[1], Kreis(0.3, 0.3, 0.72, 0.68, Markierungsfarbe.Rot));
-        return b.Fertig();
+        return aufbau.Fertig();
     }
 
     /// <summary>
@@ -185,14 +185,14 @@ public static partial class Vorlagenbeispiele
     /// </summary>
     private static (ProjektAblage Ablage, Projekt Projekt) EinsatzWasserleitung(string ordner)
     {
-        var b = new Aufbau(ordner, "einsatz", "EB-2026-021",
+        var aufbau = new Aufbau(ordner, "einsatz", "EB-2026-021",
             "Wasser im Installationsschacht (fiktiv)", "AU-0121 (Muster)", Datum(11, 19),
             Haustechnik, Hausverwaltung, "Musterallee 3, 00000 Musterstadt (fiktiv)", "K. Probe", 1);
 
-        var fotos = b.Fotos(new Foto("IMG_0412.jpg", "09:14", Echtfotos.Foto("service/installationsschacht-wasser")),
+        var fotos = aufbau.Fotos(new Foto("IMG_0412.jpg", "09:14", Echtfotos.Foto("service/installationsschacht-wasser")),
             new Foto("IMG_0415.jpg", "09:17", Echtfotos.Foto("service/installationsschacht-abfluss")));
 
-        var punkt = b.Punkt("Installationsschacht hinter der Küche, Haus 3",
+        var punkt = aufbau.Punkt("Installationsschacht hinter der Küche, Haus 3",
             ("einsatzort", "Erdgeschoss, Installationsschacht hinter der Küche, Revisionstür im Flur"),
             ("anlass", "Meldung der Hausverwaltung: Unter der Revisionstür tritt Wasser aus, im Flur riecht es nach Abwasser."),
             ("ausgefuhrte_arbeit", "Revisionstür geöffnet: Der Boden des Schachts steht unter Wasser, darauf schwimmen graue Ablagerungen. Spüle und Geschirrspüler bis zur Reparatur gesperrt (Hinweis an der Spüle), Wasser abgesaugt, Boden gereinigt."),
@@ -200,32 +200,32 @@ public static partial class Vorlagenbeispiele
 
         // The note places the downpipe on the left. The circle on fotos[1] is likewise drawn near
         // the left edge (x from 0.1 to 0.32).
-        b.Zu(punkt, fotos[0], "ubersicht", "Schacht bei Ankunft: Boden unter Wasser", "Links das Fallrohr mit Abzweig, in der Mitte die gedämmten Wasserleitungen. Auf dem Wasser schwimmen graue Ablagerungen.");
+        aufbau.Zu(punkt, fotos[0], "ubersicht", "Schacht bei Ankunft: Boden unter Wasser", "Links das Fallrohr mit Abzweig, in der Mitte die gedämmten Wasserleitungen. Auf dem Wasser schwimmen graue Ablagerungen.");
         Markiere(fotos[0], Rahmen(0.22, 0.53, 0.7, 0.88, Markierungsfarbe.Rot), Beschriftung(0.47, 0.455, "stehendes Wasser", Markierungsfarbe.Rot));
-        b.Zu(punkt, fotos[1], "detail", "Fallrohr mit Abzweig: Ablagerungen an der Muffe", "");
+        aufbau.Zu(punkt, fotos[1], "detail", "Fallrohr mit Abzweig: Ablagerungen an der Muffe", "");
         Markiere(fotos[1], Kreis(0.1, 0.02, 0.32, 0.18, Markierungsfarbe.Rot), Beschriftung(0.33, 0.2, "Muffe", Markierungsfarbe.Rot));
         // The cutout region covers the top-left part of fotos[1], where the "Muffe" circle is
         // drawn. Moving the circle without moving the region would leave the cutout showing
         // something else.
-        var ausschnitt = b.Detail(fotos[1], new Rechteck(0.04, 0, 0.36, 0.3), "Ausschnitt: bräunliche Ablagerungen an der Muffe des Fallrohrs", "");
+        var ausschnitt = aufbau.Detail(fotos[1], new Rechteck(0.04, 0, 0.36, 0.3), "Ausschnitt: bräunliche Ablagerungen an der Muffe des Fallrohrs", "");
         // The caption is read back from the cutout rather than repeating the string, so the two
         // cannot drift apart.
-        b.Zu(punkt, ausschnitt, "detail", ausschnitt.Kurztext, "");
-        return b.Fertig();
+        aufbau.Zu(punkt, ausschnitt, "detail", ausschnitt.Kurztext, "");
+        return aufbau.Fertig();
     }
 
     private static (ProjektAblage Ablage, Projekt Projekt) EinsatzFensterbeschlag(string ordner)
     {
-        var b = new Aufbau(ordner, "einsatz", "EB-2026-034",
+        var aufbau = new Aufbau(ordner, "einsatz", "EB-2026-034",
             "Fensterladen hält nicht (fiktiv)", "AU-0134 (Muster)", Datum(12, 2),
             Gebaeudeservice, Hausverwaltung, "Am Musterhof 7, 00000 Musterstadt (fiktiv)", "T. Muster", 1);
 
         // Both photos pass a Rechteck to Echtfotos.Foto, so only part of each source image is
         // used.
-        var fotos = b.Fotos(new Foto("DSC_2207.jpg", "10:20", Echtfotos.Foto("service/ladenhalter-putz", new Rechteck(0, 0.15, 1, 0.75))),
+        var fotos = aufbau.Fotos(new Foto("DSC_2207.jpg", "10:20", Echtfotos.Foto("service/ladenhalter-putz", new Rechteck(0, 0.15, 1, 0.75))),
             new Foto("DSC_2209.jpg", "10:22", Echtfotos.Foto("service/ladenhalter-nah", new Rechteck(0, 0.12, 1, 0.75))));
 
-        var punkt = b.Punkt("Erdgeschoss Ostseite, linker Laden am Küchenfenster",
+        var punkt = aufbau.Punkt("Erdgeschoss Ostseite, linker Laden am Küchenfenster",
             ("einsatzort", "Wohnhaus, Erdgeschoss Ostseite, linker Fensterladen am Küchenfenster"),
             ("anlass", "Mieterangabe: Der Laden lässt sich nicht mehr feststellen und schlägt bei Wind gegen die Wand."),
             ("ausgefuhrte_arbeit", "Ladenhalter geprüft: Der Putz um seinen Fuß ist ausgebrochen, daneben laufen Risse; der Halter lässt sich von Hand bewegen. Laden bis zur Reparatur offen festgebunden, Mieter informiert."),
@@ -233,12 +233,12 @@ public static partial class Vorlagenbeispiele
 
         // The note mentions cracks to the left of the holder. The arrow and the "Risse im Putz"
         // label below point to that area, so text and markers describe the same spot.
-        b.Zu(punkt, fotos[0], "ubersicht", "Unterkante des Ladens, Ladenhalter in der Hauswand", "Links vom Halter verlaufen Risse im Außenputz.");
+        aufbau.Zu(punkt, fotos[0], "ubersicht", "Unterkante des Ladens, Ladenhalter in der Hauswand", "Links vom Halter verlaufen Risse im Außenputz.");
         Markiere(fotos[0], Kreis(0.4, 0.33, 0.54, 0.63, Markierungsfarbe.Rot),
             Pfeil(0.12, 0.84, 0.22, 0.69, Markierungsfarbe.Rot),
             Beschriftung(0.04, 0.85, "Risse im Putz", Markierungsfarbe.Rot));
-        b.Zu(punkt, fotos[1], "detail", "Ladenhalter von nahem: Fuß in der ausgebrochenen Vertiefung", "Am Fuß des Halters ist der Putz ringsum ausgebrochen.");
+        aufbau.Zu(punkt, fotos[1], "detail", "Ladenhalter von nahem: Fuß in der ausgebrochenen Vertiefung", "Am Fuß des Halters ist der Putz ringsum ausgebrochen.");
         Markiere(fotos[1], Kreis(0.16, 0.16, 0.33, 0.54, Markierungsfarbe.Rot));
-        return b.Fertig();
+        return aufbau.Fertig();
     }
 }
