@@ -1,19 +1,14 @@
 using System.Globalization;
 using System.IO;
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using BribeRio.FotoReport.Kern.Ablage;
 using BribeRio.FotoReport.Kern.Bericht;
 using BribeRio.FotoReport.Kern.Bilder;
 using BribeRio.FotoReport.Kern.Import;
 using BribeRio.FotoReport.Kern.Modell;
 using BribeRio.FotoReport.Kern.Vorlagen;
-using WmImaging = System.Windows.Media.Imaging;
-using WmMedia = System.Windows.Media;
-using WmrBitmapSource = System.Windows.Media.Imaging.BitmapSource;
-using WmrRenderTargetBitmap = System.Windows.Media.Imaging.RenderTargetBitmap;
-using WmrColor = System.Windows.Media.Color;
-using WmrSolidColorBrush = System.Windows.Media.SolidColorBrush;
-using WmrDrawingVisual = System.Windows.Media.DrawingVisual;
-using WmrRect = System.Windows.Rect;
 
 namespace BribeRio.FotoReport.Kern.Muster;
 
@@ -53,36 +48,36 @@ public static class Musterprojekt
 
     public static byte[] Logo() => Sta.Run(() =>
     {
-        var visual = new WmrDrawingVisual();
+        var visual = new DrawingVisual();
         using (var ctx = visual.RenderOpen())
         {
-            var hintergrund = new WmrSolidColorBrush(WmrColor.FromRgb(14, 116, 144));
-            ctx.DrawRectangle(hintergrund, null, new WmrRect(0, 0, 120, 120));
-            var schrift = new WmMedia.Typeface(new WmMedia.FontFamily("Segoe UI"),
+            var hintergrund = new SolidColorBrush(Color.FromRgb(14, 116, 144));
+            ctx.DrawRectangle(hintergrund, null, new Rect(0, 0, 120, 120));
+            var schrift = new Typeface(new FontFamily("Segoe UI"),
                 System.Windows.FontStyles.Normal, System.Windows.FontWeights.Bold,
                 System.Windows.FontStretches.Normal);
-            var zeichen = new WmMedia.FormattedText("KSM",
+            var zeichen = new FormattedText("KSM",
                 CultureInfo.InvariantCulture, System.Windows.FlowDirection.LeftToRight,
-                schrift, 44, WmMedia.Brushes.White, 1.0);
+                schrift, 44, Brushes.White, 1.0);
             // Centres the mark in the 120 × 120 square. For a text width of 90 the left edge is
             // (120 − 90) / 2 = 15.
             ctx.DrawText(zeichen, new System.Windows.Point(
                 (120 - zeichen.Width) / 2, (120 - zeichen.Height) / 2));
-            var name = new WmMedia.FormattedText("Kanalservice Muster",
+            var name = new FormattedText("Kanalservice Muster",
                 CultureInfo.InvariantCulture, System.Windows.FlowDirection.LeftToRight,
-                schrift, 40, new WmrSolidColorBrush(WmrColor.FromRgb(16, 35, 63)), 1.0);
+                schrift, 40, new SolidColorBrush(Color.FromRgb(16, 35, 63)), 1.0);
             // The name starts 20 px to the right of the square. Anything beyond the 560 px canvas
             // width is cut off.
             ctx.DrawText(name, new System.Windows.Point(140, 34));
         }
         // 560 × 120 pixels at 96 DPI, so one drawing unit equals one pixel.
-        var bitmap = new WmrRenderTargetBitmap(560, 120, 96, 96,
+        var bitmap = new RenderTargetBitmap(560, 120, 96, 96,
             System.Windows.Media.PixelFormats.Pbgra32);
         bitmap.Render(visual);
         return BildRechner.AlsPng(bitmap);
     });
 
-    private static WmrBitmapSource Fahrzeugfoto() => Echtfotos.MitSchildern(
+    private static BitmapSource Fahrzeugfoto() => Echtfotos.MitSchildern(
         "muster/kanalfahrzeug-front", null,
         new Schild(KennzeichenFeld, "MU-ST 2026", SchildArt.Kennzeichen),
         // Firmenmarken am Fahrzeug, die auf ein reales Unternehmen
@@ -94,7 +89,7 @@ public static class Musterprojekt
         new Schild(new Rechteck(0.3081, 0.479, 0.0554, 0.018), "", SchildArt.Abdeckung),
         new Schild(new Rechteck(0.3176, 0.56, 0.0459, 0.016), "", SchildArt.Abdeckung));
 
-    private static WmrBitmapSource Einsatzstellenfoto() => Echtfotos.MitSchildern(
+    private static BitmapSource Einsatzstellenfoto() => Echtfotos.MitSchildern(
         "muster/kanalfahrzeug-seite", null,
         // Die Aufschrift des echten Einsatzfahrzeugs wird neutral ersetzt.
         new Schild(new Rechteck(0.381, 0.59, 0.132, 0.032), "Kanalservice Muster",
