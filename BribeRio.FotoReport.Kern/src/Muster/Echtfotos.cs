@@ -34,19 +34,19 @@ public static class Echtfotos
         if (!Ressourcen.Value.TryGetValue(schluessel, out var ressource))
             throw new ArgumentException($"Beispielfoto „{name}“ gibt es nicht.");
         using var strom = typeof(Echtfotos).Assembly.GetManifestResourceStream(ressource)!;
-        using var leser = new MemoryStream();
-        strom.CopyTo(leser);
-        return leser.ToArray();
+        using var kopie = new MemoryStream();
+        strom.CopyTo(kopie);
+        return kopie.ToArray();
     }
 
     private static IReadOnlyList<Fotoquelle> Lesen()
     {
         var ergebnis = new List<Fotoquelle>();
-        foreach (var (ordner, ressource) in Ressourcen.Value.Where(r => r.Key.EndsWith("/quellen.json", StringComparison.Ordinal)))
+        foreach (var (schluessel, ressource) in Ressourcen.Value.Where(r => r.Key.EndsWith("/quellen.json", StringComparison.Ordinal)))
         {
             // The first path segment of the key becomes the folder. For example,
             // "a/b/quellen.json" gives "a".
-            var pfad = ordner[..ordner.IndexOf('/')];
+            var ordner = schluessel[..schluessel.IndexOf('/')];
             using var strom = typeof(Echtfotos).Assembly.GetManifestResourceStream(ressource)!;
             using var doku = JsonDocument.Parse(strom);
             foreach (var quelle in doku.RootElement.EnumerateArray())
@@ -54,7 +54,7 @@ public static class Echtfotos
                 // A missing or null property becomes an empty string. A value that is not a string
                 // makes GetString throw.
                 string Wert(string k) => quelle.TryGetProperty(k, out var v) ? v.GetString() ?? "" : "";
-                ergebnis.Add(new Fotoquelle(pfad, Wert("datei"), Wert("titel"), Wert("urheber"),
+                ergebnis.Add(new Fotoquelle(ordner, Wert("datei"), Wert("titel"), Wert("urheber"),
                     Wert("lizenz"), Wert("lizenz_url"), Wert("seite"), Wert("original"), Wert("bearbeitung")));
             }
         }
@@ -203,7 +203,7 @@ public static class Echtfotos
         {
             // Converting to Bgra32 fixes the layout at four bytes per pixel in B, G, R, A order,
             // whatever pixel format the decoder preserved.
-            var argb = new FormatConvertedBitmap(bild, PixelFormats.Bgra32, null, 0);
+            var bgra = new FormatConvertedBitmap(bild, PixelFormats.Bgra32, null, 0);
             const int zone = 3;
             var x0 = Math.Max(0, (int)f.X - zone);
             var y0 = Math.Max(0, (int)f.Y - zone);
@@ -212,7 +212,7 @@ public static class Echtfotos
             var x1 = Math.Min(w, (int)Math.Ceiling(f.Right) + zone);
             var y1 = Math.Min(h, (int)Math.Ceiling(f.Bottom) + zone);
             var puffer = new byte[(x1 - x0) * (y1 - y0) * 4];
-            argb.CopyPixels(new Int32Rect(x0, y0, x1 - x0, y1 - y0), puffer, (x1 - x0) * 4, 0);
+            bgra.CopyPixels(new Int32Rect(x0, y0, x1 - x0, y1 - y0), puffer, (x1 - x0) * 4, 0);
             long s0 = 0, s1 = 0, s2 = 0, n = 0;
             for (var y = y0; y < y1; y++)
                 for (var x = x0; x < x1; x++)
@@ -239,8 +239,8 @@ public static class Echtfotos
                 rand, rand.Height * 0.08, rand.Height * 0.08);
             var streifen = new Rect(rand.X, rand.Y, rand.Width * 0.09, rand.Height);
             dc.DrawRectangle(Pinsel(0, 51, 153), null, streifen);
-            var funk = Text("D", Fett, rand.Height * 0.34, System.Windows.Media.Brushes.White);
-            dc.DrawText(funk, new Point(streifen.X + (streifen.Width - funk.Width) / 2, rand.Bottom - funk.Height - rand.Height * 0.08));
+            var landeskennung = Text("D", Fett, rand.Height * 0.34, System.Windows.Media.Brushes.White);
+            dc.DrawText(landeskennung, new Point(streifen.X + (streifen.Width - landeskennung.Width) / 2, rand.Bottom - landeskennung.Height - rand.Height * 0.08));
             var groesse = rand.Height * 0.62;
             var kennung = Text(text, Fett, groesse, Pinsel(20, 20, 20));
             // Each step shrinks the size by 8 % until the plate text fits 86 % of the width or the

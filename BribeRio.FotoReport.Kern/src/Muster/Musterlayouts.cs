@@ -117,16 +117,16 @@ namespace BribeRio.FotoReport.Kern.Muster
         /// <summary>Nimmt Bilder wie ein normaler Kamera-Import auf.</summary>
         private static List<Bild> Fotos(Projekt p, ProjektAblage a, string ordner, params (string datei, BitmapSource foto)[] fotos)
         {
-            var erreich = Path.Combine(ordner, "kamera");
+            var kamera = Path.Combine(ordner, "kamera");
             // CreateDirectory does nothing if the folder already exists. Files with the same name
             // from an earlier run are replaced by WriteAllBytes.
-            Directory.CreateDirectory(erreich);
+            Directory.CreateDirectory(kamera);
             var pfade = new List<string>();
             for (var i = 0; i < fotos.Length; i++)
             {
                 // File names must be unique within one call. A repeated name overwrites the
                 // earlier file, and the import then receives the same path twice.
-                var pfad = Path.Combine(erreich, fotos[i].datei);
+                var pfad = Path.Combine(kamera, fotos[i].datei);
                 // Aufnahmezeit ab 08:00 am Zieltag, je Bild vier Minuten später
                 var zeit = Tag.AddHours(8).AddMinutes(4 * i);
                 // The time comes only from Tag and the index, never from the system clock. For

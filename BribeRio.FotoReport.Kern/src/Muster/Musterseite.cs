@@ -49,7 +49,7 @@ public static class Musterseite
         {
             var pfelder = v.Felder.Select(f => new InhaltFeld(f.Bezeichnung,
                 Feldwerte.Anzeige(f.Typ, Beispielwert(f, heute, n)))).Where(f => f.Wert.Length > 0).ToList();
-            var eln = new List<InhaltBild>();
+            var bilder = new List<InhaltBild>();
             // The cell index restarts for each point, so the cell sizes are worked out per point.
             int idx = 0;
             foreach (var r in OrdneRollen(v.Rollen, s))
@@ -59,7 +59,7 @@ public static class Musterseite
                 // which may be none.
                 int anzahl = n == 1 ? Math.Max(1, r.Benoetigt) : r.Benoetigt;
                 for (int j = 0; j < anzahl; j++)
-                    eln.Add(new InhaltBild($"B-{bildnr++:000}", r.Bezeichnung,
+                    bilder.Add(new InhaltBild($"B-{bildnr++:000}", r.Bezeichnung,
                         heute.AddHours(8 + n).ToString("dd.MM.yyyy, HH:mm", De) + " (Kamerazeit)",
                         r.Bezeichnung + " – Bildunterschrift",
                         n == 1 && j == 0 ? "Ausführliche Beschreibung des Bilds (freiwillig)." : "",
@@ -69,7 +69,7 @@ public static class Musterseite
                         Groesse = Satzmasse.Groesse(s, idx++, gest.BilderJeReihe, Bildgroesse.Automatisch)
                     });
             }
-            liste.Add(new InhaltPunkt($"P-{n:00}", n, $"Beispielpunkt {n}", pfelder, eln,
+            liste.Add(new InhaltPunkt($"P-{n:00}", n, $"Beispielpunkt {n}", pfelder, bilder,
                 Array.Empty<InhaltFehlend>(), Array.Empty<string>()));
         }
         // The cover image is the first image at full-page size. It is null when the cover is
