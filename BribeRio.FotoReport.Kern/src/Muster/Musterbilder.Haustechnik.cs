@@ -277,9 +277,9 @@ namespace BribeRio.FotoReport.Kern.Muster
                     dc.DrawEllipse(Pinsel(106, 112, 118), null, P(1530, hy), 4, 4);
                 }
 
-                var daten = new Renderzwischen { dc = dc };
-                void Neigung(Color farbe, params Point[] punkte) => Empfang(farbe, punkte, ref daten);
-                void Rohr(params Point[] punkte) => Faden(punkte, ref daten);
+                var daten = new Leitungskontext { dc = dc };
+                void Leitung(Color farbe, params Point[] punkte) => Wasserleitung(farbe, punkte, ref daten);
+                void Rohr(params Point[] punkte) => Rohrstrang(punkte, ref daten);
                 if (was)
                 {
                     // Querriegel auf Höhe 750
@@ -287,10 +287,10 @@ namespace BribeRio.FotoReport.Kern.Muster
                     // Querriegel auf Höhe 420
                     dc.DrawRectangle(verputz, Stift(Rgb(122, 128, 134), 2), new Rect(850, 408, 425, 26));
                     var blau = Rgb(58, 110, 192); var rot = Rgb(200, 58, 58);
-                    Neigung(blau, P(560, 1090), P(560, 750), P(620, 750));
-                    Neigung(blau, P(560, 750), P(560, 420), P(1000, 420));
-                    Neigung(rot, P(780, 1090), P(780, 750), P(710, 750));
-                    Neigung(rot, P(780, 750), P(780, 470), P(1090, 470), P(1090, 420));
+                    Leitung(blau, P(560, 1090), P(560, 750), P(620, 750));
+                    Leitung(blau, P(560, 750), P(560, 420), P(1000, 420));
+                    Leitung(rot, P(780, 1090), P(780, 750), P(710, 750));
+                    Leitung(rot, P(780, 750), P(780, 470), P(1090, 470), P(1090, 420));
                     // Marker an den Leitungsenden
                     foreach (var (mx, my, c) in new[] { (620.0, 750.0, blau), (710.0, 750.0, rot), (1000.0, 420.0, blau), (1090.0, 420.0, rot) })
                     {

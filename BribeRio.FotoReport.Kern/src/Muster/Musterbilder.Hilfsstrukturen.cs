@@ -7,7 +7,7 @@ namespace BribeRio.FotoReport.Kern.Muster;
 
 public static partial class Musterbilder
 {
-    private static void Empfang(Color farbe, Point[] punkte, ref Renderzwischen daten)
+    private static void Wasserleitung(Color farbe, Point[] punkte, ref Leitungskontext daten)
     {
         // The shadow is drawn first, offset down-right, so the main stroke and the up-left
         // highlight land on top of it.
@@ -21,14 +21,14 @@ public static partial class Musterbilder
                 new Rect(p.X - 22, p.Y - 22, 44, 44));
     }
 
-    private static void Faden(Point[] punkte, ref Renderzwischen daten)
+    private static void Rohrstrang(Point[] punkte, ref Leitungskontext daten)
     {
         Linienzug(daten.dc, Stift(Rgb(0, 0, 0, 60), 18, true), [.. punkte.Select(p => p + new Vector(4, 5))]);
         Linienzug(daten.dc, Stift(Rgb(106, 110, 114, 255), 16, true), punkte);
         Linienzug(daten.dc, Stift(Rgb(158, 162, 166, 255), 8, true), punkte);
     }
 
-    private static void Mauerwerk(double links, double rechts, double oben, double unten, ref Renderschlingen daten)
+    private static void Mauerwerk(double links, double rechts, double oben, double unten, ref Mauerwerkskontext daten)
     {
         daten.dc.DrawRectangle(Verlauf(daten.stein, Abgewandelt(daten.stein, -18, null), 0), null,
             new Rect(links, oben, rechts - links, unten - oben));
@@ -42,31 +42,31 @@ public static partial class Musterbilder
         }
     }
 
-    private static Color Ziegelfarbe(ref Renderbogen daten) =>
+    private static Color Ziegelfarbe(ref Ziegelzufall daten) =>
         Abgewandelt(Rgb(162, 74, 48, 255), daten.z.Next(-14, 15), null);
 
     /// <summary>
     /// Shrinks by 0.72 per step: k = 0 gives 840, k = 1 gives 604.8.
     /// </summary>
-    internal static double Leitradius(double k) => 840 * Math.Pow(0.72, k);
-    internal static Point Leitnagel(double k) => P(800, 560 + 7.2 * k);
+    internal static double Rohrringradius(double k) => 840 * Math.Pow(0.72, k);
+    internal static Point Rohrringmitte(double k) => P(800, 560 + 7.2 * k);
     /// <summary>
     /// The angle is in degrees, with 0 pointing straight up; vertical reach is squashed to 0.9 of
     /// the radius.
     /// </summary>
-    internal static Point Leitnagel(double k, double grad, double anteil = 1) => Leitnagel(k) + new Vector(Math.Sin(grad * 3.141592653589793 / 180) * Leitradius(k) * anteil, -Math.Cos(grad * 3.141592653589793 / 180) * Leitradius(k) * 0.9 * anteil);
-    internal static double Nagelgrad(int i) => 780 * Math.Pow(0.78, i);
+    internal static Point Rohrringpunkt(double k, double grad, double anteil = 1) => Rohrringmitte(k) + new Vector(Math.Sin(grad * 3.141592653589793 / 180) * Rohrringradius(k) * anteil, -Math.Cos(grad * 3.141592653589793 / 180) * Rohrringradius(k) * 0.9 * anteil);
+    internal static double Schachtringradius(int i) => 780 * Math.Pow(0.78, i);
 
     /// <summary>
     /// i = 0 yields oben and i = 7 yields unten.
     /// </summary>
-    private static Point VorkonstrDesSchluessels(int i, ref Renderschleife daten) =>
+    private static Point Schachtringmitte(int i, ref Schachtachse daten) =>
         daten.oben + (daten.unten - daten.oben) * (i / 7.0);
 
-    private static void VorkonstrRahmen(Rect r, ref Rendersiegel daten) =>
+    private static void Kofferfach(Rect r, ref Fachkontext daten) =>
         daten.dc.DrawRoundedRectangle(Pinsel(20, 21, 22, 255), null, r, 18, 18);
 
-    private sealed class Nagelsatz
+    private sealed class Segmentform
     {
         public double t, x0, h, neigung, y0;
         internal Point[] Breit(double xa, double xb, double yc) => [P(xa, yc), P(xa + t / 2, yc - t / 2),
@@ -82,11 +82,11 @@ public static partial class Musterbilder
 
     private struct Bildpunkte { public Point vp, BL, BR, TL, TR; }
 
-    private struct Mustergeometrie { public DrawingContext dc; public Brush kupfer; }
+    private struct Kupferrohrkontext { public DrawingContext dc; public Brush kupfer; }
     private struct Vorlagenzwischenspeicher { public double max; }
-    private struct Renderzwischen { public DrawingContext dc; }
-    private struct Renderschlingen { public DrawingContext dc; public Color stein; }
-    private struct Renderbogen { public Random z; }
-    private struct Renderschleife { public Point oben, unten; }
-    private struct Rendersiegel { public DrawingContext dc; }
+    private struct Leitungskontext { public DrawingContext dc; }
+    private struct Mauerwerkskontext { public DrawingContext dc; public Color stein; }
+    private struct Ziegelzufall { public Random z; }
+    private struct Schachtachse { public Point oben, unten; }
+    private struct Fachkontext { public DrawingContext dc; }
 }

@@ -37,13 +37,13 @@ public static partial class Musterbilder
                     // floor of 2, so rings 8 and later are 2 px wide.
                     var q = Stift(Rgb(34, 31, 27, (byte)(200 - i * 15)), Math.Max(2, 22 * Math.Pow(0.72, i)));
                     // For removed roots, ring 2 is replaced by a thicker, shifted ring.
-                    if (befund == Kanalbefund.WurzelnEntfernt && i == 2) dc.DrawEllipse(null, Stift(Rgb(20, 18, 16, 220), 26), Leitnagel(i) + new Vector(14, 10), Leitradius(i), Leitradius(i) * 0.9);
-                    else dc.DrawEllipse(null, q, Leitnagel(i), Leitradius(i), Leitradius(i) * 0.9);
+                    if (befund == Kanalbefund.WurzelnEntfernt && i == 2) dc.DrawEllipse(null, Stift(Rgb(20, 18, 16, 220), 26), Rohrringmitte(i) + new Vector(14, 10), Rohrringradius(i), Rohrringradius(i) * 0.9);
+                    else dc.DrawEllipse(null, q, Rohrringmitte(i), Rohrringradius(i), Rohrringradius(i) * 0.9);
                 }
             else for (int i = 0; i < 5; i++)
             {
                 double als = -50 + i * 25;
-                Linienzug(dc, Stift(Rgb(90, 100, 98, 110), 3, true), Leitnagel(0.2, als), Leitnagel(1.2, als + 4), Leitnagel(2.4, als - 3), Leitnagel(4, als));
+                Linienzug(dc, Stift(Rgb(90, 100, 98, 110), 3, true), Rohrringpunkt(0.2, als), Rohrringpunkt(1.2, als + 4), Rohrringpunkt(2.4, als - 3), Rohrringpunkt(4, als));
             }
             dc.DrawEllipse(Pinsel(10, 10, 9), null, fl, 70, 62);
             bool hind = befund == Kanalbefund.Hindernis;
@@ -82,8 +82,8 @@ public static partial class Musterbilder
                         var pk = new List<Point>();
                         // The band runs out along radius 118 and back along 100 × 0.97, which
                         // closes the polygon. A step of 0.25 gives 17 points each way.
-                        for (double a = 0; a <= 4.0; a += 0.25) pk.Add(Leitnagel(a, sz * 118));
-                        for (double a = 4.0; a >= 0; a -= 0.25) pk.Add(Leitnagel(a, sz * 100, 0.97));
+                        for (double a = 0; a <= 4.0; a += 0.25) pk.Add(Rohrringpunkt(a, sz * 118));
+                        for (double a = 4.0; a >= 0; a -= 0.25) pk.Add(Rohrringpunkt(a, sz * 100, 0.97));
                         dc.DrawGeometry(Verlauf(Rgb(214, 204, 158, 210), Rgb(168, 156, 106, 200), 90), null, Vieleck(pk, true));
                     }
                     for (int i = 0; i < 90; i++)
@@ -91,14 +91,14 @@ public static partial class Musterbilder
                         // Blob size shrinks by the same 0.72 per unit of a as the rings.
                         double a = z.NextDouble() * 3.2, rr = (30 + z.NextDouble() * 40) * Math.Pow(0.72, a);
                         // Each blob lands on the upper or lower band at random.
-                        var pk = Leitnagel(a, (z.Next(2) == 0 ? -1 : 1) * (100 + z.NextDouble() * 20), 0.97);
+                        var pk = Rohrringpunkt(a, (z.Next(2) == 0 ? -1 : 1) * (100 + z.NextDouble() * 20), 0.97);
                         dc.DrawGeometry(Verlauf(Rgb(236, 228, 190, 235), Rgb(184, 172, 122, 235), 90), Stift(Rgb(138, 126, 82, 120), 1.5, true), Vieleck(Klecks(z, pk.X, pk.Y, rr * 1.5, rr, null, 0.3, 20), true));
                     }
                     break;
                 case Kanalbefund.Wurzeln:
                     for (int i = 0; i < 170; i++)
                     {
-                        var st = Leitnagel(2, -70 + z.NextDouble() * 120);
+                        var st = Rohrringpunkt(2, -70 + z.NextDouble() * 120);
                         var ka = P(st.X + (fl.X - st.X) * (0.3 + z.NextDouble() * 0.5) + z.NextDouble() * 60 - 30, st.Y + 60 + z.NextDouble() * 260);
                         var g = new StreamGeometry();
                         using (var c3 = g.Open()) { c3.BeginFigure(st, false, false); c3.BezierTo(P(st.X + z.NextDouble() * 60 - 30, st.Y + 40), P(ka.X + z.NextDouble() * 80 - 40, ka.Y - 60), ka, true, true); }
@@ -109,7 +109,7 @@ public static partial class Musterbilder
                 case Kanalbefund.WurzelnEntfernt:
                     for (int i = 0; i < 24; i++)
                     {
-                        var st = Leitnagel(2, -60 + z.NextDouble() * 110);
+                        var st = Rohrringpunkt(2, -60 + z.NextDouble() * 110);
                         dc.DrawLine(Stift(Rgb(184, 158, 114, 200), 2 + z.NextDouble() * 2, true), st, st + new Vector(z.NextDouble() * 20 - 10, 8 + z.NextDouble() * 18));
                     }
                     break;
@@ -118,7 +118,7 @@ public static partial class Musterbilder
                     double hh = 58;
                     // A random walk with steps of at most ±0.8, held between 52 and 64 so the
                     // crack stays near one line.
-                    for (double a = 0.9; a <= 3.6; a += 0.08) { hh = Math.Clamp(hh + (z.NextDouble() - 0.5) * 1.6, 52, 64); pkt.Add(Leitnagel(a, hh)); }
+                    for (double a = 0.9; a <= 3.6; a += 0.08) { hh = Math.Clamp(hh + (z.NextDouble() - 0.5) * 1.6, 52, 64); pkt.Add(Rohrringpunkt(a, hh)); }
                     for (int i = 0; i < pkt.Count - 1; i++)
                     {
                         // Recomputes a from i instead of storing it. It tracks the loop above
@@ -127,15 +127,15 @@ public static partial class Musterbilder
                         double a = 0.9 + i * 0.08;
                         dc.DrawLine(Stift(Rgb(14, 12, 10), Math.Max(1.5, 10 * Math.Pow(0.72, a)), true), pkt[i], pkt[i + 1]);
                     }
-                    Linienzug(dc, Stift(Rgb(14, 12, 10), 3, true), Risspunkte(z, Leitnagel(1.3, 59), Leitnagel(1.5, 80), 10));
+                    Linienzug(dc, Stift(Rgb(14, 12, 10), 3, true), Risspunkte(z, Rohrringpunkt(1.3, 59), Rohrringpunkt(1.5, 80), 10));
                     break;
                 case Kanalbefund.Anschluss or Kanalbefund.AnschlussEinragend or Kanalbefund.AnschlussSaniert or Kanalbefund.Fraeser:
                 {
                     // Converts the clock position to degrees: 2 gives 60°, 12 gives 0°. A negative
                     // uhrlage keeps its sign under % and gives a negative angle.
                     double ehh = uhrlage % 12 * 30, amj = 1.2;
-                    var ea = Leitnagel(amj, ehh, 0.98);
-                    double oeff = Leitradius(amj);
+                    var ea = Rohrringpunkt(amj, ehh, 0.98);
+                    double oeff = Rohrringradius(amj);
                     // The rotation is about ea, so the opening ellipses turn in place. It stays in
                     // effect only until the Pop below, which leaves the protruding pipe and cutter
                     // unrotated.
@@ -210,7 +210,7 @@ public static partial class Musterbilder
             var z = new Random(saat);
             var oben = P(800, 600);
             var unten = P(900, 680);
-            var schleife = new Renderschleife { oben = oben, unten = unten };
+            var achse = new Schachtachse { oben = oben, unten = unten };
             var fokus = befund == Schachtbefund.AuflageringRiss ? P(1440, 380) : P(470, 690);
             // Mirroring fokus about (800, 600) and scaling by 2 about that point puts fokus at
             // (800, 600). Example: fokus (470, 690) gives mitte (140, 780), and 140 + 2·330 = 800,
@@ -227,13 +227,13 @@ public static partial class Musterbilder
             {
                 int v = 168 - lage * 14;
                 var kline = Rgb(Klemme(v), Klemme(v - 4), Klemme(v - 12));
-                dc.DrawEllipse(Verlauf(Abgewandelt(kline, 10), Abgewandelt(kline, -16), 70), null, VorkonstrDesSchluessels(lage, ref schleife), Nagelgrad(lage), Nagelgrad(lage) * 0.94);
-                var q = VorkonstrDesSchluessels(lage, ref schleife);
-                dc.DrawEllipse(null, Stift(Rgb(34, 32, 28, 170), Math.Max(2, 10 - lage), true), q, Nagelgrad(lage), Nagelgrad(lage) * 0.94);
-                Koernung(dc, z, new Rect(q.X - Nagelgrad(lage), q.Y - Nagelgrad(lage), Nagelgrad(lage) * 2, Nagelgrad(lage) * 0.3), 60, kline, 20, 1, 3, 140);
+                dc.DrawEllipse(Verlauf(Abgewandelt(kline, 10), Abgewandelt(kline, -16), 70), null, Schachtringmitte(lage, ref achse), Schachtringradius(lage), Schachtringradius(lage) * 0.94);
+                var q = Schachtringmitte(lage, ref achse);
+                dc.DrawEllipse(null, Stift(Rgb(34, 32, 28, 170), Math.Max(2, 10 - lage), true), q, Schachtringradius(lage), Schachtringradius(lage) * 0.94);
+                Koernung(dc, z, new Rect(q.X - Schachtringradius(lage), q.Y - Schachtringradius(lage), Schachtringradius(lage) * 2, Schachtringradius(lage) * 0.3), 60, kline, 20, 1, 3, 140);
             }
-            var sohl = VorkonstrDesSchluessels(7, ref schleife);
-            double r = Nagelgrad(7) * 0.94;
+            var sohl = Schachtringmitte(7, ref achse);
+            double r = Schachtringradius(7) * 0.94;
             dc.DrawEllipse(Verlauf(Rgb(122, 118, 110), Rgb(94, 90, 82), 90), null, sohl, r, r * 0.9);
             // Clipped to the floor ellipse so the channel and the deposits cannot spill over the
             // rings. The matching Pop comes after the deposits.
@@ -247,8 +247,8 @@ public static partial class Musterbilder
             {
                 // Radius halfway between rings lage and lage+1, at 192°. Because y points down,
                 // the negated sine (about +0.21) puts the rungs slightly below the left of centre.
-                double political = (Nagelgrad(lage) + Nagelgrad(lage + 1)) / 2, durch = 192 * Math.PI / 180;
-                var p = VorkonstrDesSchluessels(lage, ref schleife) + new Vector(Math.Cos(durch) * political, -Math.Sin(durch) * political * 0.94);
+                double political = (Schachtringradius(lage) + Schachtringradius(lage + 1)) / 2, durch = 192 * Math.PI / 180;
+                var p = Schachtringmitte(lage, ref achse) + new Vector(Math.Cos(durch) * political, -Math.Sin(durch) * political * 0.94);
                 // Example: breite is 56 at lage 1 and about 18 at lage 6. The stroke width has a
                 // floor of 3 px.
                 double breite = 70 * Math.Pow(0.8, lage);
@@ -270,15 +270,15 @@ public static partial class Musterbilder
                 using (var c1 = bogen.Open())
                 {
                     // A 44° arc from −42° to 2°; small arc, clockwise.
-                    double a1 = -42 * Math.PI / 180, a2 = 2 * Math.PI / 180, pol = Nagelgrad(1);
-                    c1.BeginFigure(VorkonstrDesSchluessels(1, ref schleife) + new Vector(Math.Cos(a1) * pol, Math.Sin(a1) * pol * 0.94), false, false);
-                    c1.ArcTo(VorkonstrDesSchluessels(1, ref schleife) + new Vector(Math.Cos(a2) * pol, Math.Sin(a2) * pol * 0.94), new Size(pol, pol * 0.94), 0, false, SweepDirection.Clockwise, true, false);
+                    double a1 = -42 * Math.PI / 180, a2 = 2 * Math.PI / 180, pol = Schachtringradius(1);
+                    c1.BeginFigure(Schachtringmitte(1, ref achse) + new Vector(Math.Cos(a1) * pol, Math.Sin(a1) * pol * 0.94), false, false);
+                    c1.ArcTo(Schachtringmitte(1, ref achse) + new Vector(Math.Cos(a2) * pol, Math.Sin(a2) * pol * 0.94), new Size(pol, pol * 0.94), 0, false, SweepDirection.Clockwise, true, false);
                 }
                 bogen.Freeze();
                 dc.DrawGeometry(null, Stift(Rgb(16, 14, 12), 14, true), bogen);
                 double ra = -22 * Math.PI / 180;
                 // The crack runs from ring 0 to ring 1 at −22°.
-                Riss(dc, z, oben + new Vector(Math.Cos(ra) * Nagelgrad(0) * 0.97, Math.Sin(ra) * Nagelgrad(0) * 0.91), VorkonstrDesSchluessels(1, ref schleife) + new Vector(Math.Cos(ra) * Nagelgrad(1), Math.Sin(ra) * Nagelgrad(1) * 0.94), 7, Rgb(18, 16, 12), 1);
+                Riss(dc, z, oben + new Vector(Math.Cos(ra) * Schachtringradius(0) * 0.97, Math.Sin(ra) * Schachtringradius(0) * 0.91), Schachtringmitte(1, ref achse) + new Vector(Math.Cos(ra) * Schachtringradius(1), Math.Sin(ra) * Schachtringradius(1) * 0.94), 7, Rgb(18, 16, 12), 1);
             }
             // Pops the zoom only when it was pushed. The vignette after it is therefore always
             // drawn at canvas scale.

@@ -87,7 +87,7 @@ public static partial class Musterbilder
             // on how many came before it, so adding, removing or reordering a call changes
             // everything drawn after it.
             var rng = new Random(saat);
-            var siegel = new Rendersiegel { dc = dc };
+            var fach = new Fachkontext { dc = dc };
             // Only the non-Fahrzeug background uses rng, three values per stroke, so the two
             // branches leave the generator in different states.
             switch (set)
@@ -156,7 +156,7 @@ public static partial class Musterbilder
                     if (set == Zubehoerset.Werkzeugkoffer)
                     {
                         var koffer = new Rect(330, 470, 720, 280);
-                        VorkonstrRahmen(koffer, ref siegel);
+                        Kofferfach(koffer, ref fach);
                         dc.DrawRoundedRectangle(Verlauf(Rgb(85, 91, 98), Rgb(42, 46, 51), 90), null, new Rect(560, 500, 360, 170), 34, 34);
                         dc.DrawRoundedRectangle(Verlauf(Rgb(206, 186, 144), Rgb(176, 154, 110), 90), null, new Rect(590, 510, 300, 34), 12, 12);
                         dc.DrawRectangle(Verlauf(Rgb(160, 166, 172), Rgb(94, 100, 106), 90), null, new Rect(440, 530, 130, 110));
@@ -164,12 +164,12 @@ public static partial class Musterbilder
                         dc.DrawLine(Stift(Rgb(34, 36, 38), 50, true), P(950, 560), P(1010, 720));
 
                         var schneidbalken = new Rect(1080, 470, 210, 120);
-                        VorkonstrRahmen(schneidbalken, ref siegel);
+                        Kofferfach(schneidbalken, ref fach);
                         dc.DrawLine(Stift(Rgb(30, 32, 34), 40, true), P(1110, 530), P(1260, 530));
 
                         foreach (var (y, verrostet) in new[] { (800d, true), (900d, false) })
                         {
-                            VorkonstrRahmen(new Rect(330, y, 640, 70), ref siegel);
+                            Kofferfach(new Rect(330, y, 640, 70), ref fach);
                             // With unvollstaendig, the first bar's contents are skipped and its
                             // slot stays empty. That empty slot is the missing part. The second
                             // bar is always drawn.
@@ -186,7 +186,7 @@ public static partial class Musterbilder
                         var leuchte = new[] { 1020, 1084, 1148, 1212 };
                         for (var i = 0; i < 4; i++)
                         {
-                            VorkonstrRahmen(new Rect(leuchte[i], 640, 44, 400), ref siegel);
+                            Kofferfach(new Rect(leuchte[i], 640, 44, 400), ref fach);
                             // The bars get shorter from left to right: 300, 260, 220 and 180.
                             dc.DrawRectangle(Verlauf(Rgb(200, 206, 212), Rgb(122, 128, 134), 0), null, new Rect(leuchte[i] + 14, 660, 16, 300 - i * 40));
                         }
@@ -194,18 +194,18 @@ public static partial class Musterbilder
                     else
                     {
                         var holz = new Rect(330, 470, 380, 560);
-                        VorkonstrRahmen(holz, ref siegel);
+                        Kofferfach(holz, ref fach);
                         dc.DrawRoundedRectangle(Verlauf(Rgb(80, 86, 92), Rgb(54, 59, 64), 90), null, new Rect(350, 490, 340, 520), 40, 40);
                         dc.DrawRectangle(Verlauf(Rgb(194, 204, 178), Rgb(164, 174, 150), 90), null, new Rect(400, 540, 240, 130));
                         dc.DrawEllipse(Pinsel(30, 34, 38), Stift(Rgb(106, 112, 118), 3, true), P(520, 820), 90, 90);
                         foreach (var (farbe, y) in new[] { (Rgb(192, 34, 34), 520d), (Rgb(26, 26, 26), 640d) })
                         {
-                            VorkonstrRahmen(new Rect(760, y - 30, 520, 100), ref siegel);
+                            Kofferfach(new Rect(760, y - 30, 520, 100), ref fach);
                             dc.DrawEllipse(null, Stift(farbe, 14, true), P(1020, y + 20), 220, 34);
                             dc.DrawLine(Stift(farbe, 26, true), P(800, y + 20), P(880, y + 20));
                         }
 
-                        VorkonstrRahmen(new Rect(760, 790, 240, 120), ref siegel);
+                        Kofferfach(new Rect(760, 790, 240, 120), ref fach);
                         foreach (var x in new[] { 800, 900 })
                             Flaeche(dc, Pinsel(192, 34, 34), null, [P(x, 820), P(x + 70, 840), P(x + 70, 880), P(x, 900)]);
 

@@ -112,7 +112,7 @@ public static partial class Musterbilder
     {
         // r is taken off both ends of every segment, so neighbouring segments leave a visible gap.
         double r = t * 0.2, mitte = h / 2;
-        var n = new Nagelsatz { t = t, x0 = x0, h = h, neigung = neigung, y0 = y0 };
+        var n = new Segmentform { t = t, x0 = x0, h = h, neigung = neigung, y0 = y0 };
         // Any letter outside a, b, d, e, f, g gets the c shape.
         Point[] ecken = s switch
         {
