@@ -46,16 +46,16 @@ public static partial class Musterbilder
         oben.Freeze();
         dc.DrawGeometry(deckel, null, oben);
 
-        StreamGeometry kang = new();
-        using (StreamGeometryContext g = kang.Open())
+        StreamGeometry rechteSeite = new();
+        using (StreamGeometryContext g = rechteSeite.Open())
         {
             g.BeginFigure(P(1090, 420), true, true);
             g.LineTo(P(1290, 260), true, true);
             g.LineTo(P(1290, 800), true, true);
             g.LineTo(P(1090, 980), true, true);
         }
-        kang.Freeze();
-        dc.DrawGeometry(kante, null, kang);
+        rechteSeite.Freeze();
+        dc.DrawGeometry(kante, null, rechteSeite);
 
         // Packzettel (bewusst fiktiv).
         dc.DrawRectangle(Pinsel(217, 199, 154, 200), null,

@@ -137,8 +137,8 @@ public static partial class Musterbilder
                     new Rect(0, 160, 1600, 300));
                 // The loop variable steps horizontally: x = 40, 260, …, 1580, which gives eight
                 // windows.
-                for (double y = 40; y < 1600; y += 220)
-                    dc.DrawRectangle(Pinsel(107, 122, 140, 255), null, new Rect(y, 220, 120, 110));
+                for (double x = 40; x < 1600; x += 220)
+                    dc.DrawRectangle(Pinsel(107, 122, 140, 255), null, new Rect(x, 220, 120, 110));
                 dc.DrawRectangle(Verlauf(Rgb(110, 114, 118, 255), Rgb(82, 86, 90, 255), 90), null, new Rect(0, 460, 1600, 740));
                 Koernung(dc, rnd, new Rect(0, 460, 1600, 740), 3000, Rgb(96, 100, 104, 255), 12, 1, 3, 150);
                 foreach (var rx in new[] { 200.0, 1400.0 })
@@ -147,8 +147,8 @@ public static partial class Musterbilder
                 dc.DrawEllipse(Fleckfuellung(Rgb(0, 0, 0, 150), Rgb(0, 0, 0, 0)), null, P(800, 1050), 560, 70);
                 foreach (var rx in new[] { 420.0, 1180.0 })
                     dc.DrawRoundedRectangle(Pinsel(22, 24, 26, 255), null, new Rect(rx - 80, 940, 160, 140), 30, 30);
-                var lacht = Verlauf(Rgb(250, 250, 250, 255), Rgb(216, 220, 222, 255), 0);
-                dc.DrawRoundedRectangle(lacht, Stift(Rgb(176, 182, 186, 255), 3, false), new Rect(360, 170, 880, 820), 60, 60);
+                var lack = Verlauf(Rgb(250, 250, 250, 255), Rgb(216, 220, 222, 255), 0);
+                dc.DrawRoundedRectangle(lack, Stift(Rgb(176, 182, 186, 255), 3, false), new Rect(360, 170, 880, 820), 60, 60);
                 dc.DrawLine(Stift(Rgb(154, 160, 164, 255), 4, false), P(800, 190), P(800, 880));
                 foreach (var rx in new[] { 420.0, 820.0 })
                 {

@@ -222,13 +222,13 @@ namespace BribeRio.FotoReport.Kern.Muster
             => Sta.Run(() => Rendern(dc =>
             {
                 var z = new Random(saat);
-                bool was = art == Installationsart.Wasserleitungen;
-                var fluchtpunkt = was ? P(700, 700) : P(330, 560);
+                bool wasser = art == Installationsart.Wasserleitungen;
+                var fluchtpunkt = wasser ? P(700, 700) : P(330, 560);
                 // Scaling by 2 about the vanishing point keeps that point fixed and doubles
                 // distances from it; with (700, 700), a point at (900, 700) lands at (1100, 700).
                 if (nah) dc.PushTransform(new ScaleTransform(2, 2, fluchtpunkt.X, fluchtpunkt.Y));
 
-                if (was)
+                if (wasser)
                 {
                     // gefliester Bau
                     dc.DrawRectangle(Pinsel(201, 196, 184), null, new Rect(-200, -200, 2000, 1280));
@@ -280,7 +280,7 @@ namespace BribeRio.FotoReport.Kern.Muster
                 var daten = new Leitungskontext { dc = dc };
                 void Leitung(Color farbe, params Point[] punkte) => Wasserleitung(farbe, punkte, ref daten);
                 void Rohr(params Point[] punkte) => Rohrstrang(punkte, ref daten);
-                if (was)
+                if (wasser)
                 {
                     // Querriegel auf Höhe 750
                     dc.DrawRectangle(verputz, Stift(Rgb(122, 128, 134), 2), new Rect(475, 738, 425, 26));
@@ -319,7 +319,7 @@ namespace BribeRio.FotoReport.Kern.Muster
 
                 if (zollstock)
                 {
-                    if (was) Zollstock(dc, 920, 1080, -90, 0, 110, 6);
+                    if (wasser) Zollstock(dc, 920, 1080, -90, 0, 110, 6);
                     else Zollstock(dc, 380, 1080, -90, 0, 110, 6);
                 }
 

@@ -42,8 +42,8 @@ public static partial class Musterbilder
                 }
             else for (int i = 0; i < 5; i++)
             {
-                double als = -50 + i * 25;
-                Linienzug(dc, Stift(Rgb(90, 100, 98, 110), 3, true), Rohrringpunkt(0.2, als), Rohrringpunkt(1.2, als + 4), Rohrringpunkt(2.4, als - 3), Rohrringpunkt(4, als));
+                double grad = -50 + i * 25;
+                Linienzug(dc, Stift(Rgb(90, 100, 98, 110), 3, true), Rohrringpunkt(0.2, grad), Rohrringpunkt(1.2, grad + 4), Rohrringpunkt(2.4, grad - 3), Rohrringpunkt(4, grad));
             }
             dc.DrawEllipse(Pinsel(10, 10, 9), null, fl, 70, 62);
             bool hind = befund == Kanalbefund.Hindernis;
@@ -133,13 +133,13 @@ public static partial class Musterbilder
                 {
                     // Converts the clock position to degrees: 2 gives 60°, 12 gives 0°. A negative
                     // uhrlage keeps its sign under % and gives a negative angle.
-                    double ehh = uhrlage % 12 * 30, amj = 1.2;
-                    var ea = Rohrringpunkt(amj, ehh, 0.98);
-                    double oeff = Rohrringradius(amj);
+                    double grad = uhrlage % 12 * 30, tiefe = 1.2;
+                    var ea = Rohrringpunkt(tiefe, grad, 0.98);
+                    double oeff = Rohrringradius(tiefe);
                     // The rotation is about ea, so the opening ellipses turn in place. It stays in
                     // effect only until the Pop below, which leaves the protruding pipe and cutter
                     // unrotated.
-                    dc.PushTransform(new RotateTransform(ehh, ea.X, ea.Y));
+                    dc.PushTransform(new RotateTransform(grad, ea.X, ea.Y));
                     // The collar is drawn before the opening so the dark opening lies on top of
                     // it.
                     if (befund == Kanalbefund.AnschlussSaniert) dc.DrawEllipse(Verlauf(Rgb(216, 208, 184, 255), Rgb(176, 166, 136, 255), 90), null, ea, oeff * 0.3, oeff * 0.2);
@@ -226,11 +226,11 @@ public static partial class Musterbilder
             for (int lage = 0; lage <= 7; lage++)
             {
                 int v = 168 - lage * 14;
-                var kline = Rgb(Klemme(v), Klemme(v - 4), Klemme(v - 12));
-                dc.DrawEllipse(Verlauf(Abgewandelt(kline, 10), Abgewandelt(kline, -16), 70), null, Schachtringmitte(lage, ref achse), Schachtringradius(lage), Schachtringradius(lage) * 0.94);
+                var ringfarbe = Rgb(Klemme(v), Klemme(v - 4), Klemme(v - 12));
+                dc.DrawEllipse(Verlauf(Abgewandelt(ringfarbe, 10), Abgewandelt(ringfarbe, -16), 70), null, Schachtringmitte(lage, ref achse), Schachtringradius(lage), Schachtringradius(lage) * 0.94);
                 var q = Schachtringmitte(lage, ref achse);
                 dc.DrawEllipse(null, Stift(Rgb(34, 32, 28, 170), Math.Max(2, 10 - lage), true), q, Schachtringradius(lage), Schachtringradius(lage) * 0.94);
-                Koernung(dc, z, new Rect(q.X - Schachtringradius(lage), q.Y - Schachtringradius(lage), Schachtringradius(lage) * 2, Schachtringradius(lage) * 0.3), 60, kline, 20, 1, 3, 140);
+                Koernung(dc, z, new Rect(q.X - Schachtringradius(lage), q.Y - Schachtringradius(lage), Schachtringradius(lage) * 2, Schachtringradius(lage) * 0.3), 60, ringfarbe, 20, 1, 3, 140);
             }
             var sohl = Schachtringmitte(7, ref achse);
             double r = Schachtringradius(7) * 0.94;
@@ -247,8 +247,8 @@ public static partial class Musterbilder
             {
                 // Radius halfway between rings lage and lage+1, at 192°. Because y points down,
                 // the negated sine (about +0.21) puts the rungs slightly below the left of centre.
-                double political = (Schachtringradius(lage) + Schachtringradius(lage + 1)) / 2, durch = 192 * Math.PI / 180;
-                var p = Schachtringmitte(lage, ref achse) + new Vector(Math.Cos(durch) * political, -Math.Sin(durch) * political * 0.94);
+                double zwischenradius = (Schachtringradius(lage) + Schachtringradius(lage + 1)) / 2, winkel = 192 * Math.PI / 180;
+                var p = Schachtringmitte(lage, ref achse) + new Vector(Math.Cos(winkel) * zwischenradius, -Math.Sin(winkel) * zwischenradius * 0.94);
                 // Example: breite is 56 at lage 1 and about 18 at lage 6. The stroke width has a
                 // floor of 3 px.
                 double breite = 70 * Math.Pow(0.8, lage);

@@ -53,16 +53,16 @@ public static partial class Musterbilder
                 }
 
                 var pappe = Rgb(198, 154, 98);
-                var scheitel = new Rect(380, 250, 840, 640);
+                var karton = new Rect(380, 250, 840, 640);
 
                 // Schlagschatten des geschlossenen Kartons
-                Schatten(dc, scheitel, 4, 14, 18, 30);
+                Schatten(dc, karton, 4, 14, 18, 30);
 
                 if (zu)
                 {
                     // geschlossener Karton in Vogelperspektive
                     dc.DrawRectangle(Verlauf(Abgewandelt(pappe, 10), Abgewandelt(pappe, -10), 30),
-                        Stift(Rgb(138, 100, 54), 2), scheitel);
+                        Stift(Rgb(138, 100, 54), 2), karton);
                     // Klebeband und Laschen
                     dc.DrawLine(Stift(Rgb(138, 100, 54), 3), P(800, 250), P(800, 890));
                     dc.DrawRectangle(Pinsel(168, 122, 70, 160), null, new Rect(760, 240, 80, 660));

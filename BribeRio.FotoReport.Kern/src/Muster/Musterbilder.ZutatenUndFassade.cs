@@ -97,11 +97,11 @@ public static partial class Musterbilder
             };
             foreach (char seite in "abcdefg")
             {
-                bool an_dran = aktiv.Contains(seite);
+                bool leuchtet = aktiv.Contains(seite);
                 // Unlit segments are drawn only when an aus brush is given. Unknown characters
                 // light nothing but still advance.
-                if (an_dran || aus is not null)
-                    dc.DrawGeometry(an_dran ? an : aus, null, Segment(seite, vor, y, b, h, t, neigung));
+                if (leuchtet || aus is not null)
+                    dc.DrawGeometry(leuchtet ? an : aus, null, Segment(seite, vor, y, b, h, t, neigung));
             }
             vor += b + schraeg;
         }
