@@ -101,7 +101,7 @@ public static partial class Musterbilder
                         // The bar half-length follows an ellipse with half-width 7 steps. i = 0
                         // gives 60, and i = ±6 gives sqrt(13/49) × 60 ≈ 30.9, so every bar stays
                         // inside the 140 × 66 opening. Math.Max only guards the square root.
-                        var axe = Math.Sqrt(Math.Max(0, 1 - (i * (double)i) / 49.0)) * 60.0;
+                        var axe = Math.Sqrt(Math.Max(0, 1 - (i * i) / 49.0)) * 60.0;
                         dc.DrawLine(Stift(Rgb(184, 190, 196), 9, false), mitte + new Vector(i * 20.0, -axe), mitte + new Vector(i * 20.0, axe));
                     }
                     if (befund == Bodenbefund.AblaufVerstopft)

@@ -22,7 +22,7 @@ namespace BribeRio.FotoReport.Kern.Muster
                 // grain and the rust spots on the new silencer use it here. Adding or reordering a
                 // draw shifts every later one.
                 var zufall = new Random(saat);
-                dc.DrawRectangle(Pinsel(0x3A, 0x3E, 0x42), null, new Rect(0, 0, Breite, 1200));
+                dc.DrawRectangle(Pinsel(0x3A, 0x3E, 0x42), null, new Rect(0, 0, Breite, Hoehe));
                 for (var x = 0d; x < Breite; x += 40)
                     dc.DrawLine(Stift(Rgb(0x4A, 0x4E, 0x52), 1.5), P(x, 0), P(x, 1200));
                 for (var y = 0d; y < 1200; y += 40)
@@ -235,8 +235,8 @@ namespace BribeRio.FotoReport.Kern.Muster
                 // vignette first. The shared one at the end is never reached from them.
                 if (befund is Bauteilbefund.SteckdoseLose or Bauteilbefund.SteckdoseBefestigt)
                 {
-                    dc.DrawRectangle(Verlauf(Rgb(0xEE, 0xEB, 0xE5), Rgb(0xD6, 0xD2, 0xCA), 20), null, new Rect(0, 0, Breite, 1200));
-                    Koernung(dc, zufall, new Rect(0, 0, Breite, 1200), 3000, Rgb(0xE2, 0xDE, 0xD6), 7, 1, 2.6, 120);
+                    dc.DrawRectangle(Verlauf(Rgb(0xEE, 0xEB, 0xE5), Rgb(0xD6, 0xD2, 0xCA), 20), null, new Rect(0, 0, Breite, Hoehe));
+                    Koernung(dc, zufall, new Rect(0, 0, Breite, Hoehe), 3000, Rgb(0xE2, 0xDE, 0xD6), 7, 1, 2.6, 120);
                     var lose = befund == Bauteilbefund.SteckdoseLose;
                     // A loose socket is passed 9 and true, a fixed one 0 and false.
                     Steckdose(dc, P(800, 560), 420, lose ? 9 : 0, lose);
@@ -264,7 +264,7 @@ namespace BribeRio.FotoReport.Kern.Muster
 
                 // Every other befund value lands here. Only ApparatAbgehaengt gets the cable, and
                 // all the rest get the mounted fitting.
-                dc.DrawRectangle(Verlauf(Rgb(0xE8, 0xE4, 0xDC), Rgb(0xD2, 0xCE, 0xC6), 0), null, new Rect(0, 0, Breite, 1200));
+                dc.DrawRectangle(Verlauf(Rgb(0xE8, 0xE4, 0xDC), Rgb(0xD2, 0xCE, 0xC6), 0), null, new Rect(0, 0, Breite, Hoehe));
                 Koernung(dc, zufall, new Rect(0, 0, 380, 1200), 800, Rgb(0xDE, 0xDA, 0xD2), 8, 1, 2.4, 120);
                 // Gipskartonplatte
                 var platte = Verlauf(Rgb(0xFB, 0xFB, 0xFA), Rgb(0xDC, 0xDE, 0xDE));

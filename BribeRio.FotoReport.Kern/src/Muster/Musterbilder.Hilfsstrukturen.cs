@@ -54,7 +54,7 @@ public static partial class Musterbilder
     /// The angle is in degrees, with 0 pointing straight up; vertical reach is squashed to 0.9 of
     /// the radius.
     /// </summary>
-    internal static Point Rohrringpunkt(double k, double grad, double anteil = 1) => Rohrringmitte(k) + new Vector(Math.Sin(grad * 3.141592653589793 / 180) * Rohrringradius(k) * anteil, -Math.Cos(grad * 3.141592653589793 / 180) * Rohrringradius(k) * 0.9 * anteil);
+    internal static Point Rohrringpunkt(double k, double grad, double anteil = 1) => Rohrringmitte(k) + new Vector(Math.Sin(grad * Math.PI / 180) * Rohrringradius(k) * anteil, -Math.Cos(grad * Math.PI / 180) * Rohrringradius(k) * 0.9 * anteil);
     internal static double Schachtringradius(int i) => 780 * Math.Pow(0.78, i);
 
     /// <summary>

@@ -21,7 +21,7 @@ public static partial class Musterbilder
             var z = new Random(saat);
             var fl = P(800, 560);
             bool liner = befund is Kanalbefund.AnschlussSaniert or Kanalbefund.Liner;
-            dc.DrawRectangle(Brushes.Black, null, new Rect(0, 0, 1600, Hoehe));
+            dc.DrawRectangle(Brushes.Black, null, new Rect(0, 0, Breite, Hoehe));
             var wand = new RadialGradientBrush { Center = P(0.5, 0.47), GradientOrigin = P(0.5, 0.47), RadiusX = 0.62, RadiusY = 0.7 };
             var ts = liner
                 ? (Color[])[Rgb(16, 18, 18), Rgb(44, 50, 50), Rgb(124, 136, 134), Rgb(182, 192, 188), Rgb(92, 100, 98)]
@@ -291,8 +291,8 @@ public static partial class Musterbilder
         Sta.Run(() => Rendern(dc =>
         {
             var z = new Random(saat);
-            dc.DrawRectangle(Verlauf(Rgb(232, 230, 224), Rgb(200, 198, 192)), null, new Rect(0, 0, 1600, Hoehe));
-            Koernung(dc, z, new Rect(0, 0, 1600, Hoehe), Hoehe, Rgb(216, 214, 208), 5, 1, 2, 100);
+            dc.DrawRectangle(Verlauf(Rgb(232, 230, 224), Rgb(200, 198, 192)), null, new Rect(0, 0, Breite, Hoehe));
+            Koernung(dc, z, new Rect(0, 0, Breite, Hoehe), Hoehe, Rgb(216, 214, 208), 5, 1, 2, 100);
             var tafel = art == Musterart.Beton ? new Rect(420, 130, 560, 940) : new Rect(330, 200, 780, 760);
             Schatten(dc, tafel, 4, 14);
             if (art == Musterart.Beton)
@@ -375,7 +375,7 @@ public static partial class Musterbilder
             sonne.Freeze();
             // The light falloff is drawn after all content and before the vignette, so it covers
             // the label and card too.
-            dc.DrawRectangle(sonne, null, new Rect(0, 0, 1600, Hoehe));
+            dc.DrawRectangle(sonne, null, new Rect(0, 0, Breite, Hoehe));
             Vignette(dc, 50);
         }, 6, saat));
 }

@@ -25,8 +25,8 @@ public static partial class Musterbilder
             // existing seeds.
             var zufall = new Random(saat);
             dc.DrawRectangle(Verlauf(Rgb(216, 218, 218), Rgb(192, 194, 194), 45), null,
-                new Rect(0, 0, Breite, 1200));
-            Koernung(dc, zufall, new Rect(0, 0, Breite, 1200), Breite, Rgb(204, 206, 206), 6, 1,
+                new Rect(0, 0, Breite, Hoehe));
+            Koernung(dc, zufall, new Rect(0, 0, Breite, Hoehe), Breite, Rgb(204, 206, 206), 6, 1,
                 2.2, 110);
             bool multimeter = art == Messgeraeteart.Multimeter;
             var geraet = multimeter
@@ -177,8 +177,8 @@ public static partial class Musterbilder
                 case Anzeigeart.Lcd:
                 {
                     dc.DrawRectangle(Verlauf(Rgb(236, 236, 232), Rgb(201, 202, 198), 80), null,
-                        new Rect(0, 0, Breite, 1200));
-                    Koernung(dc, zufall, new Rect(0, 0, Breite, 1200), 1500,
+                        new Rect(0, 0, Breite, Hoehe));
+                    Koernung(dc, zufall, new Rect(0, 0, Breite, Hoehe), 1500,
                         Rgb(220, 220, 216), 5, 1, 2, 100);
                     var geraet = new Rect(170, 300, 1260, 440);
                     dc.DrawRoundedRectangle(Pinsel(38, 40, 42), null, Erweitert(geraet, 22), 14, 14);
@@ -210,7 +210,7 @@ public static partial class Musterbilder
                 }
                 case Anzeigeart.Rollenzaehlwerk:
                 {
-                    dc.DrawRectangle(Verlauf(Rgb(58, 64, 72), Rgb(34, 38, 44), 90), null, new Rect(0, 0, Breite, 1200));
+                    dc.DrawRectangle(Verlauf(Rgb(58, 64, 72), Rgb(34, 38, 44), 90), null, new Rect(0, 0, Breite, Hoehe));
                     // Blaues Gehaeuse, weisses Zifferblatt.
                     dc.DrawEllipse(Verlauf(Rgb(44, 88, 154), Rgb(26, 52, 96), 90), null, P(800, 600), 590, 590);
                     dc.DrawEllipse(Pinsel(246, 246, 242), Stift(Rgb(154, 160, 168), 8), P(800, 600), 500, 500);
@@ -272,7 +272,7 @@ public static partial class Musterbilder
                 }
                 case Anzeigeart.Tacho:
                 {   // Tacho 0-220 km/h ueber 270°.
-                    dc.DrawRectangle(Verlauf(Rgb(34, 36, 40), Rgb(14, 16, 18), 90), null, new Rect(0, 0, Breite, 1200));
+                    dc.DrawRectangle(Verlauf(Rgb(34, 36, 40), Rgb(14, 16, 18), 90), null, new Rect(0, 0, Breite, Hoehe));
                     var zentrum = P(800, 640);
                     dc.DrawEllipse(Verlauf(Rgb(26, 28, 32), Rgb(10, 10, 12), 90), Stift(Rgb(106, 112, 120), 8), zentrum, 470, 470);
                     for (int km = 0; km <= 220; km += 10)
@@ -311,7 +311,7 @@ public static partial class Musterbilder
                 }
                 default:
                 {   // Zeigerinstrument 0-4 mit gruenem Bereich und roter Marke.
-                    dc.DrawRectangle(Verlauf(Rgb(216, 214, 208), Rgb(184, 182, 176), 90), null, new Rect(0, 0, Breite, 1200));
+                    dc.DrawRectangle(Verlauf(Rgb(216, 214, 208), Rgb(184, 182, 176), 90), null, new Rect(0, 0, Breite, Hoehe));
                     dc.DrawRectangle(Verlauf(Rgb(154, 90, 46), Rgb(216, 154, 98), 90), null, new Rect(0, 1010, Breite, 70));
                     dc.DrawRectangle(Verlauf(Rgb(184, 138, 60), Rgb(226, 190, 106), 0), null, new Rect(745, 930, 110, 120));
                     var mitte = P(800, 540);
