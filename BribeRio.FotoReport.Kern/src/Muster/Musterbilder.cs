@@ -20,9 +20,9 @@ public static partial class Musterbilder
 
   private static SolidColorBrush Pinsel(byte r, byte g, byte b, byte a = 255)
   {
-    var kit = new SolidColorBrush(Color.FromArgb(a, r, g, b));
-    kit.Freeze();
-    return kit;
+    var pinsel = new SolidColorBrush(Color.FromArgb(a, r, g, b));
+    pinsel.Freeze();
+    return pinsel;
   }
 
   private static void Text(DrawingContext dc, string text, double x, double y, double groesse, Brush farbe,
@@ -170,10 +170,10 @@ public static partial class Musterbilder
           var f = 840.0 * Math.Pow(0.72, g);
           // Alpha falls from 200 to 80. The line width shrinks from 22 px but never drops below 2
           // px.
-          var kit = new Pen(Pinsel(34, 31, 27, (byte)(200 - g * 15)), Math.Max(2, 22 * Math.Pow(0.72, g)));
-          kit.Freeze();
+          var stift = new Pen(Pinsel(34, 31, 27, (byte)(200 - g * 15)), Math.Max(2, 22 * Math.Pow(0.72, g)));
+          stift.Freeze();
           // Each ring moves 7.2 px further down, which tilts the tunnel slightly.
-          dc.DrawEllipse(null, kit, new Point(offung.X, offung.Y + 18 * g * 0.4), f, f * 0.9);
+          dc.DrawEllipse(null, stift, new Point(offung.X, offung.Y + 18 * g * 0.4), f, f * 0.9);
         }
 
         // The dark core is drawn after the rings so it covers the innermost ones.
@@ -212,9 +212,9 @@ public static partial class Musterbilder
           }
         else
         {
-          var whg = new Pen(Pinsel(216, 224, 222, 110), 10); whg.Freeze();
-          dc.DrawLine(whg, new Point(600, 1010), new Point(780, 840));
-          dc.DrawLine(whg, new Point(1000, 1040), new Point(860, 860));
+          var glanz = new Pen(Pinsel(216, 224, 222, 110), 10); glanz.Freeze();
+          dc.DrawLine(glanz, new Point(600, 1010), new Point(780, 840));
+          dc.DrawLine(glanz, new Point(1000, 1040), new Point(860, 860));
         }
 
         var schrift = Pinsel(255, 255, 255, 235);
