@@ -52,7 +52,7 @@ public partial class BildEditorVM : ObservableObject
         Original.Schwaerzungen.FirstOrDefault(s => s.Id == Auswahl);
 
     /// <summary>Die gewählte Markierung ist ein frei wählbarer Text – nur der lässt sich am Bild
-    /// nachtragen und ändern (BE_SE029); Nummern verwaltet die Nummernreihe.</summary>
+    /// nachtragen und ändern; Nummern verwaltet die Nummernreihe.</summary>
     public bool AuswahlIstText => GewaehlteAnmerkung?.Art == AnmerkungsArt.Text;
 
     /// <summary>Der Text der gewählten Texteingabe; schreiben ändert nur diese eine Eingabe und
@@ -84,7 +84,7 @@ public partial class BildEditorVM : ObservableObject
     };
 
     /// <summary>Die Nummer für die nächste Nummernmarke auf diesem Bild; Löschungen lassen die
-    /// übrigen stehen (BE_SE019).</summary>
+    /// übrigen stehen.</summary>
     public int NaechsteNummer =>
         Modell.Anmerkungen.Where(a => a.Art is AnmerkungsArt.Nummer or AnmerkungsArt.Detail)
             .Select(a => a.Nummer).DefaultIfEmpty(0).Max() + 1;
@@ -146,7 +146,7 @@ public partial class BildEditorVM : ObservableObject
         Editor.Pruefen();
     }
 
-    /// <summary>Eine Anmerkung durch ihre geänderte neue Fassung ersetzen (Verschieben, BE_SE023/024).</summary>
+    /// <summary>Eine Anmerkung durch ihre geänderte neue Fassung ersetzen (Verschieben).</summary>
     private void Ersetze(Anmerkung neu)
     {
         Modell.Anmerkungen = Modell.Anmerkungen.Select(a => a.Id == neu.Id ? neu : a).ToList();
@@ -188,7 +188,7 @@ public partial class BildEditorVM : ObservableObject
     }
 
     /// <summary>Den gezogenen Bildteil als eigenes Detailbild anlegen. Das Ursprungsbild
-    /// behält den Bereich als Detailrahmen mit derselben Nummer (BE_SE012, BE_SE014).</summary>
+    /// behält den Bereich als Detailrahmen mit derselben Nummer.</summary>
     public void DetailAnlegen(Rechteck r)
     {
         r = r.Begrenzt();
@@ -281,7 +281,7 @@ public partial class BildEditorVM : ObservableObject
             Auswahl = null;
             Geaendert();
             // Der Detailausschnitt bleibt im Bericht, auch wenn der Rahmen weg ist; ohne den Rahmen
-            // meldet die Prüfung den Bezug als unbelegt (ZB_SE023).
+            // meldet die Prüfung den Bezug als unbelegt.
             if (a.Art == AnmerkungsArt.Detail)
                 Editor.Haupt.Melde("Rahmen entfernt. Das Detailbild bleibt im Bericht; ohne Rahmen meldet die Prüfung keinen Bezug mehr.");
         }
@@ -321,7 +321,7 @@ public partial class BildEditorVM : ObservableObject
     private void Voriges() => Wechseln(-1);
 
     /// <summary>Zum benachbarten Bild des gewählten Punkts wechseln, ohne Punkt zu dem des Eingangs;
-    /// am Ende der Liste geht es am anderen Ende weiter (BD_PD018).</summary>
+    /// am Ende der Liste geht es am anderen Ende weiter.</summary>
     private void Wechseln(int richtung)
     {
         var punkt = Editor.GewaehlterPunkt;
