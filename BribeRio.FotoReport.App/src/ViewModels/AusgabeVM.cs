@@ -64,7 +64,7 @@ public partial class AusgabeVM : ObservableObject
         _ = Erzeugen();
     }
 
-    /// <summary>Der Betrachter wurde wieder gezeigt (FIX-49).</summary>
+    /// <summary>Der Betrachter wurde wieder gezeigt.</summary>
     public void Betreten()
     {
         // This guard prevents a second subscription when the view is entered again without
@@ -159,7 +159,7 @@ public partial class AusgabeVM : ObservableObject
 
     public string Prueftext => Pruefung.Vollstaendig ? "Vollständig nach Vorlage" : Pruefung.Kurztext;
 
-    /// <summary>Ein unvollständiger Bericht wird nicht mehr verweigert — nur ausdrücklich (FIX-41).</summary>
+    /// <summary>Ein unvollständiger Bericht wird nicht mehr verweigert — nur ausdrücklich.</summary>
     public bool KannSpeichern => Ergebnis is not null && !Laeuft && (Pruefung.Vollstaendig || AlsUnvollstaendig);
 
     public string Groesse => Ergebnis is { } e ? Berichtsausgabe.Groesse(e.Pdf.Groesse) : "";
@@ -183,7 +183,7 @@ public partial class AusgabeVM : ObservableObject
     private Berichtsauftrag Auftrag(bool fuerVorschau)
         => new(Art, Profil, Editor.Haupt.Firma,
             Art == AusgabeArt.Auszug ? [.. Auswahl.Where(a => a.Gewaehlt).Select(a => a.Punkt.Punkt.Id)] : null,
-            // FIX-42: die Vorschau bleibt auch für einen unvollständigen Bericht
+            // die Vorschau bleibt auch für einen unvollständigen Bericht
             // brauchbar — sonst bekommt man die Seite gar nicht zu Gesicht, um
             // festzustellen, WAS genau fehlt außer dem Hinweistext.
             fuerVorschau || AlsUnvollstaendig);
