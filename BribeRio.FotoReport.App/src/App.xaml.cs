@@ -70,9 +70,9 @@ public partial class App : System.Windows.Application
         var quelle = Path.Combine(Path.GetTempPath(), "BribeRio FotoReport Muster " + System.Guid.NewGuid().ToString("N")[..8]);
         try
         {
-            var (quellArchiv, artefaktsProjekt) = BribeRio.FotoReport.Kern.Muster.Musterprojekt.KanalAnlegen(
+            var (ablage, projekt) = BribeRio.FotoReport.Kern.Muster.Musterprojekt.KanalAnlegen(
                 Path.Combine(quelle, "projekt"), Path.Combine(quelle, "kamera"));
-            var zugriff = new BribeRio.FotoReport.Kern.Bilder.Bildzugriff(quellArchiv);
+            var zugriff = new BribeRio.FotoReport.Kern.Bilder.Bildzugriff(ablage);
             // The fixed timestamp makes the sample report's date independent of when it is run.
             var auftrag = new BribeRio.FotoReport.Kern.Bericht.Berichtsauftrag(
                 BribeRio.FotoReport.Kern.Bericht.AusgabeArt.Kunde,
@@ -82,7 +82,7 @@ public partial class App : System.Windows.Application
                 false)
             { Zeitpunkt = new System.DateTimeOffset(2026, 12, 04, 10, 0, 0, System.TimeSpan.FromHours(1)) };
             var ausgabe = BribeRio.FotoReport.Kern.Bericht.Berichtsausgabe.Erzeugen(
-                artefaktsProjekt, zugriff, auftrag, null, System.Threading.CancellationToken.None);
+                projekt, zugriff, auftrag, null, System.Threading.CancellationToken.None);
             Directory.CreateDirectory(Path.GetDirectoryName(ziel)!);
             File.WriteAllBytes(ziel, ausgabe.Pdf.Pdf);
             System.Console.WriteLine($"{ziel}: {ausgabe.Pdf.Seiten} Seiten, {ausgabe.Pdf.Groesse} Byte");
