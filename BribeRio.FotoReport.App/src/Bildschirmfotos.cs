@@ -242,10 +242,10 @@ internal static class Bildschirmfotos
             haupt.MeldungSchliessenCommand.Execute(null);
 
             // Dem zweiten Punkt fehlt danach das Nachher-Bild, mit Begründung.
-            var p3 = editor.Punkte[1];
+            var zweiterPunkt = editor.Punkte[1];
             // Single throws unless the point has exactly one "nachher" assignment.
-            p3.Punkt.Zuordnungen.Remove(p3.Punkt.Zuordnungen.Single(z => z.Rolle == "nachher"));
-            p3.Rollen.Single(r => r.Rolle.Schluessel == "nachher").FehlGrund = "Haltung nach der Reinigung überstaut, Kamera nicht einsetzbar";
+            zweiterPunkt.Punkt.Zuordnungen.Remove(zweiterPunkt.Punkt.Zuordnungen.Single(z => z.Rolle == "nachher"));
+            zweiterPunkt.Rollen.Single(r => r.Rolle.Schluessel == "nachher").FehlGrund = "Haltung nach der Reinigung überstaut, Kamera nicht einsetzbar";
             editor.Pruefen();
             await Bereit(editor);
             Szene(fenster, ziel, "luecke");
