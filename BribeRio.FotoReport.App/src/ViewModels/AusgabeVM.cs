@@ -364,14 +364,14 @@ public partial class AusgabeVM : ObservableObject
             int nichtFrei = projekt.Punkte.Count(p => !p.Freigegeben);
             // This counts images that are not released, not hidden, and assigned to at least one
             // point.
-            int bilderOhnePunkt = projekt.Bilder.Count(b => !b.Freigegeben && !b.Ausgeblendet && projekt.PunkteMit(b.Id).Any());
+            int nichtFreieBilder = projekt.Bilder.Count(b => !b.Freigegeben && !b.Ausgeblendet && projekt.PunkteMit(b.Id).Any());
             if (nichtFrei > 0)
             {
                 NichtEnthalten.Add($"{nichtFrei} nicht freigegebene {(nichtFrei == 1 ? "Punkt" : "Punkte")}");
             }
-            if (bilderOhnePunkt > 0)
+            if (nichtFreieBilder > 0)
             {
-                NichtEnthalten.Add($"{bilderOhnePunkt} nicht freigegebene {(bilderOhnePunkt == 1 ? "Bild" : "Bilder")}");
+                NichtEnthalten.Add($"{nichtFreieBilder} nicht freigegebene {(nichtFreieBilder == 1 ? "Bild" : "Bilder")}");
             }
             if (a.Auftrag.Art == AusgabeArt.Auszug)
             {
