@@ -22,7 +22,7 @@ namespace BribeRio.FotoReport.App.ViewModels
 
         /// <summary>Wohin diese Zeile führt.</summary>
         public NavZiel Ziel { get; } = ziel;
-        /// <summary>Die Bereichssicht, die <see cref="NavZiel.Vorlagen"/> damit öffnet.</summary>
+        /// <summary>Die Bereichssicht, die <see cref="NavZiel.Bereich"/> damit öffnet.</summary>
         public BereichEintrag? Bereich { get; set; }
         /// <summary>Eine reine Überschrift, die die anklickbaren Zeilen darunter gruppiert.</summary>
         public bool IstGruppe => Ziel == NavZiel.Gruppe;
