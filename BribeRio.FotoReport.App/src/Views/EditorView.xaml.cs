@@ -216,9 +216,8 @@ public partial class EditorView : UserControl
             var zuordnen = new MenuItem { Header = $"Zuordnen in {punkt.Kennung} als" };
             foreach (var rolle in punkt.Rollen)
             {
-                var als = rolle;
-                zuordnen.Items.Add(Eintrag($"{als.Bezeichnung}{(als.Pflicht ? " (Pflicht)" : "")}",
-                    () => vm.Zuordnen(bild, als)));
+                zuordnen.Items.Add(Eintrag($"{rolle.Bezeichnung}{(rolle.Pflicht ? " (Pflicht)" : "")}",
+                    () => vm.Zuordnen(bild, rolle)));
             }
 
             menu.Items.Add(zuordnen);
