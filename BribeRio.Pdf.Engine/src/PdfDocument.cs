@@ -470,7 +470,7 @@ public sealed partial class PdfDocument
                         ? underlay?.ToString() : null) + canvas.ToString())))));
             // A page with no content at all gets no Contents entry.
             if (contents.Count > 0) merged["Contents"] = new PdfArray(contents);
-            objects.SetRaw(ids[index], PdfValueWriter.Serialize(new PdfDictionary(merged), null));
+            objects.SetRaw(ids[index], PdfValueWriter.Serialize(new PdfDictionary(merged)));
 
             // Copies one imported content stream and adds it as an indirect object.
             void AppendContent(PdfValue value)
@@ -551,11 +551,11 @@ public sealed partial class PdfDocument
         WriteMetadata(primary, transfer, objects, catalog, information, changedInfo, conformance);
         WriteOutputIntent(objects, catalog, conformance);
         WriteAttachments(transfer, catalog, conformance);
-        objects.SetRaw(infoId, PdfValueWriter.Serialize(new PdfDictionary(information), null));
-        objects.SetRaw(catalogId, PdfValueWriter.Serialize(new PdfDictionary(catalog), null));
+        objects.SetRaw(infoId, PdfValueWriter.Serialize(new PdfDictionary(information)));
+        objects.SetRaw(catalogId, PdfValueWriter.Serialize(new PdfDictionary(catalog)));
         objects.SetRaw(pagesId, PdfValueWriter.Serialize(new PdfDictionary(new(StringComparer.Ordinal)
         { ["Type"] = new PdfName("Pages"), ["Count"] = new PdfNumber(pages.Count),
-          ["Kids"] = new PdfArray(ids.Select(id => (PdfValue)new PdfReference(id)).ToList()) }), null));
+          ["Kids"] = new PdfArray(ids.Select(id => (PdfValue)new PdfReference(id)).ToList()) })));
         byte[]? permanent = PermanentIdentifier(primary);
         transfer.Complete();
         // PDF/A does not allow interpolation. Re-encoded images are already compliant,
@@ -687,7 +687,7 @@ public sealed partial class PdfDocument
             }
             // An annotation whose destination or action cannot be resolved still fills its
             // reserved number, but as null, and it is left out of Annots.
-            objects.SetRaw(id, PdfValueWriter.Serialize(published ? new PdfDictionary(copied) : PdfNull.Instance, null));
+            objects.SetRaw(id, PdfValueWriter.Serialize(published ? new PdfDictionary(copied) : PdfNull.Instance));
             if (published) output.Add(new PdfReference(id));
         }
         return new PdfArray(output);

@@ -8,9 +8,9 @@ internal static class PdfValueWriter
 {
     /// <summary>
     /// Writes a value; a stream's /Length is computed from its data, whatever its dictionary
-    /// says. Some callers pass null as a second argument; nothing reads it.
+    /// says.
     /// </summary>
-    internal static byte[] Serialize(PdfValue value, object? unused = null)
+    internal static byte[] Serialize(PdfValue value)
     {
         using MemoryStream output = new();
         Write(output, value, 0);
